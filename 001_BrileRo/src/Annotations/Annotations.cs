@@ -1,0 +1,44 @@
+using System;
+
+namespace BrileRo.Annotations {
+	public enum AssertionConditionType {
+		IS_TRUE = 0,
+		IS_FALSE = 1,
+		IS_NULL = 2,
+		IS_NOT_NULL = 3
+	}
+
+	[Flags]
+	public enum CollectionAccessType {
+		None = 0,
+		Read = 1,
+		ModifyExistingContent = 2,
+		/// <summary>
+		/// Equals 6 and always includes the ModifyExistingContent bit.
+		/// </summary>
+		UpdatedContent = ModifyExistingContent | 4
+	}
+
+	[Flags]
+	public enum ImplicitUseKindFlags {
+		/// <summary>
+		/// Equals 7, the first three flags combined.
+		/// </summary>
+		Default = Access | Assign | InstantiatedWithFixedConstructorSignature,
+		Access = 1,
+		Assign = 2,
+		InstantiatedWithFixedConstructorSignature = 4,
+		InstantiatedNoFixedConstructorSignature = 8
+	}
+
+	[Flags]
+	public enum ImplicitUseTargetFlags {
+		/// <summary>
+		/// Same value as Itself, which is 1.
+		/// </summary>
+		Default = Itself,
+		Itself = 1,
+		Members = 2,
+		WithMembers = Itself | Members
+	}
+}

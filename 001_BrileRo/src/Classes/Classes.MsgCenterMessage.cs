@@ -1,0 +1,11 @@
+namespace BrileRo.Classes
+{
+    /// <summary>
+    /// Has no members beyond a parameterless constructor.
+    /// </summary>
+    class MsgCenterMessage
+    {
+		public MsgCenterMessage() {
+		}
+	}
+}

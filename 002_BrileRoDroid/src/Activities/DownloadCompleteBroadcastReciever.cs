@@ -1,0 +1,25 @@
+using Android.App;
+using Android.Content;
+
+namespace BrileRo.Droid.Activities
+{
+
+    /// <summary>
+    /// Declared in the manifest, and also registered at runtime by PerformDownloadFile.
+    /// </summary>
+    [BroadcastReceiver]
+    [IntentFilter(new[] { DownloadManager.ActionDownloadComplete })]
+    public class DownloadCompleteBroadcastReciever : BroadcastReceiver
+    {
+        public override void OnReceive(Context context, Intent intent)
+        {
+            if (intent.Action == DownloadManager.ActionDownloadComplete)
+            {
+                // Any completed download opens MainActivity's last tracked file, whatever id the
+                // broadcast carries.
+                MainActivity.DefaultService.OpenDownloadedFile();
+            }
+        }
+    }
+
+}
