@@ -20,7 +20,7 @@ namespace BrileRo.Classes {
 		/// Bindable Property holding the parameter that is passed back with each PullAndSwipeEventArgs
 		/// </summary>
 		public static readonly BindableProperty CommandParameterProperty =
-			BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(SwipeGestureRecognizer), null);
+			BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(PullAndSwipeGestureRecognizer), null);
 
 		/// <summary>Set/Get the CommandParameter which has the gesture to assess validity and data</summary>
 		public object CommandParameter {

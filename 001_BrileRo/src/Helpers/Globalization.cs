@@ -41,6 +41,8 @@ namespace BrileRo.Helpers
         public static string TXT_CHANGE_SITE = "Change Site";
         public static string TXT_CLEAR_CACHE = "Clear Cache";
         public static string TXT_DEVICE_DATA = "Device Data";
+        public static string TXT_DEVICE_NOT_SUPPORTED = "This device does not support Google Play services, so push notifications are not available.";
+        public static string TXT_GOOGLE_APIS_ERROR_TITLE = "Google Play Services";
         public static string TXT_LOGIN_MORE_SETTINGS = "If you have a login, more settings may be available";
         public static string TXT_MENU_ITEMS = "Menu Items";
         public static string TXT_LOGGED_IN_PAGE_DESC = "This is the page that will load upon a successful login.";

@@ -6,6 +6,7 @@ namespace BrileRo.Models {
 		Single, 
 		Double,
 		Triple,
-		Half
+		Half,
+		TextLarge
 	}
 }

@@ -35,7 +35,7 @@ namespace BrileRo.Pages
                 {
                     ShowHeader = true,
                     HeaderText = PrivacyPolicyButton.Text,
-                    ShowBackButton = (App.Navigation != null && ((AppInfo.SiteProperties.AppMenuType == AppMenuType.Tab && App.Navigation.NavigationStack.Count > 0) || (AppInfo.SiteProperties.AppMenuType == AppMenuType.FullPage && App.Navigation.NavigationStack.Count > 1)))
+                    ShowBackButton = (App.Navigation != null && ((AppInfo.SiteProperties.AppMenuType == AppMenuType.FlyOut && App.Navigation.NavigationStack.Count > 0) || (AppInfo.SiteProperties.AppMenuType == AppMenuType.FullPage && App.Navigation.NavigationStack.Count > 1)))
                 };
 
                 if (AppInfo.DisplayTitleImage)

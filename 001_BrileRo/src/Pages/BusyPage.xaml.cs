@@ -67,7 +67,7 @@ namespace BrileRo.Pages
             {
                 if (UserInfo.IsAuthenticated || DeviceData.DisplayNotifications)
                 {
-                    if (AppInfo.AppProperties.ServerNotificationType != ServerNotificationOption.None)
+                    if (AppInfo.AppProperties.ServerNotificationType != NotificationTypeCode.None)
                     {
                         ToolbarItems.Add(AppInfo.NotificationItem);
                     }
@@ -175,7 +175,7 @@ namespace BrileRo.Pages
             UserInfo.CurrentUserName = "Guest";
             UserInfo.CurrentUserProfile = new UserProfile();
             // Throws if the page is not directly inside a NavigationPage.
-            var navPage = (NavigationPage)Parent;
+            var navPage = (Xamarin.Forms.NavigationPage)Parent;
             App.Navigation = navPage.Navigation;
             // SAML sign-in goes through the menu's Login detail page; otherwise a LoginPage is
             // created.
@@ -187,7 +187,7 @@ namespace BrileRo.Pages
         {
             var page = new ErrorPage("", "Network Error", "Unable to load this page at this time");
 
-            if (AppInfo.AppMenuType == AppMenuType.Tab)
+            if (AppInfo.AppMenuType == AppMenuType.FlyOut)
             {
                 var masterDetailPage = HelperUtilities.GetMainPage(this);
                 masterDetailPage.Detail = page;

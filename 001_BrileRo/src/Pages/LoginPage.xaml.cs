@@ -45,7 +45,7 @@ namespace BrileRo.Pages
 
             //Setup remember me settings
             RememberMe.BindingContext = _loginSettings;
-            if (AppInfo.AppProperties.SaveLoginDataMethod != SaveLoginDataMethod.NoSave)
+            if (AppInfo.AppProperties.SaveLoginDataMethod != SaveLoginDataMethod.None)
             {
                 RememberMeLayout.IsVisible = true;
             }

@@ -271,7 +271,7 @@ namespace BrileRo.Pages {
         /// </summary>
         private async Task UpdateNotifications() {
             MessagingCenter.Unsubscribe<Classes.MsgCenterMessage>(this, "NewMenuItemRequested");
-            MessagingCenter.Unsubscribe<Classes.MsgCenterMessage>(this, "BackTapped");
+            MessagingCenter.Unsubscribe<Classes.MsgCenterMessage, string>(this, "BackTapped");
 
             // Only a toast is shown on failure, because the user is already moving away from this
             // page.
@@ -352,8 +352,8 @@ namespace BrileRo.Pages {
         /// <summary>
         /// Handle tap on the favorite image
         /// </summary>
-        private void OnToggleFavorite(object sender, TappedEventArgs e) {
-            var item = (NotificationDetailItem)e.Parameter;
+        private void OnToggleFavorite(object sender, EventArgs e) {
+            var item = (NotificationDetailItem)((TappedEventArgs)e).Parameter;
             item.IsFavorite = !item.IsFavorite;
         }
 
@@ -407,8 +407,8 @@ namespace BrileRo.Pages {
         /// <summary>
         /// Handle tap on the label to mark as seen and go to the details page.
         /// </summary>
-        private void OnTapped(object sender, TappedEventArgs e) {
-            var item = (NotificationDetailItem)e.Parameter;
+        private void OnTapped(object sender, EventArgs e) {
+            var item = (NotificationDetailItem)((TappedEventArgs)e).Parameter;
             NotifyListView.SelectedItem = null; //  de-select the row.
             item.IsSeen = true;
             PageUtilities.PushPageNoBackAsync((NavigationPage)Parent, new NotificationDetailPage(item));

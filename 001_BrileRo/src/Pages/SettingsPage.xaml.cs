@@ -57,7 +57,7 @@ namespace BrileRo.Pages
         {
             IsBusy = true;
             HeaderLabel = Globalization.TXT_SETTINGS;
-            var menuResponse = await MenuUtilities.GetMenuAsync();
+            var menuResponse = await MenuUtilities.GetMenuAsync(null);
             if (menuResponse.StatusCode == ApiStatusCode.NetworkFailure)
             {
                 HeaderPageContent = new ErrorView(null, "Network Error", menuResponse.StatusText);
@@ -320,7 +320,7 @@ namespace BrileRo.Pages
 
             // Only these item types can be chosen as the start page.
             var menuItems = mobileMenus.Where(item =>
-                item.ItemType == MenuItemType.None ||
+                item.ItemType == MenuItemType.Base ||
                 item.ItemType == MenuItemType.StudentCenter ||
                 item.ItemType == MenuItemType.FacultyCenter ||
                 item.ItemType == MenuItemType.AdmissionsCenter ||

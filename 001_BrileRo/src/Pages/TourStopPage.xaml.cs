@@ -76,7 +76,7 @@ namespace BrileRo.Pages
             // An empty code becomes "Street", which is not a key in _mapTypeCodes, so like any
             // unknown code it falls back to the default. This keeps the _mapTypes lookup below
             // from throwing.
-            var mapTC = _tourStop.MapTypeCodeStr == "" ? MapTypeDefault : _tourStop.MapTypeCodeStr;
+            var mapTC = _tourStop.MapTypeCode == "" ? MapTypeDefault : _tourStop.MapTypeCode;
             var mt = _mapTypeCodes.ContainsKey(mapTC) ? _mapTypeCodes[mapTC] : MapTypeDefault;
             var mType = _mapTypes[mt];
             TourStopMap.MapType = mType;

@@ -75,7 +75,7 @@ namespace BrileRo.Pages
         /// </summary>
         public async void LoadBasePage()
         {
-            if (AppInfo.SiteProperties.AppMenuType == AppMenuType.Hamburger)
+            if (AppInfo.SiteProperties.AppMenuType == AppMenuType.FlyOut)
             {
                 if (!(GetMasterDetailPage() is MainPage mainPage))
                 {

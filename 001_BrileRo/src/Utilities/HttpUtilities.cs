@@ -36,7 +36,7 @@ namespace BrileRo.Utilities
                 {
                         BusyPage busyPage;
 
-                        if (AppInfo.AppMenuType == AppMenuType.MasterDetail)
+                        if (AppInfo.AppMenuType == AppMenuType.FlyOut)
                                 busyPage = (((Application.Current.MainPage as MasterDetailPage)?.Detail as
                                     NavigationPage)?.CurrentPage as BusyPage);
                         else
@@ -285,7 +285,7 @@ namespace BrileRo.Utilities
                         {
                                 BusyPage busyPage;
 
-                                if (AppInfo.AppMenuType == AppMenuType.MasterDetail)
+                                if (AppInfo.AppMenuType == AppMenuType.FlyOut)
                                         busyPage =
                                             (((Application.Current.MainPage as MasterDetailPage)?.Detail as
                                                 NavigationPage)?.CurrentPage as BusyPage);

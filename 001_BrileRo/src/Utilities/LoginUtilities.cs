@@ -80,7 +80,7 @@ namespace BrileRo.Utilities
                     // Falls back to the app-wide logged-in page when the profile has no menu page
                     // or its MenuID is null or empty.
                     var menuToShow = UserInfo.CurrentUserProfile.LoggedInMenuPage == null || string.IsNullOrEmpty(UserInfo.CurrentUserProfile.LoggedInMenuPage.MenuID) ? AppInfo.LOGGED_IN_PAGE : UserInfo.CurrentUserProfile.LoggedInMenuPage;
-                    if (AppInfo.AppMenuType == AppMenuType.ListInMain)
+                    if (AppInfo.AppMenuType == AppMenuType.FlyOut)
                     {
                         // In ListInMain mode the navigation reference is cleared before the detail
                         // page is built, since GetNextPage reads App.Navigation to decide whether
@@ -110,7 +110,7 @@ namespace BrileRo.Utilities
                 }
                 // They don't have a user mismatch, so load their logged in page
                 var menuToShow = UserInfo.CurrentUserProfile.LoggedInMenuPage == null || string.IsNullOrEmpty(UserInfo.CurrentUserProfile.LoggedInMenuPage.MenuID) ? AppInfo.LOGGED_IN_PAGE : UserInfo.CurrentUserProfile.LoggedInMenuPage;
-                if (AppInfo.AppMenuType == AppMenuType.ListInMain)
+                if (AppInfo.AppMenuType == AppMenuType.FlyOut)
                 {
                     App.Navigation = null;
 

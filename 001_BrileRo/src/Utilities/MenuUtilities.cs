@@ -146,7 +146,7 @@ namespace BrileRo.Utilities
                         {
                             ShowHeader = true,
                             HeaderText = item.Title,
-                            ShowBackButton = (App.Navigation != null && ((AppInfo.SiteProperties.AppMenuType == AppMenuType.ListInMain && App.Navigation.NavigationStack.Count > 0) || (AppInfo.SiteProperties.AppMenuType == AppMenuType.FullPage && App.Navigation.NavigationStack.Count > 1)))
+                            ShowBackButton = (App.Navigation != null && ((AppInfo.SiteProperties.AppMenuType == AppMenuType.FlyOut && App.Navigation.NavigationStack.Count > 0) || (AppInfo.SiteProperties.AppMenuType == AppMenuType.FullPage && App.Navigation.NavigationStack.Count > 1)))
                         };
 
                         if (AppInfo.DisplayTitleImage)
@@ -243,7 +243,7 @@ namespace BrileRo.Utilities
         /// </summary>
         public static Page GetDetailPage(string menuId, string controller, string action, string url, string title)
         {
-            if (AppInfo.AppMenuType == AppMenuType.ListInMain)
+            if (AppInfo.AppMenuType == AppMenuType.FlyOut)
             {
                 App.Navigation = null;
             }

@@ -1,5 +1,5 @@
 using System;
-using Toasts.Forms.Plugin.Abstractions;
+using Plugin.Toasts;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BrileRo.Helpers;

@@ -1,0 +1,26 @@
+using BrileRo.ContentViews;
+using BrileRo.Models;
+
+namespace BrileRo.Pages
+{
+    public class BlogPage : HeaderPage
+    {
+        // The blog list of the current menu
+        public BlogPage() : base(new HeaderPageParms { ScrollEnabled = false })
+        {
+            HeaderPageContent = new BlogView();
+        }
+
+        // Display a single blog entry
+        public BlogPage(Blog blog)
+        {
+            HeaderPageContent = new BlogView(blog);
+        }
+
+        // The blog list of the given menu
+        public BlogPage(string menuId) : base(new HeaderPageParms { ScrollEnabled = false })
+        {
+            HeaderPageContent = new BlogView(menuId);
+        }
+    }
+}
