@@ -24,7 +24,7 @@ namespace BrileRo.ClientConfig {
 			AppInfo.MenuSubheading = Color.FromHex("E6E6E6");
 
 			AppInfo.OrganizationName = "Sample University";
-			AppInfo.URL_BASE = "https://portal.sample-university.example/m";
+			AppInfo.URL_BASE = System.Environment.GetEnvironmentVariable("BRILERO_URL_BASE") ?? "https://portal.sample-university.example/m";
 			AppInfo.CONTACT_NAME = "Technical Support";
 			AppInfo.CONTACT_E_MAIL = "support@sample-university.example";
 			AppInfo.CONTACT_PHONE = "1-555-555-0100";

@@ -68,6 +68,8 @@ namespace BrileRo.Droid.Activities
 
             DependencyService.Register<ToastNotificatorImplementation>();
             ToastNotificatorImplementation.Init(this);
+            DependencyService.Register<BrileRo.Interfaces.IPlatform, Classes.Platform>();
+            DependencyService.Register<BrileRo.Interfaces.INotifierService, Classes.NotifierService>();
 
             //Push Notification Data
             if (Intent.Extras != null)
@@ -79,7 +81,7 @@ namespace BrileRo.Droid.Activities
                     var value = Intent.Extras.GetString(key);
                     Log.Debug("MainActivity", "Key: {0} Value: {1}", key, value);
                 }
-                _app = new App(StartType.NOTIFICATION);
+                _app = new App(StartType.Notification);
             }
             else
             {
@@ -122,7 +124,7 @@ namespace BrileRo.Droid.Activities
                         // All of the app's notifications are cleared, not just the one tapped.
                         notificationManager?.CancelAll();
 
-                        _app.StartApp(StartType.NOTIFICATION);
+                        _app.StartApp(StartType.Notification);
 
                     }
                 }
@@ -148,11 +150,11 @@ namespace BrileRo.Droid.Activities
             {
                 if (GoogleApiAvailability.Instance.IsUserResolvableError(resultCode))
                 {
-                    RunOnUiThread(async () => await HelperUtilities.DisplayToast(ToastNotificationType.Error, Globalization.TXT_GOOGLE_APIS_ERROR_TITLE, GoogleApiAvailability.Instance.GetErrorString(resultCode)));
+                    RunOnUiThread(async () => await HelperUtilities.DisplayToast(ToastNotificationType.Error, Globalization.TXT_GOOGLE_APIS_ERROR_TITLE, GoogleApiAvailability.Instance.GetErrorString(resultCode), 5));
                 }
                 else
                 {
-                    RunOnUiThread(async () => await HelperUtilities.DisplayToast(ToastNotificationType.Error, Globalization.TXT_GOOGLE_APIS_ERROR_TITLE, Globalization.TXT_DEVICE_NOT_SUPPORTED));
+                    RunOnUiThread(async () => await HelperUtilities.DisplayToast(ToastNotificationType.Error, Globalization.TXT_GOOGLE_APIS_ERROR_TITLE, Globalization.TXT_DEVICE_NOT_SUPPORTED, 5));
                     // If the user cannot resolve it, the activity closes after the toast is
                     // queued.
                     Finish();

@@ -118,12 +118,12 @@ namespace BrileRo.Droid.Classes
         public HttpClient GetHttpClient()
         {
             var platformNetService = GetHttpClientAndHandler();
-            var httpClient = platformNetService.httpClient;
+            var httpClient = platformNetService.client;
 
             return httpClient;
         }
 
-        public (HttpClient httpClient, HttpClientHandler handler) GetHttpClientAndHandler()
+        public (HttpClient client, HttpClientHandler handler) GetHttpClientAndHandler()
         {
             var handler = new HttpClientHandler(); ;
             foreach (var cookieDomain in UserInfo.CookieList)

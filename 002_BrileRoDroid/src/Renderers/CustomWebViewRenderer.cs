@@ -58,8 +58,8 @@ namespace BrileRo.Droid.Renderers
 				// The back-hint marker is appended only when there is a page to go back to: more
 				// than one page with the drawer menu, more than two with the bottom menu, whose
 				// own root page takes a stack slot.
-				if ((AppInfo.SiteProperties.AppMenuType == AppMenuType.Drawer && App.Navigation.NavigationStack.Count > 1) ||
-					(AppInfo.SiteProperties.AppMenuType == AppMenuType.Bottom && App.Navigation.NavigationStack.Count > 2))
+				if ((AppInfo.SiteProperties.AppMenuType == AppMenuType.FlyOut && App.Navigation.NavigationStack.Count > 1) ||
+					(AppInfo.SiteProperties.AppMenuType == AppMenuType.FullPage && App.Navigation.NavigationStack.Count > 2))
 				{
 					webView.Settings.UserAgentString += AppInfo.UAShowBack;
 				}
@@ -167,5 +167,11 @@ namespace BrileRo.Droid.Renderers
 	{
 		public string Result;
 		public bool Complete;
+
+		public void OnReceiveValue(Java.Lang.Object value)
+		{
+			Result = value?.ToString();
+			Complete = true;
+		}
 	}
 }

@@ -1,0 +1,27 @@
+using Android.App;
+using Firebase.Iid;
+
+namespace BrileRo.Droid.Classes
+{
+    /// <summary>
+    /// Keeps the push token Firebase hands this device.
+    /// </summary>
+    [Service]
+    public class CustomFirebaseIIDService : FirebaseInstanceIdService
+    {
+        static string _pushHandle = string.Empty;
+
+        public override void OnTokenRefresh()
+        {
+            _pushHandle = FirebaseInstanceId.Instance.Token ?? string.Empty;
+        }
+
+        /// <summary>
+        /// The token Firebase gave, or empty when there is none.
+        /// </summary>
+        public static string GetPushHandle()
+        {
+            return _pushHandle;
+        }
+    }
+}

@@ -1,0 +1,159 @@
+// Test helper: runs the portal stand-in and starts the program the way stubs/Android/Launcher does,
+// on a main looper thread of its own, with preferences in a folder of the test run.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using Android;
+using Looper = Android.OS.Looper;
+using BrileRo.Models;
+using Xamarin.Forms;
+using Activity = Android.App.Activity;
+using AApplication = Android.App.Application;
+
+namespace BrileRo.Tests
+{
+    public static class Phone
+    {
+        public const string PortalUrl = "http://127.0.0.1:5098";
+        private static readonly string DataHome = Path.Combine(Path.GetTempPath(), "BrileRoTests-" + Environment.ProcessId);
+        private static Process _portal;
+        private static Thread _looper;
+
+        static Phone()
+        {
+            Environment.SetEnvironmentVariable("BRILERO_URL_BASE", PortalUrl + "/m");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => StopPortal();
+        }
+
+        /// <summary>Starts a fresh portal stand-in, with only its seed data.</summary>
+        public static void StartPortal()
+        {
+            StopPortal();
+            var dll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "BrileRo.Tests"), Path.Combine("stubs", "PortalServer")), "PortalServer.dll");
+            _portal = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {PortalUrl}") { RedirectStandardOutput = true });
+            _portal.BeginOutputReadLine();
+            using (var http = new HttpClient())
+            {
+                for (var i = 0; i < 100; i++)
+                {
+                    try
+                    {
+                        http.GetStringAsync(PortalUrl + "/m/d/ApiSettings/GetApiVersion").Wait();
+                        return;
+                    }
+                    catch (AggregateException)
+                    {
+                        Thread.Sleep(100);
+                    }
+                }
+            }
+            throw new TimeoutException("The portal stand-in did not start");
+        }
+
+        public static void StopPortal()
+        {
+            if (_portal == null)
+                return;
+            _portal.Kill();
+            _portal.WaitForExit();
+            _portal = null;
+        }
+
+        public static string Portal(string path)
+        {
+            using (var http = new HttpClient())
+                return http.GetStringAsync(PortalUrl + path).Result;
+        }
+
+        /// <summary>Starts the program as a new user would: no stored preferences, the launcher's
+        /// activity created on the main looper. Returns the app once its first page is on screen.</summary>
+        public static App Launch()
+        {
+            if (_looper != null && Activity.Running.Any())
+            {
+                Run(() => { foreach (var activity in Activity.Running) activity.Finish(); });
+                _looper.Join();
+            }
+            if (Directory.Exists(DataHome))
+                Directory.Delete(DataHome, true);
+            UserInfo.IsAuthenticated = false;
+            UserInfo.HttpClient = null;
+            UserInfo.CookieList = new List<DomainCookies>();
+            DeviceScreen.Clear();
+
+            _looper = new Thread(Looper.Loop) { IsBackground = true, Name = "main" };
+            _looper.Start();
+            Looper.MainLooper.Post(() => AApplication.Context.StartActivity(typeof(BrileRo.Droid.Activities.SplashActivity)));
+            DeviceScreen.WaitFor("[Screen] LoadingPage");
+            return (App)Xamarin.Forms.Application.Current;
+        }
+
+        /// <summary>What LoadingPage does once the portal's licence check has passed.</summary>
+        public static void PassLicenceCheck(App app)
+        {
+            Run(() =>
+            {
+                if (DeviceData.DisplayNotifications)
+                    app.StartNotifications(StartType.Default);
+                app.GetSite(StartType.Default);
+            });
+        }
+
+        public static T Run<T>(Func<T> work)
+        {
+            var done = new TaskCompletionSource<T>();
+            Looper.MainLooper.Post(() =>
+            {
+                try { done.SetResult(work()); }
+                catch (Exception e) { done.SetException(e); }
+            });
+            if (!done.Task.Wait(TimeSpan.FromSeconds(20)))
+                throw new TimeoutException("The main looper did not run the work");
+            return done.Task.Result;
+        }
+
+        public static void Run(Action work)
+        {
+            Run(() => { work(); return true; });
+        }
+
+        /// <summary>The first view on screen of the type that matches, waiting for it to come.</summary>
+        public static T Find<T>(Func<T, bool> match = null, int timeoutMs = 10000) where T : Element
+        {
+            var deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            while (true)
+            {
+                var found = Run(() => OnScreen(Xamarin.Forms.Application.Current.MainPage).OfType<T>().FirstOrDefault(match ?? (e => true)));
+                if (found != null)
+                    return found;
+                if (DateTime.UtcNow > deadline)
+                    throw new TimeoutException("Nothing on screen is a " + typeof(T).Name);
+                Thread.Sleep(50);
+            }
+        }
+
+        private static IEnumerable<Element> OnScreen(Element element)
+        {
+            if (element == null)
+                yield break;
+            yield return element;
+            IEnumerable<Element> children = ((IElementController)element).LogicalChildren;
+            if (element is NavigationPage navigation)
+                children = new[] { navigation.CurrentPage };
+            foreach (var child in children.ToList())
+                foreach (var descendant in OnScreen(child))
+                    yield return descendant;
+        }
+
+        public static void Tap(Button button)
+        {
+            Run(() => ((IButtonController)button).SendClicked());
+        }
+    }
+}
