@@ -19,7 +19,8 @@ namespace BrileRo.Tests
 {
     public static class Phone
     {
-        public const string PortalUrl = "http://127.0.0.1:5098";
+        /// <summary>A free port on this machine, chosen once for the test run.</summary>
+        public static readonly string PortalUrl = "http://127.0.0.1:" + FreePort();
         private static readonly string DataHome = Path.Combine(Path.GetTempPath(), "BrileRoTests-" + Environment.ProcessId);
         private static Process _portal;
         private static Thread _looper;
@@ -29,6 +30,15 @@ namespace BrileRo.Tests
             Environment.SetEnvironmentVariable("BRILERO_URL_BASE", PortalUrl + "/m");
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
             AppDomain.CurrentDomain.ProcessExit += (sender, e) => StopPortal();
+        }
+
+        private static int FreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         /// <summary>Starts a fresh portal stand-in, with only its seed data.</summary>
