@@ -14,17 +14,6 @@ namespace Android.Gms.Common
     public static class ConnectionResult
     {
         public const int Success = 0;
-        public const int ServiceMissing = 1;
-        public const int ServiceVersionUpdateRequired = 2;
-        public const int ServiceDisabled = 3;
-        public const int SignInRequired = 4;
-        public const int InvalidAccount = 5;
-        public const int ResolutionRequired = 6;
-        public const int NetworkError = 7;
-        public const int InternalError = 8;
-        public const int ServiceInvalid = 9;
-        public const int DeveloperError = 10;
-        public const int LicenseCheckFailed = 11;
     }
 
     /// <summary>Google Play services are installed and current on this device.</summary>
@@ -32,45 +21,11 @@ namespace Android.Gms.Common
     {
         public static GoogleApiAvailability Instance { get; } = new GoogleApiAvailability();
 
-        public int IsGooglePlayServicesAvailable(Context context)
-        {
-            return ConnectionResult.Success;
-        }
+        public int IsGooglePlayServicesAvailable(Context context) => ConnectionResult.Success;
 
-        /// <summary>The errors a person can fix by installing, updating or enabling Play services.</summary>
-        public bool IsUserResolvableError(int errorCode)
-        {
-            switch (errorCode)
-            {
-                case ConnectionResult.ServiceMissing:
-                case ConnectionResult.ServiceVersionUpdateRequired:
-                case ConnectionResult.ServiceDisabled:
-                case ConnectionResult.ServiceInvalid:
-                    return true;
-                default:
-                    return false;
-            }
-        }
+        public bool IsUserResolvableError(int errorCode) => false;
 
-        public string GetErrorString(int errorCode)
-        {
-            switch (errorCode)
-            {
-                case ConnectionResult.Success: return "SUCCESS";
-                case ConnectionResult.ServiceMissing: return "SERVICE_MISSING";
-                case ConnectionResult.ServiceVersionUpdateRequired: return "SERVICE_VERSION_UPDATE_REQUIRED";
-                case ConnectionResult.ServiceDisabled: return "SERVICE_DISABLED";
-                case ConnectionResult.SignInRequired: return "SIGN_IN_REQUIRED";
-                case ConnectionResult.InvalidAccount: return "INVALID_ACCOUNT";
-                case ConnectionResult.ResolutionRequired: return "RESOLUTION_REQUIRED";
-                case ConnectionResult.NetworkError: return "NETWORK_ERROR";
-                case ConnectionResult.InternalError: return "INTERNAL_ERROR";
-                case ConnectionResult.ServiceInvalid: return "SERVICE_INVALID";
-                case ConnectionResult.DeveloperError: return "DEVELOPER_ERROR";
-                case ConnectionResult.LicenseCheckFailed: return "LICENSE_CHECK_FAILED";
-                default: return "UNKNOWN_ERROR_CODE(" + errorCode + ")";
-            }
-        }
+        public string GetErrorString(int errorCode) => "Error " + errorCode;
     }
 }
 
@@ -79,9 +34,6 @@ namespace Firebase
     /// <summary>No Firebase project is configured on this device.</summary>
     public class FirebaseApp
     {
-        private FirebaseApp()
-        {
-        }
     }
 }
 

@@ -1,5 +1,4 @@
-// Stand-in for Android.Widget: a text view that holds its text (plain or from Html) and movement
-// method, and an image view.
+// Stand-in for Android.Widget: a text view that holds its text and movement method, and an image view.
 using Android.Content;
 using Android.Text;
 using Android.Text.Method;
@@ -11,43 +10,26 @@ namespace Android.Widget
         public enum BufferType
         {
             Normal,
-            Spannable,
-            Editable
+            Spannable
         }
-
-        private ISpanned _formatted;
-        private string _text = string.Empty;
 
         public TextView(Context context) : base(context)
         {
         }
 
         /// <summary>The text shown, without markup.</summary>
-        public string Text
-        {
-            get => _text;
-            set => SetText(value, BufferType.Normal);
-        }
-
-        /// <summary>The styled text last set, or null when plain text was set.</summary>
-        public ISpanned TextFormatted => _formatted;
-
-        public BufferType TextBufferType { get; private set; }
+        public string Text { get; private set; } = string.Empty;
 
         public IMovementMethod MovementMethod { get; set; }
 
         public void SetText(string text, BufferType type)
         {
-            _formatted = null;
-            _text = text ?? string.Empty;
-            TextBufferType = type;
+            Text = text ?? string.Empty;
         }
 
         public void SetText(ISpanned text, BufferType type)
         {
-            _formatted = text;
-            _text = text?.ToString() ?? string.Empty;
-            TextBufferType = type;
+            Text = text?.ToString() ?? string.Empty;
         }
     }
 
