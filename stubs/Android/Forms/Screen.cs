@@ -122,9 +122,9 @@ namespace Xamarin.Forms.Platform.Android
                         var renderer = (IVisualElementRenderer)Activator.CreateInstance(handlerType, _context);
                         Renderers.Add(visual, renderer);
                         renderer.SetElement(visual);
-                        var view = (AView)renderer;
-                        view.Layout(0, 0, (int)(Math.Max(visual.Width, 1) * Forms.Density), (int)(Math.Max(visual.Height, 1) * Forms.Density));
-                        view.Draw(new AGraphics.Canvas());
+                        Draw(visual, (AView)renderer);
+                        // As on Android, a view laid out anew is drawn again at its new size.
+                        visual.SizeChanged += (sender, e) => Draw(visual, (AView)renderer);
                     }
                     catch (Exception ex)
                     {
@@ -136,6 +136,21 @@ namespace Xamarin.Forms.Platform.Android
             {
                 if (!(child is Page))
                     Render(child);
+            }
+        }
+
+        private static void Draw(VisualElement visual, AView view)
+        {
+            if (visual.Width <= 0 || visual.Height <= 0)
+                return;
+            try
+            {
+                view.Layout(0, 0, (int)(visual.Width * Forms.Density), (int)(visual.Height * Forms.Density));
+                view.Draw(new AGraphics.Canvas());
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine($"[Renderer] {view.GetType().Name}: {ex}");
             }
         }
     }
