@@ -80,7 +80,7 @@ namespace BrileRo.Droid.Renderers
                     {
                         SetLayerType(LayerType.Software, textPaint);
                     }
-                    var desc = new StaticLayout(item.Description, textPaint, Width - 10, Android.Text.Layout.Alignment.AlignCenter, 1, 0, false);
+                    var desc = new StaticLayout(item.Description ?? string.Empty, textPaint, Width - 10, Android.Text.Layout.Alignment.AlignCenter, 1, 0, false);
 
                     var textHeight = title.Height + desc.Height + 5;
                     // The band grows upward when the laid-out text is taller than the minimum.

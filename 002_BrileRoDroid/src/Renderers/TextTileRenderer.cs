@@ -77,7 +77,7 @@ namespace BrileRo.Droid.Renderers
                 }
                 descPaint.SetStyle(Paint.Style.Fill);
                 descPaint.Color = Android.Graphics.Color.Black;
-                var desc = new StaticLayout(item.Description, descPaint, Width - 10, Android.Text.Layout.Alignment.AlignCenter, 1, 0, false);
+                var desc = new StaticLayout(item.Description ?? string.Empty, descPaint, Width - 10, Android.Text.Layout.Alignment.AlignCenter, 1, 0, false);
 
                 var textHeight = title.Height + desc.Height + 5;
                 var height = textHeight > textAreaHeight ? textHeight : textAreaHeight;
