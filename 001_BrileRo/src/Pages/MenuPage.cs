@@ -561,8 +561,8 @@ namespace BrileRo.Pages
             }
 
             // Opening Settings while the device's stored user differs from the signed-in user, and
-            // neither is the default id, first asks whether to switch accounts. Either answer
-            // returns without opening Settings.
+            // neither is the default id, first asks whether to switch accounts. Declining returns
+            // without opening Settings.
             if (menu_item.Controller == "Settings" && DeviceData.UserId != Constants.UserIdDefault
                 && DeviceData.UserId != UserInfo.CurrentUserId && UserInfo.CurrentUserId != Constants.UserIdDefault)
             {
@@ -571,8 +571,8 @@ namespace BrileRo.Pages
                 if (response == Globalization.TXT_DONT_CHANGE_ACCOUNT)
                 {
                     IsBusy = false;
+                    return null;
                 }
-                return null;
             }
 
             // Items with no target page only clear the busy state.
