@@ -16,6 +16,9 @@ app.Use(async (c, next) =>
     try { await next(); }
     finally { gate.Release(); }
 });
+// BRILERO_PORTAL_SITES=N: the portal offers only the first N of the seed's sites.
+if (int.TryParse(Environment.GetEnvironmentVariable("BRILERO_PORTAL_SITES"), out var siteCount))
+    portal.Sites = portal.Sites.Take(siteCount).ToList();
 
 IResult Api<T>(HttpContext c, ApiStatusCode code, T data, string text = null)
 {
