@@ -83,14 +83,15 @@ namespace BrileRo.Tests
 
         /// <summary>Starts the program as a new user would: no stored preferences, the launcher's
         /// activity created on the main looper. Returns the app once its first page is on screen.</summary>
-        public static App Launch()
+        /// <param name="newUser">false: a restart that keeps the stored preferences.</param>
+        public static App Launch(bool newUser = true)
         {
             if (_looper != null && Activity.Running.Any())
             {
                 Run(() => { foreach (var activity in Activity.Running) activity.Finish(); });
                 _looper.Join();
             }
-            if (Directory.Exists(DataHome))
+            if (newUser && Directory.Exists(DataHome))
                 Directory.Delete(DataHome, true);
             UserInfo.IsAuthenticated = false;
             UserInfo.HttpClient = null;
@@ -164,6 +165,13 @@ namespace BrileRo.Tests
         public static void Tap(Button button)
         {
             Run(() => ((IButtonController)button).SendClicked());
+        }
+
+        /// <summary>Taps the row on screen whose item matches, as a finger does: the row's cell is made, bound and tapped.</summary>
+        public static void TapRow<T>(Func<T, bool> match)
+        {
+            var list = Find<ListView>(l => l.ItemsSource is IEnumerable<T> items && items.Any(match));
+            Run(() => list.NotifyRowTapped(((IEnumerable<T>)list.ItemsSource).ToList().FindIndex(i => match(i)), null));
         }
     }
 }
