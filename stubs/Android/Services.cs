@@ -137,6 +137,7 @@ namespace Xamarin.Essentials
     {
         public static void Init(Activity activity, Bundle bundle)
         {
+            Maps.Print = DeviceScreen.Print;
         }
 
         public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)

@@ -187,12 +187,15 @@ namespace Xamarin.Essentials
         public string Name { get; set; }
     }
 
-    /// <summary>Opens the device's maps app at a location; here the launch is printed.</summary>
+    /// <summary>Opens the device's maps app at a location; here the launch is printed, on the device's screen
+    /// once the device's part (Platform.Init) has joined it.</summary>
     public static class Maps
     {
+        public static Action<string> Print { get; set; } = Console.WriteLine;
+
         public static Task OpenAsync(Location location, MapsLaunchOptions options)
         {
-            Console.WriteLine(FormattableString.Invariant($"[Maps] open {location.Latitude},{location.Longitude} {options?.Name}"));
+            Print(FormattableString.Invariant($"[Maps] open {location.Latitude},{location.Longitude} {options?.Name}"));
             return Task.CompletedTask;
         }
     }
