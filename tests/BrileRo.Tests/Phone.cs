@@ -154,8 +154,8 @@ namespace BrileRo.Tests
                 yield break;
             yield return element;
             IEnumerable<Element> children = ((IElementController)element).LogicalChildren;
-            if (element is NavigationPage navigation)
-                children = new[] { navigation.CurrentPage };
+            if (element is IPageContainer<Page> container)
+                children = new[] { container.CurrentPage };
             foreach (var child in children.ToList())
                 foreach (var descendant in OnScreen(child))
                     yield return descendant;
