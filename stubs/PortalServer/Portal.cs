@@ -160,5 +160,35 @@ public class Portal
         }
     }
 
-    public static bool Current(CalendarEvent e) => (e.IsRecurring == true ? e.RecurrenceEndDate : e.EndTime) >= DateTime.UtcNow.Date;
+    /// <summary>The event on the day: a one-off event that spans it, or a series' occurrence that falls on it
+    /// (its times moved to that day); null when it does not fall on the day.</summary>
+    public static CalendarEvent On(CalendarEvent e, DateTime day)
+    {
+        var first = e.StartTime.Date;
+        if (e.IsRecurring != true)
+            return first <= day && day <= e.EndTime.Date ? e : null;
+        var days = e.RecurrenceWeekdays?.Split(',') ?? [];
+        var onWeekday = days.Length == 0 || days.Contains(day.DayOfWeek.ToString()[..2].ToUpperInvariant());
+        var inMonth = days.Length == 0 ? day.Day == first.Day
+            : e.RecurrenceOffsets == "-1" ? day.AddDays(7).Month != day.Month : e.RecurrenceOffsets == ((day.Day + 6) / 7).ToString();
+        var months = (day.Year - first.Year) * 12 + day.Month - first.Month;
+        var n = Math.Max(e.RecurrenceInterval, 1);
+        var falls = first <= day && day <= e.RecurrenceEndDate.Date && onWeekday && e.RecurrenceFrequency switch
+        {
+            "D" => (day - first).Days % n == 0,
+            "W" => (day - first.AddDays(-(int)first.DayOfWeek)).Days / 7 % n == 0 && (days.Length > 0 || day.DayOfWeek == first.DayOfWeek),
+            "M" => months % n == 0 && inMonth,
+            "Y" => months % (12 * n) == 0 && inMonth,
+            _ => false
+        };
+        if (!falls)
+            return null;
+        var o = Clone(e);
+        o.RecurrenceParentId = e.Id;
+        o.StartDate = day;
+        o.StartTime = day + e.StartTime.TimeOfDay;
+        o.EndTime = o.StartTime + (e.EndTime - e.StartTime);
+        o.EndDate = o.EndTime.Date;
+        return o;
+    }
 }

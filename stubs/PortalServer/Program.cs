@@ -171,8 +171,8 @@ m.MapGet("ApiMessaging/GetMessages", (HttpContext c) =>
 m.MapGet("ApiCalendar/GetEvents", (HttpContext c, string portletId) =>
 {
     var signedIn = portal.SignedIn(c) != null;
-    return Items(c, portal.Calendars.GetValueOrDefault(portletId ?? "", [])
-        .Where(e => Portal.Current(e) && (signedIn || e.EventType is null or CalendarEventType.Event)).OrderBy(e => e.StartTime).ToList());
+    return Items(c, portal.Calendars.GetValueOrDefault(portletId ?? "", []).Select(e => Portal.On(e, DateTime.UtcNow.Date))
+        .Where(e => e != null && (signedIn || e.EventType is null or CalendarEventType.Event)).OrderBy(e => e.StartTime).ToList());
 });
 m.MapGet("ApiBlog/GetBlogByMenuId", (HttpContext c, string menuIdStr) =>
     Items(c, portal.Blogs.GetValueOrDefault(menuIdStr ?? "", []).OrderByDescending(b => b.Created).ToList()));

@@ -14,6 +14,7 @@ namespace BrileRo.ContentViews
     {
         private readonly bool _isDashboard;
         private readonly string _title;
+        private readonly string _menuIdStr;
 
         public BlogView()
         {
@@ -41,6 +42,7 @@ namespace BrileRo.ContentViews
             InitializeComponent();
             _isDashboard = isDashboard;
             _title = title;
+            _menuIdStr = menuIdStr;
             DisplayView(menuIdStr);
         }
 
@@ -104,8 +106,8 @@ namespace BrileRo.ContentViews
             if (_isDashboard && blogList.Count > 4)
             {
                 var smallList = blogList.Take(4).ToList();
-                // The "more" entry has an empty Id; OnItemClicked relies on that to open a
-                // parameterless BlogPage instead of a post page.
+                // The "more" entry has an empty Id; OnItemClicked relies on that to open the
+                // menu's BlogPage instead of a post page.
                 smallList.Add(new Blog { Headline = Globalization.TXT_DISPLAY_MORE, Id = Guid.Empty, PortletID = Guid.Empty });
                 BlogListView.ItemsSource = smallList;
             }
@@ -177,7 +179,7 @@ namespace BrileRo.ContentViews
             {
                 return;
             }
-            var page = blog.Id != Guid.Empty ? new BlogPage(blog) : new BlogPage();
+            var page = blog.Id != Guid.Empty ? new BlogPage(blog) : new BlogPage(_menuIdStr);
             page.HeaderLabel = _isDashboard ? _title : (PageUtilities.GetPage<BlogPage>(this))?.HeaderLabel;
             PageUtilities.PushPageNoBackAsync(navigationpage, page);
             // Clearing the selection lets the same row be tapped again; the null check above

@@ -5,12 +5,6 @@ namespace BrileRo.Pages
 {
     public class BlogPage : HeaderPage
     {
-        // The blog list of the current menu
-        public BlogPage() : base(new HeaderPageParms { ScrollEnabled = false })
-        {
-            HeaderPageContent = new BlogView();
-        }
-
         // Display a single blog entry
         public BlogPage(Blog blog)
         {

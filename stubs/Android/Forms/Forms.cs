@@ -76,6 +76,20 @@ namespace Xamarin.Forms
             }
         }
 
+        /// <summary>The app's own storage (the image cache): a folder under the temp folder.</summary>
+        class FolderStore : IIsolatedStorageFile
+        {
+            private static readonly string Root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "BrileRoStore")).FullName;
+
+            private static string Full(string path) => Path.Combine(Root, path);
+            public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.None);
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
+        }
+
         class AndroidPlatformServices : IPlatformServices
         {
             private static readonly HttpClient Http = new HttpClient();
@@ -114,7 +128,7 @@ namespace Xamarin.Forms
 
             public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => Http.GetStreamAsync(uri);
 
-            public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+            public IIsolatedStorageFile GetUserStoreForApplication() => new FolderStore();
 
             public void OpenUriAction(Uri uri) => global::Android.DeviceScreen.Print("[Open] " + uri);
 

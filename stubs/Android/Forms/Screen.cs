@@ -70,6 +70,8 @@ namespace Xamarin.Forms.Platform.Android
                 global::Android.DeviceScreen.Print(_lastLine = line);
         }
 
+        internal static IVisualElementRenderer Renderer(VisualElement view) => Renderers.TryGetValue(view, out var renderer) ? renderer : null;
+
         private static string Describe(Page page)
         {
             var header = page.GetType().GetProperty("HeaderLabel")?.GetValue(page) as string;
