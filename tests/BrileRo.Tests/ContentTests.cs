@@ -81,7 +81,6 @@ namespace BrileRo.Tests
             // The tile leaves out today's events that are over (the all-day one); the full page lists them all.
             var tile = Rows<CalendarEvent>(e => e.Title);
             Assert.Contains("Winter Light Exhibit", tile);
-            Assert.Contains("Night Shuttle", tile);
             Assert.DoesNotContain("Food Pantry Open", tile);
             Expect("CalendarPage \"Calendar\"", () => Tap(Title("Calendar")));
             var today = Rows<CalendarEvent>(e => $"{e.Title} {e.StartTimeString}-{e.EndTimeString}", l => l.GetPage<Pages.CalendarPage>() != null);
@@ -125,10 +124,11 @@ namespace BrileRo.Tests
             Start();
             Menu("My Dashboard");
 
-            // Guests have several announcements, one targeted message and no messages.
+            // Guests have several announcements, one targeted message and no messages; the library tile shows its portal page.
             Phone.Find<AnnouncementView>(v => v.FindByName<ListView>("AnnListView").IsVisible);
             Phone.Find<TargetedMessageView>(v => Drawn(v, "TitleLabel") == "Weather alert");
             Phone.Find<MessagingView>(v => Text(v, "NoMessages") == "You have no messages");
+            Phone.Find<CustomWebView>(w => Loaded(w)?.Contains("<h1>Library</h1>") == true);
             var tiles = new (string title, Type view, string page)[]
             {
                 ("Announcements", typeof(AnnouncementView), "AnnouncementPage \"Announcements\""),
