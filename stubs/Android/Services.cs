@@ -1,5 +1,5 @@
 // Stand-in for the Android-side libraries 002 calls: Google Play services' availability check,
-// Firebase (not on this device), Azure Mobile Services' CurrentPlatform, the Android parts of
+// Firebase (a push token only when one is given), Azure Mobile Services' CurrentPlatform, the Android parts of
 // Plugin.Toasts, Xamarin.Essentials, Xamarin.FormsMaps and Refractored PullToRefresh.
 using System;
 using System.Threading.Tasks;
@@ -99,8 +99,8 @@ namespace Firebase.Iid
     {
         public static FirebaseInstanceId Instance { get; } = new FirebaseInstanceId();
 
-        /// <summary>No Firebase here, so there is no push token.</summary>
-        public string Token => null;
+        /// <summary>The push token Firebase gave this device: none (null) unless a test or driver gives one.</summary>
+        public string Token { get; set; }
     }
 }
 

@@ -17,11 +17,12 @@ namespace BrileRo.Droid.Classes
         }
 
         /// <summary>
-        /// The token Firebase gave, or empty when there is none.
+        /// The token Firebase gave (asked for when none came through OnTokenRefresh), or empty when
+        /// there is none.
         /// </summary>
         public static string GetPushHandle()
         {
-            return _pushHandle;
+            return string.IsNullOrEmpty(_pushHandle) ? FirebaseInstanceId.Instance.Token ?? string.Empty : _pushHandle;
         }
     }
 }

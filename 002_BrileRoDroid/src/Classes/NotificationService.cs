@@ -13,7 +13,8 @@ namespace BrileRo.Droid.Classes
     [Service]
     public class NotificationService : Service
     {
-        static readonly TimeSpan CheckInterval = TimeSpan.FromMinutes(15);
+        /// <summary>How often the portal is asked, from the service's start on.</summary>
+        public static TimeSpan CheckInterval = TimeSpan.FromMinutes(15);
         Timer _timer;
 
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)

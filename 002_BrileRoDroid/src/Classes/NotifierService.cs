@@ -29,6 +29,9 @@ namespace BrileRo.Droid.Classes
         /// </summary>
         public void StartNotifications()
         {
+            // Local notifications are posted on the push channel, so it is set up here as well.
+            CheckPushRegistration();
+
             // Create an Intent instance that will start the service
             _intent = new Intent(Application.Context, typeof(NotificationService));
 
