@@ -30,6 +30,13 @@ namespace Android.Content
 
         public static IReadOnlyCollection<Service> Services => RunningServices.Values;
 
+        /// <summary>A fresh install: the system services hold nothing of the app's (no notification channels).</summary>
+        public static void ClearSystemServices()
+        {
+            lock (SystemServices)
+                SystemServices.Clear();
+        }
+
         public object GetSystemService(string name)
         {
             lock (SystemServices)

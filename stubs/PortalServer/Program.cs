@@ -9,6 +9,9 @@ using PortalServer;
 
 var app = WebApplication.CreateBuilder(args).Build();
 var portal = Portal.Load(Path.Combine(AppContext.BaseDirectory, "seed.json"));
+// --NotificationType=Push (or Local, None) runs the portal in that notification mode instead of the seed's.
+if (Enum.TryParse<NotificationTypeCode>(app.Configuration["NotificationType"], out var notificationType))
+    portal.AppProperties.ServerNotificationType = notificationType;
 var gate = new SemaphoreSlim(1);
 app.Use(async (c, next) =>
 {

@@ -42,11 +42,11 @@ namespace BrileRo.Tests
         }
 
         /// <summary>Starts a fresh portal stand-in, with only its seed data.</summary>
-        public static void StartPortal()
+        public static void StartPortal(string options = "")
         {
             StopPortal();
             var dll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "BrileRo.Tests"), Path.Combine("stubs", "PortalServer")), "PortalServer.dll");
-            _portal = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {PortalUrl}") { RedirectStandardOutput = true });
+            _portal = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {PortalUrl} {options}") { RedirectStandardOutput = true });
             _portal.BeginOutputReadLine();
             using (var http = new HttpClient())
             {
@@ -83,18 +83,23 @@ namespace BrileRo.Tests
 
         /// <summary>Starts the program as a new user would: no stored preferences, the launcher's
         /// activity created on the main looper. Returns the app once its first page is on screen.</summary>
-        public static App Launch()
+        /// <param name="newUser">false: a restart that keeps the stored preferences.</param>
+        public static App Launch(bool newUser = true)
         {
             if (_looper != null && Activity.Running.Any())
             {
                 Run(() => { foreach (var activity in Activity.Running) activity.Finish(); });
                 _looper.Join();
             }
-            if (Directory.Exists(DataHome))
+            if (newUser && Directory.Exists(DataHome))
                 Directory.Delete(DataHome, true);
+            if (newUser)
+                Android.Content.Context.ClearSystemServices();
             UserInfo.IsAuthenticated = false;
             UserInfo.HttpClient = null;
             UserInfo.CookieList = new List<DomainCookies>();
+            App.NotificationCount = 0;
+            AppInfo.NotificationItem.IconImageSource = "notification.png";
             DeviceScreen.Clear();
 
             _looper = new Thread(Looper.Loop) { IsBackground = true, Name = "main" };
