@@ -45,6 +45,11 @@ namespace BrileRo.Tests
             Phone.Run(() => { Android.App.Activity.Running[0].PerformPause(); Android.App.Activity.Running[0].PerformResume(); });
             DeviceScreen.WaitFor("[Notification] You have 2 new notification(s)");
             Assert.Equal("notificationNew.png", Phone.Run(() => Icon()));
+
+            Phone.Tap(Phone.Find<Button>(b => b.Text == "Login to see 2 more ..."));
+            Phone.Tap(Phone.Find<LoginPage>().FindByName<Button>("LoginButton"));
+            DeviceScreen.WaitFor("[Screen] MenuListPage \"Menu\" | NotificationListPage \"New Notifications\"");
+            Assert.Equal(5, Titles(NotificationList()).Length);
         }
 
         [Fact]
@@ -123,6 +128,39 @@ namespace BrileRo.Tests
             Phone.Run(() => ((IListViewController)list).SendRefreshing());
             Until(() => Item(list, "Lab 2 graded") != lab);
             Assert.False(Item(list, "Lab 2 graded").IsSeen);
+        }
+
+        [Theory]
+        [InlineData("Aid disbursed", 60, false, true)]
+        [InlineData("BIO 101 room change", 150, true, true)]
+        public void ASwipeMarksSeenPastItsThresholdAndTheNewViewKeepsFavourites(string title, double x, bool seen, bool listed)
+        {
+            Start();
+            SignIn();
+            OptIn();
+            TapIcon();
+            var list = NotificationList();
+            var item = Item(list, title);
+            Swipe(list, title, x);
+            Thread.Sleep(700);
+            Assert.Equal(seen, Phone.Run(() => item.IsSeen));
+            Assert.Equal(listed, Titles(list).Contains(title));
+        }
+
+        [Fact]
+        public void WithoutThePortalTheListAndSettingsShowTheirErrors()
+        {
+            Start();
+            SignIn();
+            OptIn();
+            Phone.StopPortal();
+            TapIcon();
+            var page = Phone.Find<NotificationListPage>();
+            Until(() => Phone.Run(() => page.FindByName<StackLayout>("ErrorLayout").IsVisible));
+            Assert.Equal("Error", Phone.Run(() => page.FindByName<Label>("ErrorTitle").Text));
+            OpenMenu("Settings");
+            DeviceScreen.WaitFor("[Toast] Error Failure");
+            Phone.Find<Label>(l => l.Text == "Network Error");
         }
 
         [Theory]
