@@ -42,11 +42,11 @@ namespace BrileRo.Tests
         }
 
         /// <summary>Starts a fresh portal stand-in, with only its seed data.</summary>
-        public static void StartPortal()
+        public static void StartPortal(string options = "")
         {
             StopPortal();
             var dll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "BrileRo.Tests"), Path.Combine("stubs", "PortalServer")), "PortalServer.dll");
-            _portal = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {PortalUrl}") { RedirectStandardOutput = true });
+            _portal = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {PortalUrl} {options}") { RedirectStandardOutput = true });
             _portal.BeginOutputReadLine();
             using (var http = new HttpClient())
             {
@@ -93,9 +93,13 @@ namespace BrileRo.Tests
             }
             if (newUser && Directory.Exists(DataHome))
                 Directory.Delete(DataHome, true);
+            if (newUser)
+                Android.Content.Context.ClearSystemServices();
             UserInfo.IsAuthenticated = false;
             UserInfo.HttpClient = null;
             UserInfo.CookieList = new List<DomainCookies>();
+            App.NotificationCount = 0;
+            AppInfo.NotificationItem.IconImageSource = "notification.png";
             DeviceScreen.Clear();
 
             _looper = new Thread(Looper.Loop) { IsBackground = true, Name = "main" };
