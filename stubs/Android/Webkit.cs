@@ -113,6 +113,15 @@ namespace Android.Webkit
             Navigate(url, useCache: false, historyIndex: null);
         }
 
+        /// <summary>The person taps the link that reads this text on the page shown.</summary>
+        public void TapLink(string text)
+        {
+            var link = System.Text.RegularExpressions.Regex.Match(Html ?? string.Empty, "<a [^>]*href=\"([^\"]*)\"[^>]*>" + System.Text.RegularExpressions.Regex.Escape(WebUtility.HtmlEncode(text)) + "</a>");
+            if (!link.Success)
+                throw new InvalidOperationException("No link on the page reads " + text);
+            LoadUrl(new System.Uri(new System.Uri(Url), WebUtility.HtmlDecode(link.Groups[1].Value)).ToString());
+        }
+
         public void Reload()
         {
             if (Url != null)
@@ -155,9 +164,10 @@ namespace Android.Webkit
             TimersPaused = false;
         }
 
-        /// <summary>No JavaScript engine here: the script runs nothing and the result is "null".</summary>
+        /// <summary>No JavaScript engine here: the script is printed, runs nothing and the result is "null".</summary>
         public void EvaluateJavascript(string script, IValueCallback resultCallback)
         {
+            DeviceScreen.Print("[Script] " + script);
             if (resultCallback != null)
                 MainThread.Post(() => resultCallback.OnReceiveValue(new JavaScriptValue("null")));
         }

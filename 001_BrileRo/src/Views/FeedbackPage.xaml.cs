@@ -19,9 +19,9 @@ namespace BrileRo.Views
             // InitializeComponent has run.
             var vm = BindingContext as FeedbackViewModel;
 
-            this.SetBinding(HeaderLabelProperty, Globalization.TXT_FEEDBACK);
+            HeaderLabel = Globalization.TXT_FEEDBACK;
 
-            this.SetBinding(IsBusyProperty, "vm.PageIsBusy");
+            this.SetBinding(IsBusyProperty, "PageIsBusy");
 
             if (vm != null) vm.CloseView += CloseView;
         }

@@ -56,6 +56,12 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
+    public static class Platform
+    {
+        /// <summary>The renderer made for a view on screen, or null.</summary>
+        public static IVisualElementRenderer GetRenderer(VisualElement element) => Screen.RendererOf(element);
+    }
+
     public interface IVisualElementRenderer : IRegisterable
     {
         void SetElement(VisualElement element);

@@ -23,6 +23,9 @@ namespace Xamarin.Forms.Platform.Android
         private static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> Renderers =
             new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
 
+        public static IVisualElementRenderer RendererOf(VisualElement element) =>
+            Renderers.TryGetValue(element, out var renderer) ? renderer : null;
+
         public static void Show(Context context, Application application)
         {
             _context = context;
