@@ -102,7 +102,8 @@ namespace BrileRo.Tests
             Assert.EndsWith("| WebViewPage", LastScreen());
 
             Phone.Run(() => web.TapLink("handbook.txt"));
-            DeviceScreen.WaitFor("[View] android.intent.action.VIEW file://");
+            var view = DeviceScreen.WaitFor("/Download/handbook.txt */*");
+            Assert.StartsWith("Sample University Student Handbook", System.IO.File.ReadAllText(view.Split(' ')[2].Substring("file://".Length)));
             Assert.Contains("Course Schedule", Analytics.Events);
         }
 
