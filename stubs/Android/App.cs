@@ -71,6 +71,7 @@ namespace Android
                 Looper.MainLooper.Post(() => answer(cancel));
                 return;
             }
+            // Open before it is printed, so whoever reads the line can answer it.
             lock (OpenDialogs)
                 OpenDialogs.Add((buttons, answer));
             Print(line);
