@@ -65,14 +65,16 @@ namespace Android
         /// <summary>Shows a dialog: prints it and waits for one of its buttons.</summary>
         public static void Ask(string line, string[] buttons, string cancel, Action<string> answer)
         {
-            Print(line);
             if (DismissUnanswered)
             {
+                Print(line);
                 Looper.MainLooper.Post(() => answer(cancel));
                 return;
             }
+            // Open before it is printed, so whoever sees the line can answer it.
             lock (OpenDialogs)
                 OpenDialogs.Add((buttons, answer));
+            Print(line);
         }
 
         /// <summary>Taps a button of the latest open dialog that offers it.</summary>

@@ -9,6 +9,8 @@ using PortalServer;
 
 var app = WebApplication.CreateBuilder(args).Build();
 var portal = Portal.Load(Path.Combine(AppContext.BaseDirectory, "seed.json"));
+// The app properties an administrator sets: the seed's, or as given on the command line (--AppProperties:Name=value).
+app.Configuration.GetSection(nameof(AppProperties)).Bind(portal.AppProperties);
 var gate = new SemaphoreSlim(1);
 app.Use(async (c, next) =>
 {
@@ -247,5 +249,7 @@ app.MapGet("/icsfs/{name}", (string name) => FileReply(name));
 
 app.MapGet("/state/{name}", (string name) =>
     portal.Logs.TryGetValue(name, out var log) ? Results.Text(JsonConvert.SerializeObject(log), "application/json") : Results.NotFound());
+// Ends every session, as the portal does when sessions time out.
+app.MapDelete("/state/sessions", () => { portal.Sessions.Clear(); return Results.NoContent(); });
 
 app.Run();

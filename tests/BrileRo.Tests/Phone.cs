@@ -41,12 +41,12 @@ namespace BrileRo.Tests
             return port;
         }
 
-        /// <summary>Starts a fresh portal stand-in, with only its seed data.</summary>
-        public static void StartPortal()
+        /// <summary>Starts a fresh portal stand-in, with only its seed data and the settings given (e.g. "--AppProperties:SaveLoginDataMethod=1").</summary>
+        public static void StartPortal(params string[] settings)
         {
             StopPortal();
             var dll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "BrileRo.Tests"), Path.Combine("stubs", "PortalServer")), "PortalServer.dll");
-            _portal = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {PortalUrl}") { RedirectStandardOutput = true });
+            _portal = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {PortalUrl} {string.Join(" ", settings)}") { RedirectStandardOutput = true });
             _portal.BeginOutputReadLine();
             using (var http = new HttpClient())
             {
@@ -164,6 +164,13 @@ namespace BrileRo.Tests
         public static void Tap(Button button)
         {
             Run(() => ((IButtonController)button).SendClicked());
+        }
+
+        /// <summary>Taps the row on screen whose item matches, as a finger does: the row's cell is made, bound and tapped.</summary>
+        public static void TapRow<T>(Func<T, bool> match)
+        {
+            var list = Find<ListView>(l => l.ItemsSource is IEnumerable<T> items && items.Any(match));
+            Run(() => list.NotifyRowTapped(((IEnumerable<T>)list.ItemsSource).ToList().FindIndex(i => match(i)), null));
         }
     }
 }
