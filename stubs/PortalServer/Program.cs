@@ -9,9 +9,8 @@ using PortalServer;
 
 var app = WebApplication.CreateBuilder(args).Build();
 var portal = Portal.Load(Path.Combine(AppContext.BaseDirectory, "seed.json"));
-// --NotificationType=Push (or Local, None) runs the portal in that notification mode instead of the seed's.
-if (Enum.TryParse<NotificationTypeCode>(app.Configuration["NotificationType"], out var notificationType))
-    portal.AppProperties.ServerNotificationType = notificationType;
+// The app properties an administrator sets: the seed's, or as given on the command line (--AppProperties:Name=value).
+app.Configuration.GetSection(nameof(AppProperties)).Bind(portal.AppProperties);
 var gate = new SemaphoreSlim(1);
 app.Use(async (c, next) =>
 {
@@ -253,5 +252,7 @@ app.MapGet("/icsfs/{name}", (string name) => FileReply(name));
 
 app.MapGet("/state/{name}", (string name) =>
     portal.Logs.TryGetValue(name, out var log) ? Results.Text(JsonConvert.SerializeObject(log), "application/json") : Results.NotFound());
+// Ends every session, as the portal does when sessions time out.
+app.MapDelete("/state/sessions", () => { portal.Sessions.Clear(); return Results.NoContent(); });
 
 app.Run();

@@ -171,7 +171,7 @@ namespace BrileRo.Tests
             FirebaseInstanceId.Instance.Token = token;
             try
             {
-                Start("--NotificationType=Push");
+                Start("--AppProperties:ServerNotificationType=Push");
                 SignIn(remember: true);
                 OptIn(token == null ? "Ok" : null);
                 Assert.Equal(token != null, DeviceScreen.Lines.All(l => !l.Contains("[Service] started")));

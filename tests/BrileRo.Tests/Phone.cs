@@ -41,12 +41,12 @@ namespace BrileRo.Tests
             return port;
         }
 
-        /// <summary>Starts a fresh portal stand-in, with only its seed data.</summary>
-        public static void StartPortal(string options = "")
+        /// <summary>Starts a fresh portal stand-in, with only its seed data and the settings given (e.g. "--AppProperties:SaveLoginDataMethod=1").</summary>
+        public static void StartPortal(params string[] settings)
         {
             StopPortal();
             var dll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "BrileRo.Tests"), Path.Combine("stubs", "PortalServer")), "PortalServer.dll");
-            _portal = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {PortalUrl} {options}") { RedirectStandardOutput = true });
+            _portal = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {PortalUrl} {string.Join(" ", settings)}") { RedirectStandardOutput = true });
             _portal.BeginOutputReadLine();
             using (var http = new HttpClient())
             {
