@@ -20,82 +20,84 @@ namespace BrileRo.Tests
         [Fact]
         public void AnnouncementsListTheCurrentOnesAndARowOpensItsDetail()
         {
-            Start();
+            Phone.StartOn();
 
             Assert.Equal(new[] { "Winter break schedule", "Parking permits" }, Rows<Announcement>(a => a.TitleText));
-            Pick<Announcement>(a => a.TitleText == "Winter break schedule");
+            Phone.TapRow<Announcement>(a => a.TitleText == "Winter break schedule");
 
             var view = Phone.Find<AnnouncementView>(v => Drawn(v, "TitleLabel") == "Winter break schedule");
             Assert.Equal("Offices close December 23 and reopen January 4.", Drawn(view, "HtmlDescription"));
             Assert.Equal("From Dana Dean", Text(view, "FromLabel"));
             Assert.StartsWith(new DateTime(2026, 12, 1).ToString("d"), Text(view, "DateLabel"));
-            Back();
-            Pick<Announcement>(a => a.TitleText == "Parking permits");
+            Phone.Back();
+            Phone.TapRow<Announcement>(a => a.TitleText == "Parking permits");
             Assert.Equal("", Text(Phone.Find<AnnouncementView>(v => Drawn(v, "TitleLabel") == "Parking permits"), "FromLabel"));
         }
 
         [Fact]
         public void TargetedMessagesShowAlertsInRedAndAnImageOpensItsFile()
         {
-            Start("alice", "tulip-42");
-            Menu("Targeted Messages");
+            Phone.StartOn();
+            Phone.SignIn("alice", "tulip-42");
+            Phone.Menu("Targeted Messages");
 
             Assert.Equal(new[] { "Weather alert", "Advising appointment", "Student handbook" }, Rows<TargetedMessage>(m => m.Subject));
-            Pick<TargetedMessage>(m => m.Subject == "Weather alert");
+            Phone.TapRow<TargetedMessage>(m => m.Subject == "Weather alert");
             var alert = Phone.Find<TargetedMessageView>(v => Drawn(v, "TitleLabel") == "Weather alert");
             Assert.Equal("<font color='red'>Weather alert</font>", alert.FindByName<HtmlLabel>("TitleLabel").Text);
             Assert.Equal("Campus opens at 10 a.m. tomorrow because of snow.", Drawn(alert, "HtmlContent"));
-            Back();
-            Pick<TargetedMessage>(m => m.Subject == "Student handbook");
-            var image = Phone.Find<Image>(i => i.Source is UriImageSource u && u.Uri.AbsolutePath == "/m/img/handbook.png" && Visible(i));
+            Phone.Back();
+            Phone.TapRow<TargetedMessage>(m => m.Subject == "Student handbook");
+            var image = Phone.Find<Image>(i => i.Source is UriImageSource u && u.Uri.AbsolutePath == "/m/img/handbook.png" && Phone.Visible(i));
             Assert.Equal(200, image.HeightRequest);
 
-            Expect("[Screen] MenuListPage \"Menu\" | WebViewPage", () => Tap(image));
+            Expect("[Screen] MenuListPage \"Menu\" | WebViewPage", () => Phone.Tap(image));
             Phone.Find<CustomWebView>(w => ((UrlWebViewSource)w.Source).Url == Phone.PortalUrl + "/m/d/icsfs/handbook.txt?target=download");
         }
 
         [Fact]
         public void MessagesAreTheSignedInUsersWithTheAuthorUnlessAnonymous()
         {
-            Start();
-            Menu("Messages");
-            Phone.Find<Label>(l => l.Text == "You have no messages" && Visible(l));
+            Phone.StartOn();
+            Phone.Menu("Messages");
+            Phone.Find<Label>(l => l.Text == "You have no messages" && Phone.Visible(l));
 
-            SignIn("alice", "tulip-42");
+            Phone.SignIn("alice", "tulip-42");
             Assert.Equal(new[] { "Study group tonight", "Course evaluation", "Office hours moved" }, Rows<MsgMessage>(m => m.Subject));
-            Pick<MsgMessage>(m => m.Subject == "Course evaluation");
+            Phone.TapRow<MsgMessage>(m => m.Subject == "Course evaluation");
             var anonymous = Phone.Find<MessagingView>(v => Drawn(v, "Subject") == "Course evaluation");
             Assert.Equal("Please complete your course evaluations.", Drawn(anonymous, "HtmlDescription"));
             Assert.Equal("", Text(anonymous, "FromLabel"));
-            Back();
-            Pick<MsgMessage>(m => m.Subject == "Study group tonight");
+            Phone.Back();
+            Phone.TapRow<MsgMessage>(m => m.Subject == "Study group tonight");
             Assert.Equal("From Bob Brown", Text(Phone.Find<MessagingView>(v => Drawn(v, "Subject") == "Study group tonight"), "FromLabel"));
         }
 
         [Fact]
         public void CalendarShowsTodaysEventsAnAssignmentOpensItsCourseworkAndTheDetailItsRecurrence()
         {
-            Start("bob", "maple-17");
-            Menu("My Dashboard");
+            Phone.StartOn();
+            Phone.SignIn("bob", "maple-17");
+            Phone.Menu("My Dashboard");
 
             // The tile leaves out today's events that are over (the all-day one); the full page lists them all.
             var tile = Rows<CalendarEvent>(e => e.Title);
             Assert.Contains("Winter Light Exhibit", tile);
             Assert.DoesNotContain("Food Pantry Open", tile);
-            Expect("CalendarPage \"Calendar\"", () => Tap(Title("Calendar")));
+            Expect("CalendarPage \"Calendar\"", () => Phone.Tap(Title("Calendar")));
             var today = Rows<CalendarEvent>(e => $"{e.Title} {e.StartTimeString}-{e.EndTimeString}", l => l.GetPage<Pages.CalendarPage>() != null);
             Assert.Subset(today.ToHashSet(), new HashSet<string> { "Winter Light Exhibit ongoing-", $"Food Pantry Open {Time(0, 0)}-",
                 $"Night Shuttle {Time(20, 0)}-continuing", $"Daily Practice Quiz due {Time(23, 59)}-" });
 
-            Pick<CalendarEvent>(e => e.Title == "Night Shuttle");
+            Phone.TapRow<CalendarEvent>(e => e.Title == "Night Shuttle");
             var shuttle = Phone.Find<CalendarView>(v => Drawn(v, "TitleWebview") == "Night Shuttle");
             Assert.Equal(Time(20, 0), Text(shuttle, "StartTimeString"));
             Assert.Equal("continuing", Text(shuttle, "EndTimeString"));
             Assert.Equal("Recurrs Every Day", Text(shuttle, "Recurrs"));
             Assert.Equal("Student Center stop", Text(shuttle, "Location"));
-            Back();
+            Phone.Back();
 
-            Expect("WebViewPage", () => Pick<CalendarEvent>(e => e.Title == "Daily Practice Quiz due"));
+            Expect("WebViewPage", () => Phone.TapRow<CalendarEvent>(e => e.Title == "Daily Practice Quiz due"));
             var coursework = Phone.Find<CustomWebView>(w => Loaded(w)?.Contains("<h1>Daily Practice Quiz due</h1>") == true);
             Assert.Contains("/m/main/m/00000000-0000-0000-0001-000000000006/Coursework/Show?portletId=00000000-0000-0000-0008-000000000002&aId=00000000-0000-0000-0007-000000000310",
                 ((UrlWebViewSource)coursework.Source).Url);
@@ -104,15 +106,15 @@ namespace BrileRo.Tests
         [Fact]
         public void BlogTileShowsFourEntriesAndDisplayMoreOpensTheMenusBlog()
         {
-            Start();
-            Menu("My Dashboard");
+            Phone.StartOn();
+            Phone.Menu("My Dashboard");
 
             Assert.Equal(new[] { "New science wing opens", "Volunteer day recap", "Dining hall menu survey", "Homecoming photos", "Display More .." },
                 Rows<Blog>(b => b.Headline));
-            Expect("BlogPage \"Campus Blog\"", () => Pick<Blog>(b => b.Headline == "Display More .."));
+            Expect("BlogPage \"Campus Blog\"", () => Phone.TapRow<Blog>(b => b.Headline == "Display More .."));
             Assert.Equal(5, Rows<Blog>(b => b.Headline, l => l.GetPage<Pages.BlogPage>() != null).Length);
 
-            Pick<Blog>(b => b.Headline == "Welcome to the Campus Blog");
+            Phone.TapRow<Blog>(b => b.Headline == "Welcome to the Campus Blog");
             var entry = Phone.Find<BlogView>(v => Drawn(v, "TitleLabel") == "Welcome to the Campus Blog");
             Assert.Equal("News and stories from around campus.", Drawn(entry, "HtmlDescription"));
             Assert.Equal("From Dana Dean", Text(entry, "FromLabel"));
@@ -121,8 +123,8 @@ namespace BrileRo.Tests
         [Fact]
         public void DashboardShowsATileForEachItemAndEachTitleOpensItsPage()
         {
-            Start();
-            Menu("My Dashboard");
+            Phone.StartOn();
+            Phone.Menu("My Dashboard");
 
             // Guests have several announcements, one targeted message and no messages; the library tile shows its portal page.
             Phone.Find<AnnouncementView>(v => v.FindByName<ListView>("AnnListView").IsVisible);
@@ -142,9 +144,9 @@ namespace BrileRo.Tests
             {
                 var tile = Title(title);
                 Assert.IsType(view, Phone.Run(() => ((StackLayout)tile.Parent).Children[1]));
-                Expect("[Screen] MenuListPage \"Menu\" | " + page, () => Tap(tile));
+                Expect("[Screen] MenuListPage \"Menu\" | " + page, () => Phone.Tap(tile));
                 if (view != typeof(WebViewView))
-                    Expect("DashboardPage \"My Dashboard\"", () => Back());
+                    Expect("DashboardPage \"My Dashboard\"", () => Phone.Back());
             }
         }
 
@@ -156,13 +158,13 @@ namespace BrileRo.Tests
         [InlineData("Campus Blog")]
         public void WithoutThePortalThePageShowsTheNetworkError(string title)
         {
-            Start();
-            Menu("My Dashboard");
+            Phone.StartOn();
+            Phone.Menu("My Dashboard");
             var tile = Title(title);
             Phone.Find<ListView>(l => l.ItemsSource is IEnumerable<CalendarEvent>);
             Phone.StopPortal();
 
-            Tap(tile);
+            Phone.Tap(tile);
 
             Phone.Find<Label>(l => l.Text == "Network Error" && l.Parent?.Parent is ErrorView && l.GetPage<Pages.DashboardPage>() == null);
         }
@@ -188,37 +190,6 @@ namespace BrileRo.Tests
             Assert.Equal(sentence, Phone.Run(() => Text(new CalendarView(calEvent), "Recurrs")));
         }
 
-        private static void Start(string user = null, string password = null)
-        {
-            Phone.StartPortal();
-            var app = Phone.Launch();
-            Phone.PassLicenceCheck(app);
-            Expect("AnnouncementPage \"Announcements\"", () => Pick<SitePropMenuDetail>(s => s.SiteName == "main"));
-            if (user != null)
-                SignIn(user, password);
-        }
-
-        /// <summary>Signs in from the menu, answering the login messages, and waits for the user's start page.</summary>
-        private static void SignIn(string user, string password)
-        {
-            Expect("LoginPage", () => Menu("Sign In"));
-            var name = Phone.Find<Entry>(e => !e.IsPassword);
-            var secret = Phone.Find<Entry>(e => e.IsPassword);
-            Phone.Run(() => (name.Text, secret.Text) = (user, password));
-            var seen = DeviceScreen.Lines.Count;
-            Phone.Tap(Phone.Find<Button>(b => b.Text == "Login"));
-            for (var deadline = DateTime.UtcNow.AddSeconds(10); DateTime.UtcNow < deadline; Thread.Sleep(50))
-            {
-                var lines = DeviceScreen.Lines.Skip(seen).ToList();
-                seen += lines.Count;
-                if (lines.Any(l => l.StartsWith("[Screen]")))
-                    return;
-                foreach (var line in lines.Where(l => l.StartsWith("[Alert] Login Message")))
-                    DeviceScreen.Answer("Ok");
-            }
-            throw new TimeoutException("Signing in showed no page");
-        }
-
         /// <summary>Does the work and waits for a screen line with the text printed after it.</summary>
         private static void Expect(string text, Action work)
         {
@@ -229,40 +200,16 @@ namespace BrileRo.Tests
                     throw new TimeoutException("Nothing printed with: " + text + "\n" + string.Join("\n", DeviceScreen.Lines));
         }
 
-        private static void Menu(string title) => Pick<MobileMenu>(m => m.Title == title);
-
-        /// <summary>Taps the row that matches in the list on screen that holds it.</summary>
-        private static void Pick<T>(Func<T, bool> match)
-        {
-            var list = Phone.Find<ListView>(l => Visible(l) && l.ItemsSource is IEnumerable<T> items && items.Any(match));
-            Phone.Run(() => list.SelectedItem = ((IEnumerable<T>)list.ItemsSource).First(match));
-        }
-
         /// <summary>The rows of the first list on screen of that kind of item, as text.</summary>
         private static string[] Rows<T>(Func<T, string> text, Func<ListView, bool> which = null)
         {
-            var list = Phone.Find<ListView>(l => Visible(l) && l.ItemsSource is IEnumerable<T> && (which == null || which(l)));
+            var list = Phone.Find<ListView>(l => Phone.Visible(l) && l.ItemsSource is IEnumerable<T> && (which == null || which(l)));
             return Phone.Run(() => ((IEnumerable<T>)list.ItemsSource).Select(text).ToArray());
         }
 
         /// <summary>A dashboard tile's title bar.</summary>
         private static StackLayout Title(string title) =>
             Phone.Find<StackLayout>(s => s.GestureRecognizers.Any() && s.Children.FirstOrDefault() is Label l && l.Text == title);
-
-        private static void Tap(View view) =>
-            Phone.Run(() => ((TapGestureRecognizer)view.GestureRecognizers.First(g => g is TapGestureRecognizer)).SendTapped(view));
-
-        /// <summary>Taps the header's back arrow.</summary>
-        private static void Back() =>
-            Tap(Phone.Find<Image>(i => Visible(i) && i.GestureRecognizers.Any() && i.Source is FileImageSource f && f.File == "back.png"));
-
-        private static bool Visible(Element element)
-        {
-            for (; element != null; element = element.Parent)
-                if (element is VisualElement v && !v.IsVisible)
-                    return false;
-            return true;
-        }
 
         /// <summary>Today's time of day, as the app shows it.</summary>
         private static string Time(int hour, int minute) => DateTime.UtcNow.Date.AddHours(hour).AddMinutes(minute).ToLocalTime().ToString("t");

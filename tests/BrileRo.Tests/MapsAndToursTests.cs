@@ -14,37 +14,13 @@ namespace BrileRo.Tests
     [Collection("Phone")]
     public class MapsAndToursTests
     {
-        private static void StartOnMainSite()
-        {
-            Phone.StartPortal();
-            Phone.PassLicenceCheck(Phone.Launch());
-            DeviceScreen.WaitFor("[Screen] SiteListPage");
-            Pick<SitePropMenuDetail>(s => s.SiteName == "main");
-            DeviceScreen.WaitFor("[Screen] MenuListPage");
-        }
-
-        /// <summary>Selects the row of the list on screen whose item matches, as a tap on it does.</summary>
-        private static void Pick<T>(Func<T, bool> match)
-        {
-            var list = Phone.Find<ListView>(l => l.IsVisible && l.ItemsSource is IEnumerable e && e.OfType<T>().Any(match));
-            Phone.Run(() => list.SelectedItem = list.ItemsSource.OfType<T>().First(match));
-        }
-
-        private static void Menu(string title) => Pick<MobileMenu>(m => m.Title == title);
-
-        private static void Back()
-        {
-            var arrow = Phone.Find<Image>(i => i.IsVisible && i.Source is FileImageSource f && f.File == "back.png");
-            Phone.Run(() => ((TapGestureRecognizer)arrow.GestureRecognizers[0]).SendTapped(arrow));
-        }
-
         private static double Span(double zoom) => 360 / Math.Pow(2, zoom);
 
         [Fact]
         public void CampusMapShowsNumberedPinsAndTheListByCategoryAndOpensMapPages()
         {
-            StartOnMainSite();
-            Menu("Campus Map");
+            Phone.StartOn();
+            Phone.Menu("Campus Map");
             DeviceScreen.WaitFor("[Screen] MenuListPage \"Menu\" | MapOverviewPage \"Campus Map\"");
 
             var map = Phone.Find<OverviewMap>();
@@ -59,7 +35,7 @@ namespace BrileRo.Tests
             DeviceScreen.WaitFor("[Screen] MenuListPage \"Menu\" | MapPage \"Athletics Center\"");
             Assert.EndsWith("/m/d/m/00000000-0000-0000-0001-000000000008/CampusMap/Athletics", ((UrlWebViewSource)Phone.Find<WebView>().Source).Url);
 
-            Back();
+            Phone.Back();
             Phone.Tap(Phone.Find<Button>(b => b.Text == "List" && b.IsEnabled));
             var list = Phone.Find<ListView>(l => l.IsVisible && l.ItemsSource is IEnumerable e && e.OfType<CampusMapDetail>().Any());
             Phone.Run(() =>
@@ -68,8 +44,8 @@ namespace BrileRo.Tests
                 var rows = list.TemplatedItems.Select(c => (((Label)((StackLayout)((ViewCell)c).View).Children[0]).Text, ((ViewCell)c).View.BackgroundColor == AppInfo.MenuHeading));
                 Assert.Equal(new[] { ("Main Campus", true), ("1. Science Hall", false), ("2. Library", false), ("North Campus", true), ("3. Athletics Center", false) }, rows);
             });
-            Pick<CampusMapDetail>(d => d.Description == "Library");
-            Pick<CampusMapDetail>(d => d.Description == "Science Hall");
+            Phone.TapRow<CampusMapDetail>(d => d.Description == "Library");
+            Phone.TapRow<CampusMapDetail>(d => d.Description == "Science Hall");
             DeviceScreen.WaitFor("[Screen] MenuListPage \"Menu\" | MapPage \"Science Hall\"");
             Assert.DoesNotContain(DeviceScreen.Lines, l => l.Contains("MapPage \"Library\""));
         }
@@ -77,8 +53,8 @@ namespace BrileRo.Tests
         [Fact]
         public void CampusTourShowsItsOverviewAndWalksTheStops()
         {
-            StartOnMainSite();
-            Menu("Campus Tour");
+            Phone.StartOn();
+            Phone.Menu("Campus Tour");
             DeviceScreen.WaitFor("[Screen] MenuListPage \"Menu\" | TourOverviewPage \"Welcome Tour\"");
 
             Phone.Find<HtmlLabel>(l => l.IsVisible && l.Text == "<p>A fifteen-minute walk around campus.</p>");
@@ -119,15 +95,15 @@ namespace BrileRo.Tests
         [InlineData(3, "The Quad")]
         public void AStopFromTheListOrAPinsInfoOpensTheCarouselAtThatStop(int? pin, string stop)
         {
-            StartOnMainSite();
-            Menu("Campus Tour");
+            Phone.StartOn();
+            Phone.Menu("Campus Tour");
             var map = Phone.Find<OverviewMap>();
             if (pin.HasValue)
                 Phone.Run(() => map.OnPinInfoClicked(pin.Value));
             else
             {
                 Phone.Tap(Phone.Find<Button>(b => b.Text == "List" && b.IsEnabled));
-                Pick<CampusTourStop>(s => s.TourStopTitle == stop);
+                Phone.TapRow<CampusTourStop>(s => s.TourStopTitle == stop);
             }
             DeviceScreen.WaitFor("[Screen] MenuListPage \"Menu\" | TourStopPage \"" + stop + "\"");
         }
@@ -137,9 +113,8 @@ namespace BrileRo.Tests
         [InlineData("Evening Tour", "TourOverviewPage", "Tour is currently unavailable")]
         public void AMapOrTourWithNothingInItSaysSo(string title, string page, string text)
         {
-            StartOnMainSite();
-            Menu("More");
-            Menu(title);
+            Phone.StartOn();
+            Phone.Menu("More", title);
             DeviceScreen.WaitFor($"{page} \"{title}\"");
             Phone.Find<Label>(l => l.IsVisible && l.Text == text);
         }
@@ -149,10 +124,10 @@ namespace BrileRo.Tests
         [InlineData("Campus Tour")]
         public void WithoutThePortalTheMapAndTheTourShowANetworkError(string title)
         {
-            StartOnMainSite();
+            Phone.StartOn();
             Phone.Find<ListView>(l => l.ItemsSource is IEnumerable e && e.OfType<MobileMenu>().Any(m => m.Title == title));
             Phone.StopPortal();
-            Menu(title);
+            Phone.Menu(title);
             Phone.Find<Label>(l => l.IsVisible && l.Text == "Network Error");
         }
     }

@@ -20,11 +20,11 @@ namespace BrileRo.Tests
         [Fact]
         public void UnseenNotificationsAreCheckedAtStartAndOnResume()
         {
-            Start();
-            SignIn(remember: true);
-            OpenMenu("Settings");
+            Phone.StartOn();
+            Phone.SignIn("alice", "tulip-42", remember: true);
+            Phone.Menu("Settings");
             LoadedSettings();
-            OpenMenu("Announcements");
+            Phone.Menu("Announcements");
             DeviceScreen.WaitFor("[Toast] Success Settings Saved");
 
             var app = Phone.Launch(newUser: false);
@@ -55,12 +55,12 @@ namespace BrileRo.Tests
         [Fact]
         public void TheNotificationListMarksSeenAndFavouritesAndSendsThemOnLeaving()
         {
-            Start();
-            SignIn();
+            Phone.StartOn();
+            Phone.SignIn("alice", "tulip-42");
             TapIcon();
             DeviceScreen.WaitFor("[Screen] MenuListPage \"Menu\" | SettingsPage \"Settings\"");
             LoadedSettings();
-            Back();
+            Phone.Back();
             DeviceScreen.WaitFor("[Service] started NotificationService");
             DeviceScreen.WaitFor("[Toast] Success Settings Saved");
 
@@ -69,23 +69,23 @@ namespace BrileRo.Tests
             DeviceScreen.WaitFor("[Screen] MenuListPage \"Menu\" | NotificationListPage \"New Notifications\"");
             Assert.Equal(new[] { "Final grade posted", "Aid disbursed", "Library hours extended", "BIO 101 room change", "Campus closed for snow" }, Titles(list));
             var favourite = Phone.Run(() => Row(list, "Aid disbursed").Children.OfType<Image>().First());
-            Tap(favourite);
+            Phone.Tap(favourite);
             Assert.Equal("favorite.png", Phone.Run(() => ((FileImageSource)favourite.Source).File));
             Swipe(list, "Final grade posted", 150);
-            Until(() => !Titles(list).Contains("Final grade posted"));
+            Phone.Until(() => !Titles(list).Contains("Final grade posted"));
             Swipe(list, "Campus closed for snow", -150);
-            Until(() => !Item(list, "Campus closed for snow").IsSeen);
+            Phone.Until(() => !Item(list, "Campus closed for snow").IsSeen);
 
-            Tap(Phone.Run(() => Row(list, "Library hours extended")), 1);
+            Phone.Tap(Phone.Run(() => Row(list, "Library hours extended")));
             var detail = Phone.Find<NotificationDetailPage>();
             DeviceScreen.WaitFor("NotificationDetailPage \"Campus News\"");
-            Tap(detail.FindByName<Image>("FavoriteImage"));
+            Phone.Tap(detail.FindByName<Image>("FavoriteImage"));
             Assert.Equal("seen.png", Phone.Run(() => ((FileImageSource)detail.FindByName<Image>("IsSeenImage").Source).File));
-            Back();
+            Phone.Back();
             DeviceScreen.WaitFor("[Screen] MenuListPage \"Menu\" | NotificationListPage \"New Notifications\"");
             Assert.True(Item(list, "Library hours extended").IsSeen && Item(list, "Library hours extended").IsFavorite);
 
-            OpenMenu("Announcements");
+            Phone.Menu("Announcements");
             DeviceScreen.WaitFor("AnnouncementPage");
             TapIcon();
             list = NotificationList();
@@ -96,8 +96,8 @@ namespace BrileRo.Tests
         [Fact]
         public void TheFilterShowsAllOrOneAuthorAndPullToRefreshSendsAndReloads()
         {
-            Start();
-            SignIn();
+            Phone.StartOn();
+            Phone.SignIn("alice", "tulip-42");
             OptIn();
             TapIcon();
             var list = NotificationList();
@@ -105,28 +105,28 @@ namespace BrileRo.Tests
             var kabob = Phone.Find<Image>(i => i.Source is FileImageSource f && f.File == "kabob.png");
             var filter = Phone.Find<NotificationFilter>();
 
-            Tap(kabob);
-            Tap(Phone.Find<StackLayout>(s => s.Children.OfType<Label>().Any(l => l.Text == "All Notifications")));
+            Phone.Tap(kabob);
+            Phone.Tap(Phone.Find<StackLayout>(s => s.Children.OfType<Label>().Any(l => l.Text == "All Notifications")));
             Phone.Tap(filter.FilterButton);
-            Until(() => Titles(list).Length == 7);
+            Phone.Until(() => Titles(list).Length == 7);
             Assert.Equal("Notifications", page.HeaderLabel);
 
-            Tap(kabob);
+            Phone.Tap(kabob);
             Assert.Equal(new[] { "All", "Campus Safety", "Dr. Lee", "Financial Aid", "Library", "Registrar" }, Phone.Run(() => filter.AuthorPicker.ItemsSource.Cast<string>().ToArray()));
             Phone.Run(() => { filter.AuthorPicker.SelectedItem = "Dr. Lee"; filter.MinDatePicker.Date = new DateTime(2026, 12, 1); });
             Phone.Tap(filter.FilterButton);
-            Until(() => Titles(list).SequenceEqual(new[] { "BIO 101 room change" }));
+            Phone.Until(() => Titles(list).SequenceEqual(new[] { "BIO 101 room change" }));
 
-            Tap(kabob);
+            Phone.Tap(kabob);
             Phone.Tap(filter.ClearFilterButton);
             Assert.Equal("All", Phone.Run(() => filter.AuthorPicker.SelectedItem));
             Phone.Tap(filter.FilterButton);
-            Until(() => Titles(list).Length == 7);
+            Phone.Until(() => Titles(list).Length == 7);
 
             var lab = Item(list, "Lab 2 graded");
             Swipe(list, "Lab 2 graded", -150);
             Phone.Run(() => ((IListViewController)list).SendRefreshing());
-            Until(() => Item(list, "Lab 2 graded") != lab);
+            Phone.Until(() => Item(list, "Lab 2 graded") != lab);
             Assert.False(Item(list, "Lab 2 graded").IsSeen);
         }
 
@@ -135,8 +135,8 @@ namespace BrileRo.Tests
         [InlineData("BIO 101 room change", 150, true, true)]
         public void ASwipeMarksSeenPastItsThresholdAndTheNewViewKeepsFavourites(string title, double x, bool seen, bool listed)
         {
-            Start();
-            SignIn();
+            Phone.StartOn();
+            Phone.SignIn("alice", "tulip-42");
             OptIn();
             TapIcon();
             var list = NotificationList();
@@ -150,15 +150,15 @@ namespace BrileRo.Tests
         [Fact]
         public void WithoutThePortalTheListAndSettingsShowTheirErrors()
         {
-            Start();
-            SignIn();
+            Phone.StartOn();
+            Phone.SignIn("alice", "tulip-42");
             OptIn();
             Phone.StopPortal();
             TapIcon();
             var page = Phone.Find<NotificationListPage>();
-            Until(() => Phone.Run(() => page.FindByName<StackLayout>("ErrorLayout").IsVisible));
+            Phone.Until(() => Phone.Run(() => page.FindByName<StackLayout>("ErrorLayout").IsVisible));
             Assert.Equal("Error", Phone.Run(() => page.FindByName<Label>("ErrorTitle").Text));
-            OpenMenu("Settings");
+            Phone.Menu("Settings");
             DeviceScreen.WaitFor("[Toast] Error Failure");
             Phone.Find<Label>(l => l.Text == "Network Error");
         }
@@ -171,8 +171,8 @@ namespace BrileRo.Tests
             FirebaseInstanceId.Instance.Token = token;
             try
             {
-                Start("--AppProperties:ServerNotificationType=Push");
-                SignIn(remember: true);
+                Phone.StartOn("Main Campus", "--AppProperties:ServerNotificationType=Push");
+                Phone.SignIn("alice", "tulip-42", remember: true);
                 OptIn(token == null ? "Ok" : null);
                 Assert.Equal(token != null, DeviceScreen.Lines.All(l => !l.Contains("[Service] started")));
 
@@ -182,7 +182,7 @@ namespace BrileRo.Tests
                 if (token == null)
                     DeviceScreen.WaitFor("[Service] started NotificationService");
                 else
-                    Assert.Contains("\"UserName\":\"alice\"", Until(() => Phone.Portal("/state/registrations"), r => r.Contains("\"PushHandle\":\"tok-1\"")));
+                    Assert.Contains("\"UserName\":\"alice\"", Phone.Until(() => Phone.Portal("/state/registrations"), r => r.Contains("\"PushHandle\":\"tok-1\"")));
             }
             finally
             {
@@ -196,8 +196,8 @@ namespace BrileRo.Tests
             NotificationService.CheckInterval = TimeSpan.FromMilliseconds(300);
             try
             {
-                Start();
-                SignIn();
+                Phone.StartOn();
+                Phone.SignIn("alice", "tulip-42");
                 OptIn();
                 DeviceScreen.WaitFor("[Notification] You have 4 new notification(s)");
             }
@@ -210,10 +210,10 @@ namespace BrileRo.Tests
         [Fact]
         public void SignedOutSettingsShowTheLoginHintClearTheCacheAndChangeSite()
         {
-            Start();
-            OpenMenu("Settings");
+            Phone.StartOn();
+            Phone.Menu("Settings");
             var settings = Phone.Find<SettingsPage>();
-            Until(() => Phone.Run(() => settings.FindByName<StackLayout>("LoggedOutLayout").IsVisible));
+            Phone.Until(() => Phone.Run(() => settings.FindByName<StackLayout>("LoggedOutLayout").IsVisible));
             Assert.Equal("If you have a login, more settings may be available", settings.FindByName<Label>("LoggedOutLabel").Text);
             Assert.False(settings.FindByName<StackLayout>("UserSettingsLayout").IsVisible);
 
@@ -221,7 +221,7 @@ namespace BrileRo.Tests
             DeviceScreen.WaitFor("[Toast] Success Web Cache: Cache has been cleared");
             Phone.Tap(Phone.Find<Button>(b => b.Text == "Change Site" && b.IsVisible));
             DeviceScreen.WaitFor("[Screen] MenuListPage \"Menu\" | SiteListPage \"Sites\"");
-            Select(Phone.Find<ListView>(l => l.ItemsSource is IEnumerable e && e.OfType<SitePropMenuDetail>().Any()), s => ((SitePropMenuDetail)s).SiteName == "main");
+            Phone.TapRow<SitePropMenuDetail>(s => s.SiteName == "main");
             DeviceScreen.WaitFor("[Screen] MenuListPage \"Menu\" | AnnouncementPage");
             Assert.DoesNotContain("Settings Saved", string.Join("\n", DeviceScreen.Lines));
             Assert.Equal("[]", Phone.Portal("/state/settings"));
@@ -230,54 +230,27 @@ namespace BrileRo.Tests
         [Fact]
         public void SignedInSettingsSaveTheStartPageAndOptInsOnThePortal()
         {
-            Start();
-            SignIn();
-            OpenMenu("Settings");
+            Phone.StartOn();
+            Phone.SignIn("alice", "tulip-42");
+            Phone.Menu("Settings");
             var settings = LoadedSettings();
             var picker = settings.FindByName<Picker>("MenuItemPicker");
             Assert.Equal("Messages", Phone.Run(() => picker.SelectedItem));
             Phone.Run(() => { picker.SelectedItem = "Calendar"; OptInCell(settings, 1).On = true; });
-            OpenMenu("Announcements");
+            Phone.Menu("Announcements");
             DeviceScreen.WaitFor("[Service] started NotificationService");
             DeviceScreen.WaitFor("[Toast] Success Settings Saved: Your settings have been saved.");
             Assert.Contains("\"LoggedInMenuId\":\"00000000-0000-0000-0001-000000000006\"", Phone.Portal("/state/settings"));
 
-            OpenMenu("Settings");
+            Phone.Menu("Settings");
             settings = LoadedSettings();
             Assert.Equal("Calendar", Phone.Run(() => settings.FindByName<Picker>("MenuItemPicker").SelectedItem));
             Assert.True(Phone.Run(() => OptInCell(settings, 0).On && OptInCell(settings, 1).On));
             Phone.Run(() => { OptInCell(settings, 0).On = false; OptInCell(settings, 1).On = false; });
-            OpenMenu("Announcements");
+            Phone.Menu("Announcements");
             DeviceScreen.WaitFor("[Service] stopped NotificationService");
-            var saves = Until(() => Phone.Portal("/state/settings"), s => s.Split("DeviceId").Length == 3).Split("\"DeviceId\":\"");
+            var saves = Phone.Until(() => Phone.Portal("/state/settings"), s => s.Split("DeviceId").Length == 3).Split("\"DeviceId\":\"");
             Assert.Equal(saves[1].Substring(0, 36), saves[2].Substring(0, 36));
-        }
-
-        static void Start(string portalOptions = "")
-        {
-            Phone.StartPortal(portalOptions);
-            Phone.PassLicenceCheck(Phone.Launch());
-            DeviceScreen.WaitFor("[Screen] SiteListPage");
-            Select(Phone.Find<ListView>(), s => ((SitePropMenuDetail)s).SiteName == "main");
-            DeviceScreen.WaitFor("[Screen] MenuListPage");
-        }
-
-        static void SignIn(bool remember = false)
-        {
-            OpenMenu("Sign In");
-            var login = Phone.Find<LoginPage>();
-            Phone.Run(() =>
-            {
-                login.FindByName<Entry>("UserNameEntry").Text = "alice";
-                login.FindByName<Entry>("PasswordEntry").Text = "tulip-42";
-                login.FindByName<Switch>("RememberMe").IsToggled = remember;
-            });
-            Phone.Tap(login.FindByName<Button>("LoginButton"));
-            DeviceScreen.WaitFor("[Alert] Login Message: Welcome");
-            DeviceScreen.Answer("Ok");
-            DeviceScreen.WaitFor("[Alert] Login Message: Your library");
-            DeviceScreen.Answer("Ok");
-            DeviceScreen.WaitFor("MessagingPage");
         }
 
         /// <summary>Notifications off: the toolbar icon opens Settings, whose opt-ins the back arrow saves.</summary>
@@ -285,7 +258,7 @@ namespace BrileRo.Tests
         {
             TapIcon();
             LoadedSettings();
-            Back();
+            Phone.Back();
             if (answer != null)
             {
                 DeviceScreen.WaitFor("[Alert] Registration Failed: Registering for local notifications");
@@ -297,7 +270,7 @@ namespace BrileRo.Tests
         static SettingsPage LoadedSettings()
         {
             var settings = Phone.Find<SettingsPage>();
-            Until(() => Phone.Run(() => settings.FindByName<StackLayout>("UserSettingsLayout").IsVisible));
+            Phone.Until(() => Phone.Run(() => settings.FindByName<StackLayout>("UserSettingsLayout").IsVisible));
             return settings;
         }
 
@@ -320,7 +293,7 @@ namespace BrileRo.Tests
         {
             var page = Phone.Find<NotificationListPage>();
             var list = page.FindByName<ListView>("NotifyListView");
-            Until(() => Phone.Run(() => list.ItemsSource != null));
+            Phone.Until(() => Phone.Run(() => list.ItemsSource != null));
             return list;
         }
 
@@ -352,45 +325,6 @@ namespace BrileRo.Tests
                 pan.SendPan(row, x, 2, 1);
                 pan.SendPanCompleted(row, 1);
             });
-        }
-
-        static void Back()
-        {
-            Tap(Phone.Find<Image>(i => i.IsVisible && i.Source is FileImageSource f && f.File == "back.png"));
-        }
-
-        static void OpenMenu(string title)
-        {
-            Select(Phone.Find<ListView>(l => l.ItemsSource is IEnumerable e && e.OfType<MobileMenu>().Any(m => m.Title == title)), m => ((MobileMenu)m).Title == title);
-        }
-
-        static void Select(ListView list, Func<object, bool> match)
-        {
-            Phone.Run(() => list.SelectedItem = ((IEnumerable)list.ItemsSource).Cast<object>().First(match));
-        }
-
-        static void Tap(View view, int recognizer = 0)
-        {
-            Phone.Run(() => ((TapGestureRecognizer)view.GestureRecognizers[recognizer]).SendTapped(view));
-        }
-
-        static void Until(Func<bool> done)
-        {
-            Until(done, ok => ok);
-        }
-
-        static T Until<T>(Func<T> value, Func<T, bool> done)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(10);
-            var last = value();
-            while (!done(last))
-            {
-                if (DateTime.UtcNow > deadline)
-                    throw new TimeoutException("Still " + last);
-                Thread.Sleep(50);
-                last = value();
-            }
-            return last;
         }
     }
 }

@@ -1,6 +1,7 @@
 // Test helper: runs the portal stand-in and starts the program the way stubs/Android/Launcher does,
 // on a main looper thread of its own, with preferences in a folder of the test run.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -153,7 +154,8 @@ namespace BrileRo.Tests
             }
         }
 
-        private static IEnumerable<Element> OnScreen(Element element)
+        /// <summary>The element and all inside it; a page container gives only its current page.</summary>
+        public static IEnumerable<Element> OnScreen(Element element)
         {
             if (element == null)
                 yield break;
@@ -166,16 +168,111 @@ namespace BrileRo.Tests
                     yield return descendant;
         }
 
+        /// <summary>Whether the element and every element around it are visible.</summary>
+        public static bool Visible(Element element) =>
+            element == null || (!(element is VisualElement v) || v.IsVisible) && Visible(element.Parent);
+
         public static void Tap(Button button)
         {
             Run(() => ((IButtonController)button).SendClicked());
         }
 
-        /// <summary>Taps the row on screen whose item matches, as a finger does: the row's cell is made, bound and tapped.</summary>
+        /// <summary>Taps the view as a finger does: its first TapGestureRecognizer fires.</summary>
+        public static void Tap(View view)
+        {
+            Run(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
+        }
+
+        /// <summary>Taps the header's back arrow.</summary>
+        public static void Back()
+        {
+            Tap(Find<Image>(i => Visible(i) && i.GestureRecognizers.Any() && i.Source is FileImageSource f && f.File == "back.png"));
+        }
+
+        /// <summary>Taps the row whose item matches in the visible list that holds it, as a finger does: the row's cell is made, bound and tapped.</summary>
         public static void TapRow<T>(Func<T, bool> match)
         {
-            var list = Find<ListView>(l => l.ItemsSource is IEnumerable<T> items && items.Any(match));
-            Run(() => list.NotifyRowTapped(((IEnumerable<T>)list.ItemsSource).ToList().FindIndex(i => match(i)), null));
+            bool Matches(object item) => item is T t && match(t);
+            var list = Find<ListView>(l => Visible(l) && l.ItemsSource is IEnumerable items && items.Cast<object>().Any(Matches));
+            Run(() => list.NotifyRowTapped(list.ItemsSource.Cast<object>().ToList().FindIndex(Matches), null));
+        }
+
+        /// <summary>Taps the fly-out menu's rows with these titles, one after the other.</summary>
+        public static void Menu(params string[] titles)
+        {
+            foreach (var title in titles)
+                TapRow<MobileMenu>(m => m.Title == title);
+        }
+
+        /// <summary>Taps the item of the full-page menu on screen that shows the title: tile, button, springboard or row.</summary>
+        public static void TapItem(string title)
+        {
+            string Shows(Element e) => (e.GetType().GetProperty("Item")?.GetValue(e) as MobileMenu)?.Title ?? (e as Label)?.Text;
+            Tap(Find<View>(v => v.GestureRecognizers.Any() && OnScreen(v).Any(e => Shows(e) == title)));
+        }
+
+        /// <summary>A new user starts the program behind the licence check and picks the site; returns once its menu is on screen.</summary>
+        /// <param name="portalSettings">The portal stand-in's settings, as for <see cref="StartPortal"/>.</param>
+        public static App StartOn(string site = "Main Campus", params string[] portalSettings)
+        {
+            StartPortal(portalSettings);
+            var app = Launch();
+            PassLicenceCheck(app);
+            TapRow<SitePropMenuDetail>(s => s.FriendlyName == site);
+            DeviceScreen.WaitFor("[Screen] Menu");
+            return app;
+        }
+
+        /// <summary>Fills in the LoginPage on screen and taps Login.</summary>
+        public static void Login(string user, string password, bool remember = false)
+        {
+            var login = Find<Pages.LoginPage>();
+            Run(() =>
+            {
+                login.FindByName<Entry>("UserNameEntry").Text = user;
+                login.FindByName<Entry>("PasswordEntry").Text = password;
+                login.FindByName<Xamarin.Forms.Switch>("RememberMe").IsToggled = remember;
+            });
+            Tap(login.FindByName<Button>("LoginButton"));
+        }
+
+        /// <summary>Signs in from the menu's Sign In row, answering the login messages, and waits for the page that follows.</summary>
+        public static void SignIn(string user, string password, bool remember = false)
+        {
+            var seen = DeviceScreen.Lines.Count;
+            Menu("Sign In");
+            Login(user, password, remember);
+            for (var deadline = DateTime.UtcNow.AddSeconds(10); DateTime.UtcNow < deadline; Thread.Sleep(50))
+            {
+                var lines = DeviceScreen.Lines.Skip(seen).ToList();
+                seen += lines.Count;
+                if (lines.Any(l => l.StartsWith("[Screen]") && !l.Contains("LoginPage")))
+                    return;
+                foreach (var line in lines.Where(l => l.StartsWith("[Alert] Login Message")))
+                    DeviceScreen.Answer("Ok");
+            }
+            throw new TimeoutException("Signing in showed no page");
+        }
+
+        /// <summary>Waits until the condition holds; throws when it still does not after ten seconds.</summary>
+        public static void Until(Func<bool> done)
+        {
+            Until(done, ok => ok);
+        }
+
+        /// <summary>Reads the value until it is done and returns it; throws when it still is not after ten seconds.</summary>
+        public static T Until<T>(Func<T> value, Func<T, bool> done)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(10);
+            var last = value();
+            while (!done(last))
+            {
+                if (DateTime.UtcNow > deadline)
+                    throw new TimeoutException("Still " + last);
+                Thread.Sleep(50);
+                last = value();
+            }
+            return last;
         }
     }
 }

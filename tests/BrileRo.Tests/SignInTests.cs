@@ -45,18 +45,7 @@ namespace BrileRo.Tests
 
         private static void TapButton(string text) => Phone.Tap(Phone.Find<Button>(b => b.Text == text && b.IsVisible));
 
-        /// <summary>Whether the view and every layout around it are visible.</summary>
-        private static bool Seen(Element e) => e == null || e is Page || (!(e is VisualElement v) || v.IsVisible) && Seen(e.Parent);
-
-        private static bool Shows(string text) => Phone.Find<Label>(l => l.Text == text && Seen(l)) != null;
-
-        /// <summary>The program from its start, behind the licence check, on the chosen site.</summary>
-        private void StartOn(string site, params string[] portalSettings)
-        {
-            Phone.StartPortal(portalSettings);
-            Phone.PassLicenceCheck(Phone.Launch());
-            Phone.TapRow<SitePropMenuDetail>(s => s.FriendlyName == site);
-        }
+        private static bool Shows(string text) => Phone.Find<Label>(l => l.Text == text && Phone.Visible(l)) != null;
 
         private void OpenLogin()
         {
@@ -64,27 +53,10 @@ namespace BrileRo.Tests
             Sees(MenuAnd + "LoginPage \"Login\"");
         }
 
-        private void SignIn(string user, string password)
-        {
-            Type<UnmodifiedEntry>(user);
-            Type<Entry>(password, e => e.IsPassword);
-            TapButton("Login");
-        }
-
-        /// <summary>Signs alice in from the menu's Login row, with the save switch on when asked.</summary>
+        /// <summary>Signs alice in from the menu, with the save switch on when asked.</summary>
         private void SignInAsAlice(bool save = false)
         {
-            OpenLogin();
-            if (save)
-            {
-                var remember = Phone.Find<Switch>();
-                Phone.Run(() => remember.IsToggled = true);
-            }
-            SignIn("alice", "tulip-42");
-            Sees("[Alert] Login Message: Welcome back, Alice! Spring registration opens January 5. [Ok]");
-            DeviceScreen.Answer("Ok");
-            Sees("[Alert] Login Message: Your library books are due on December 18. [Ok]");
-            DeviceScreen.Answer("Ok");
+            Phone.SignIn("alice", "tulip-42", save);
             Sees(MenuAnd + "MessagingPage \"Messages\"");
         }
 
@@ -98,27 +70,18 @@ namespace BrileRo.Tests
             Phone.Find<ListView>(l => l != menu && l.ItemsSource is IEnumerable<MobileMenu>);
         }
 
-        /// <summary>Taps the full-page menu's tile that shows the text.</summary>
-        private static void TapTile(string text)
-        {
-            Element tile = Phone.Find<Label>(l => l.Text == text);
-            while (!(tile is View v && v.GestureRecognizers.Any()))
-                tile = tile.Parent;
-            Phone.Run(() => ((TapGestureRecognizer)((View)tile).GestureRecognizers[0]).SendTapped((View)tile));
-        }
-
         [Fact]
         public void SignInChecksTheEntriesThenShowsTheLoginMessagesAndTheLoggedInPage()
         {
-            StartOn("Main Campus");
+            Phone.StartOn();
             OpenLogin();
 
             TapButton("Login");
             Sees("[Toast] Error Error Logging In: Username is a required field.  Password is a required field.");
-            SignIn("alice", "tulip-4");
+            Phone.Login("alice", "tulip-4");
             Sees("[Toast] Error Error Logging In: Please check your user id and password and try again");
 
-            SignIn("alice", "tulip-42");
+            Phone.Login("alice", "tulip-42");
             Sees("[Alert] Login Message: Welcome back, Alice! Spring registration opens January 5. [Ok]");
             Assert.DoesNotContain(DeviceScreen.Lines, l => l.Contains("library books"));
             DeviceScreen.Answer("Ok");
@@ -130,12 +93,12 @@ namespace BrileRo.Tests
         [Fact]
         public void SignOutFromTheLoginRowReloadsTheMenuAsGuestAndViewedMessagesStayViewed()
         {
-            StartOn("Main Campus");
+            Phone.StartOn();
             SignInAsAlice();
 
             SignOut();
             OpenLogin();
-            SignIn("alice", "tulip-42");
+            Phone.Login("alice", "tulip-42");
             Sees(MenuAnd + "MessagingPage \"Messages\"");
             Assert.Single(DeviceScreen.Lines, l => l.Contains("library books"));
         }
@@ -143,18 +106,18 @@ namespace BrileRo.Tests
         [Fact]
         public void OnTheFullPageMenuSignInMakesTheMenuTheRootWithSignOut()
         {
-            StartOn("Online Campus");
+            Phone.StartOn("Online Campus");
             Sees("[Screen] MenuPage");
-            TapTile("Sign In");
+            Phone.TapItem("Sign In");
             Sees("[Screen] LoginPage \"Login\"");
 
-            SignIn("bob", "maple-17");
+            Phone.Login("bob", "maple-17");
 
             Sees("[Screen] MenuPage");
             Assert.True(Shows("Sign Out"));
             Assert.Single(Phone.Run(() => Application.Current.MainPage.Navigation.NavigationStack.ToList()));
 
-            TapTile("Sign Out");
+            Phone.TapItem("Sign Out");
             Assert.True(Shows("Sign In"));
         }
 
@@ -168,12 +131,12 @@ namespace BrileRo.Tests
         [Fact]
         public void RememberMeSignsInWithTheSavedPasswordAndSwitchingItOffGoesBackToGuest()
         {
-            StartOn("Main Campus");
+            Phone.StartOn();
             SignInAsAliceSaved();
 
             Assert.True(Shows("Remember Me"));
             Assert.True(Shows("You are logging in as Alice Adams"));
-            Assert.False(Seen(Phone.Find<UnmodifiedEntry>()));
+            Assert.False(Phone.Visible(Phone.Find<UnmodifiedEntry>()));
             TapButton("Login");
             Sees(MenuAnd + "MessagingPage");
             SignOut();
@@ -181,26 +144,26 @@ namespace BrileRo.Tests
             OpenLogin();
             var remember = Phone.Find<Switch>(w => w.IsToggled);
             Phone.Run(() => remember.IsToggled = false);
-            Assert.Equal("a****ce", Phone.Find<UnmodifiedEntry>(Seen).Text);
+            Assert.Equal("a****ce", Phone.Find<UnmodifiedEntry>(Phone.Visible).Text);
             Type<Entry>("tulip-42", e => e.IsPassword);
             TapButton("Login");
             Sees(MenuAnd + "MessagingPage");
             SignOut();
 
             OpenLogin();
-            Assert.True(string.IsNullOrEmpty(Phone.Find<UnmodifiedEntry>(Seen).Text));
+            Assert.True(string.IsNullOrEmpty(Phone.Find<UnmodifiedEntry>(Phone.Visible).Text));
             Assert.False(Phone.Find<Switch>().IsToggled);
-            Assert.False(Seen(Phone.Find<Label>(l => l.Text == "You are logging in as Alice Adams")));
+            Assert.False(Phone.Visible(Phone.Find<Label>(l => l.Text == "You are logging in as Alice Adams")));
         }
 
         [Fact]
         public void SaveUserNameShowsTheMaskedNameAndAsksForThePassword()
         {
-            StartOn("Main Campus", "--AppProperties:SaveLoginDataMethod=SaveUserName");
+            Phone.StartOn("Main Campus", "--AppProperties:SaveLoginDataMethod=SaveUserName");
             SignInAsAliceSaved();
 
             Assert.True(Shows("Save Username"));
-            Assert.Equal("a****ce", Phone.Find<UnmodifiedEntry>(Seen).Text);
+            Assert.Equal("a****ce", Phone.Find<UnmodifiedEntry>(Phone.Visible).Text);
             TapButton("Login");
             Sees("[Toast] Error Error Logging In: Password is a required field.");
             Type<Entry>("tulip-42", e => e.IsPassword);
@@ -211,7 +174,7 @@ namespace BrileRo.Tests
         [Fact]
         public void ARejectedSavedLoginGoesBackToTheMaskedName()
         {
-            StartOn("Main Campus");
+            Phone.StartOn();
             SignInAsAliceSaved();
             var remember = Phone.Find<Switch>(w => w.IsToggled);
             Phone.Run(() => remember.IsToggled = false);
@@ -227,7 +190,7 @@ namespace BrileRo.Tests
             TapButton("Login");
 
             Sees("[Toast] Error Error Logging In: Please check your user id and password and try again");
-            Assert.Equal("a****ce", Phone.Find<UnmodifiedEntry>(Seen).Text);
+            Assert.Equal("a****ce", Phone.Find<UnmodifiedEntry>(Phone.Visible).Text);
         }
 
         [Theory]
@@ -235,12 +198,12 @@ namespace BrileRo.Tests
         [InlineData("Don't change account settings", "TargetedMessagePage")]
         public void AnotherUserOnAClaimedDeviceIsAskedAboutChangingUsers(string answer, string page)
         {
-            StartOn("Main Campus");
+            Phone.StartOn();
             SignInAsAlice();
             SignOut();
             OpenLogin();
 
-            SignIn("bob", "maple-17");
+            Phone.Login("bob", "maple-17");
             Sees("[ActionSheet] Changing Users?: [Change all account settings to mine] [Don't change account settings]");
             DeviceScreen.Answer(answer);
 
@@ -250,7 +213,7 @@ namespace BrileRo.Tests
         [Fact]
         public void ForgotPasswordAsksTheQuestionAndSendsANewPassword()
         {
-            StartOn("Main Campus");
+            Phone.StartOn();
             OpenLogin();
             TapButton("Forgot Password");
             Sees("[Toast] Error Forgot Password Error: Username is a required field.");
@@ -272,14 +235,14 @@ namespace BrileRo.Tests
 
             var mail = Phone.Portal("/state/mail");
             var password = mail.Substring(mail.IndexOf("pw-"), 9);
-            SignIn("alice", password);
+            Phone.Login("alice", password);
             Sees("[Alert] Login Message");
         }
 
         [Fact]
         public void WhenThePortalEndsTheSessionTheNextRequestTimesOutToTheLoginPage()
         {
-            StartOn("Main Campus");
+            Phone.StartOn();
             SignInAsAlice();
             Phone.Find<ListView>(l => l.ItemsSource is IEnumerable<MsgMessage>);
             using (var http = new HttpClient())
@@ -290,7 +253,7 @@ namespace BrileRo.Tests
 
             Sees("[Toast] Info Timed Out: You have timed out, you must log in again");
             Sees(MenuAnd + "LoginPage \"Login\"");
-            SignIn("alice", "tulip-42");
+            Phone.Login("alice", "tulip-42");
             Sees(MenuAnd + "MessagingPage");
         }
     }

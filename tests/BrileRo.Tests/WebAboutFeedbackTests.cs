@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using Android;
 using BrileRo.Models;
 using BrileRo.Renderers;
@@ -18,51 +17,10 @@ namespace BrileRo.Tests
     [Collection("Phone")]
     public class WebAboutFeedbackTests
     {
-        /// <summary>A new user starts the app and picks the Main Campus (the fly-out menu).</summary>
-        private static App StartOnMainCampus()
-        {
-            Phone.StartPortal();
-            var app = Phone.Launch();
-            Phone.PassLicenceCheck(app);
-            DeviceScreen.WaitFor("[Screen] SiteListPage");
-            var sites = Phone.Find<ListView>();
-            Phone.Run(() => sites.SelectedItem = ((IEnumerable<SitePropMenuDetail>)sites.ItemsSource).First(s => s.SiteName == "main"));
-            DeviceScreen.WaitFor("AnnouncementPage");
-            return app;
-        }
-
-        /// <summary>Taps the fly-out menu row with this title.</summary>
-        private static void TapMenu(params string[] titles)
-        {
-            foreach (var title in titles)
-            {
-                var menu = Phone.Find<ListView>(l => l.ItemsSource is IList<MobileMenu> items && items.Any(m => m.Title == title));
-                Phone.Run(() => menu.SelectedItem = ((IList<MobileMenu>)menu.ItemsSource).First(m => m.Title == title));
-            }
-        }
-
-        private static void SignIn(string user, string password, bool remember = false)
-        {
-            TapMenu("Sign In");
-            var name = Phone.Find<Entry>(e => !e.IsPassword);
-            var secret = Phone.Find<Entry>(e => e.IsPassword);
-            var rememberMe = Phone.Find<Switch>();
-            Phone.Run(() => { name.Text = user; secret.Text = password; rememberMe.IsToggled = remember; });
-            Phone.Tap(Phone.Find<Button>(b => b.Text == "Login"));
-        }
-
         /// <summary>The hardware back button.</summary>
-        private static void Back() => Phone.Run(() => Activity.Running.Last().OnBackPressed());
+        private static void HardwareBack() => Phone.Run(() => Activity.Running.Last().OnBackPressed());
 
         private static string LastScreen() => DeviceScreen.Lines.Last(l => l.StartsWith("[Screen]"));
-
-        private static void Tap(View view) => Phone.Run(() => ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view));
-
-        private static void Eventually(Func<bool> done)
-        {
-            for (var i = 0; i < 100 && !done(); i++)
-                Thread.Sleep(50);
-        }
 
         private static AWebView Loaded(AWebView web)
         {
@@ -79,8 +37,8 @@ namespace BrileRo.Tests
 
         private static AWebView OpenLibrary()
         {
-            StartOnMainCampus();
-            TapMenu("More", "Library");
+            Phone.StartOn();
+            Phone.Menu("More", "Library");
             DeviceScreen.WaitFor("WebViewPage");
             return WebPage();
         }
@@ -88,16 +46,16 @@ namespace BrileRo.Tests
         [Fact]
         public void PortalPageShowsTheSignedInUserGoesBackThroughThePageAndDownloadsItsFile()
         {
-            StartOnMainCampus();
-            SignIn("bob", "maple-17");
+            Phone.StartOn();
+            Phone.SignIn("bob", "maple-17");
             DeviceScreen.WaitFor("TargetedMessagePage");
-            TapMenu("More", "Course Schedule");
+            Phone.Menu("More", "Course Schedule");
             DeviceScreen.WaitFor("WebViewPage");
 
             var web = WebPage();
             Assert.Contains("<p id=\"user\">Bob Brown</p>", web.Html);
 
-            Back();
+            HardwareBack();
             DeviceScreen.WaitFor("[Script] javascript: pressBackButton();");
             Assert.EndsWith("| WebViewPage", LastScreen());
 
@@ -110,22 +68,22 @@ namespace BrileRo.Tests
         [Fact]
         public void AboutShowsVersionPrivacyPolicyCopyrightAndTerms()
         {
-            StartOnMainCampus();
-            TapMenu("More", "About");
+            Phone.StartOn();
+            Phone.Menu("More", "About");
             DeviceScreen.WaitFor("[Screen] MenuListPage \"Menu\" | AboutPage \"About\"");
             Phone.Find<Label>(l => l.Text == "Version 1.0 Build 100-000000-1");
 
             Phone.Tap(Phone.Find<Button>(b => b.Text == "Privacy Policy"));
             DeviceScreen.WaitFor("WebViewPage");
             Assert.StartsWith("https://www.portal.example/LanvoDor/BrileRo-PrivacyPolicy.asp?appname=BrileRo", WebPage().Url);
-            Tap(Phone.Find<RelativeLayout>(r => r.IsVisible));
+            Phone.Tap(Phone.Find<RelativeLayout>(r => r.IsVisible));
             DeviceScreen.WaitFor("| AboutPage");
 
             Phone.Tap(Phone.Find<Button>(b => b.Text == "Copyright"));
             DeviceScreen.WaitFor("CopyrightPage \"Copyright\"");
             Phone.Find<Label>(l => l.Text?.StartsWith("BrileRo campus portal app\nCopyright © 2015-2019 Pribevan") == true);
-            Back();
-            Eventually(() => LastScreen().EndsWith("| AboutPage \"About\""));
+            HardwareBack();
+            Phone.Until(() => LastScreen().EndsWith("| AboutPage \"About\""));
 
             // AboutPage.xaml keeps this button hidden; its handler is the only way to the page.
             Phone.Tap(Phone.Find<Button>(b => b.Text == "Terms and Conditions"));
@@ -137,11 +95,11 @@ namespace BrileRo.Tests
         [Fact]
         public void ContactOpensMailPhoneAndWebAndSendsFeedback()
         {
-            StartOnMainCampus();
-            TapMenu("More", "Contact Us");
+            Phone.StartOn();
+            Phone.Menu("More", "Contact Us");
             DeviceScreen.WaitFor("ContactPage \"Contact Us\"");
             foreach (var label in new[] { "Send us an email", "Call us", "Visit our website" }.Select(t => Phone.Find<Label>(l => l.Text == t)))
-                Tap(Phone.Run(() => (View)label.Parent));
+                Phone.Tap(Phone.Run(() => (View)label.Parent));
             DeviceScreen.WaitFor("[Open] mailto:support@sample-university.example");
             DeviceScreen.WaitFor("[Open] tel:1-555-555-0100");
             DeviceScreen.WaitFor("[Open] http://www.sample-university.example/administration/tss/tech_support_services.htm");
@@ -155,8 +113,7 @@ namespace BrileRo.Tests
             Phone.Tap(Phone.Find<Button>(b => b.Text == "Save"));
 
             DeviceScreen.WaitFor("[Toast] Success Thank You!");
-            Eventually(() => LastScreen().EndsWith("| ContactPage \"Contact Us\""));
-            Assert.EndsWith("| ContactPage \"Contact Us\"", LastScreen());
+            Phone.Until(LastScreen, l => l.EndsWith("| ContactPage \"Contact Us\""));
             var sent = Phone.Portal("/state/feedback");
             Assert.Contains("\"Rank\":\"4\"", sent);
             Assert.Contains("\"Comments\":\"Handy on the bus.\"", sent);
@@ -165,13 +122,13 @@ namespace BrileRo.Tests
         [Fact]
         public void BackOnTheLastPageAsksBeforeClosing()
         {
-            StartOnMainCampus();
+            Phone.StartOn();
 
-            Back();
+            HardwareBack();
             DeviceScreen.WaitFor("[Alert] Exit: Do you want to close this application? [Yes] [No]");
             DeviceScreen.Answer("No");
-            Back();
-            Eventually(() => DeviceScreen.Lines.Count(l => l.StartsWith("[Alert] Exit")) == 2);
+            HardwareBack();
+            Phone.Until(() => DeviceScreen.Lines.Count(l => l.StartsWith("[Alert] Exit")) == 2);
             Assert.DoesNotContain("[Activity] finished MainActivity", DeviceScreen.Lines);
 
             DeviceScreen.Answer("Yes");
@@ -181,16 +138,11 @@ namespace BrileRo.Tests
         [Fact]
         public void ResumeRefreshesTheMenuAndChecksNotificationsInLocalMode()
         {
-            StartOnMainCampus();
-            SignIn("alice", "tulip-42", remember: true);
-            DeviceScreen.WaitFor("[Alert] Login Message");
-            DeviceScreen.Answer("Ok");
-            DeviceScreen.WaitFor("[Alert] Login Message: Your library books");
-            DeviceScreen.Answer("Ok");
-            DeviceScreen.WaitFor("MessagingPage");
-            TapMenu("Settings");
+            Phone.StartOn();
+            Phone.SignIn("alice", "tulip-42", remember: true);
+            Phone.Menu("Settings");
             Phone.Find<ListView>(l => l.ItemsSource is IList<NotificationSettingItem>);
-            TapMenu("Announcements");
+            Phone.Menu("Announcements");
             DeviceScreen.WaitFor("[Toast] Success Settings Saved");
             var menu = Phone.Find<ListView>(l => l.ItemsSource is IList<MobileMenu>);
             var bell = Phone.Find<ContentPage>(p => p.ToolbarItems.Any(t => t.Text == "Notifications")).ToolbarItems.First(t => t.Text == "Notifications");
@@ -202,8 +154,7 @@ namespace BrileRo.Tests
             Phone.Run(() => activity.PerformResume());
 
             Phone.Find<ListView>(l => l != menu && l.ItemsSource is IList<MobileMenu>);
-            Eventually(() => Bell() != "notification.png");
-            Assert.Equal("notificationNew.png", Bell());
+            Assert.Equal("notificationNew.png", Phone.Until(Bell, b => b != "notification.png"));
         }
 
         [Theory]
@@ -225,7 +176,7 @@ namespace BrileRo.Tests
             Phone.Run(() => web.LoadUrl(first.Replace("Shortcut", "Handbook")));
             Loaded(web);
 
-            Tap(Phone.Find<RelativeLayout>(r => r.IsVisible));
+            Phone.Tap(Phone.Find<RelativeLayout>(r => r.IsVisible));
 
             Assert.Equal(first, Loaded(web).Url);
             Phone.Find<RelativeLayout>(r => !r.IsVisible);
@@ -240,8 +191,8 @@ namespace BrileRo.Tests
             {
                 AppInfo.CONTACT_E_MAIL = null;
                 AppInfo.CONTACT_WEB_SITE = "";
-                StartOnMainCampus();
-                TapMenu("More", "Contact Us");
+                Phone.StartOn();
+                Phone.Menu("More", "Contact Us");
                 var rows = Phone.Find<StackLayout>(l => l.Children.Count == 3 && l.Children.All(c => c is StackLayout)).Children;
                 Assert.Equal(new[] { false, true, false }, Phone.Run(() => rows.Select(r => r.IsVisible).ToArray()));
             }
@@ -254,8 +205,8 @@ namespace BrileRo.Tests
         [Fact]
         public void FeedbackThatCannotReachThePortalStaysOnThePage()
         {
-            StartOnMainCampus();
-            TapMenu("More", "Contact Us");
+            Phone.StartOn();
+            Phone.Menu("More", "Contact Us");
             Phone.Tap(Phone.Find<Button>(b => b.Text == "Feedback"));
             var slider = Phone.Find<Slider>();
             Phone.Run(() => slider.Value = 2);
@@ -270,14 +221,13 @@ namespace BrileRo.Tests
         [Fact]
         public void ADownloadCompletionWithoutADownloadReportsItsErrorToThePortal()
         {
-            StartOnMainCampus();
+            Phone.StartOn();
 
             Phone.Run(() => new BrileRo.Droid.Activities.DownloadCompleteBroadcastReciever()
                 .OnReceive(Android.App.Application.Context, new Android.Content.Intent(Android.App.DownloadManager.ActionDownloadComplete)));
 
             DeviceScreen.WaitFor("[Toast] Error Open File Error: There was an error opening this file.");
-            Eventually(() => Phone.Portal("/state/errors") != "[]");
-            Assert.Contains("\"Type\":\"System.NullReferenceException\"", Phone.Portal("/state/errors"));
+            Assert.Contains("\"Type\":\"System.NullReferenceException\"", Phone.Until(() => Phone.Portal("/state/errors"), e => e != "[]"));
         }
 
         [Theory]
@@ -286,11 +236,11 @@ namespace BrileRo.Tests
         [InlineData(false, "key", false)]
         public void AnalyticsRunOnlyWhenThePortalEnablesThemWithAKey(bool enabled, string key, bool logged)
         {
-            var app = StartOnMainCampus();
+            var app = Phone.StartOn();
             Phone.Run(() => app.InitializeAppProperties(new AppProperties { LogAnalytics = enabled, AnalyticsKeyAndroid = key }));
             var events = Analytics.Events.Count;
 
-            TapMenu("Targeted Messages");
+            Phone.Menu("Targeted Messages");
             DeviceScreen.WaitFor("TargetedMessagePage");
 
             Assert.Equal(logged, Analytics.Events.Count > events);
