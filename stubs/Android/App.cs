@@ -1,5 +1,5 @@
 // Stand-in for Android.App: activities and services run through their lifecycles on the main
-// looper, the application context, and the manifest attributes 002 declares.
+// looper, the application context, the manifest attributes 002 declares, and the device screen.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,8 +17,6 @@ namespace Android
     {
         private static readonly List<string> PrintedLines = new List<string>();
 
-        public static event Action<string> Printed;
-
         public static IList<string> Lines
         {
             get { lock (PrintedLines) return PrintedLines.ToList(); }
@@ -29,21 +27,16 @@ namespace Android
             lock (PrintedLines)
                 PrintedLines.Add(line);
             Console.WriteLine(line);
-            Printed?.Invoke(line);
         }
 
         /// <summary>Waits until a printed line contains the text, and returns it.</summary>
         public static string WaitFor(string text, int timeoutMs = 10000)
         {
-            var deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-            var seen = 0;
-            while (DateTime.UtcNow < deadline)
+            for (var deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs); DateTime.UtcNow < deadline; Thread.Sleep(20))
             {
-                var lines = Lines;
-                var found = lines.Skip(seen).FirstOrDefault(l => l.Contains(text));
+                var found = Lines.FirstOrDefault(l => l.Contains(text));
                 if (found != null)
                     return found;
-                Thread.Sleep(20);
             }
             throw new TimeoutException("Nothing printed with: " + text + "\n" + string.Join("\n", Lines));
         }
@@ -100,7 +93,6 @@ namespace Android.App
     {
         public bool MainLauncher { get; set; }
         public string Theme { get; set; }
-        public string Label { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
         public LaunchMode LaunchMode { get; set; }
         public Android.Views.SoftInput WindowSoftInputMode { get; set; }
@@ -121,10 +113,7 @@ namespace Android.App
     {
         public IntentFilterAttribute(string[] actions)
         {
-            Actions = actions;
         }
-
-        public string[] Actions { get; }
     }
 
     public class Application : ContextWrapper
@@ -136,12 +125,11 @@ namespace Android.App
     {
         private static readonly List<Activity> RunningActivities = new List<Activity>();
         private static readonly HashSet<string> GrantedPermissions = new HashSet<string>();
-        private bool _paused;
+        private bool _paused, _finishing;
 
         public static IReadOnlyList<Activity> Running => RunningActivities.ToList();
 
         public Intent Intent { get; set; }
-        public bool IsFinishing { get; private set; }
 
         /// <summary>Creates the intent's activity and runs it, or hands the intent to the running
         /// single-task one, on the main looper after the caller returns.</summary>
@@ -219,8 +207,6 @@ namespace Android.App
         /// <summary>The user comes back to the app.</summary>
         public void PerformResume()
         {
-            if (!_paused)
-                return;
             _paused = false;
             OnRestart();
             OnStart();
@@ -229,9 +215,9 @@ namespace Android.App
 
         public void Finish()
         {
-            if (IsFinishing)
+            if (_finishing)
                 return;
-            IsFinishing = true;
+            _finishing = true;
             Looper.MainLooper.Post(() =>
             {
                 if (!_paused)
@@ -274,7 +260,6 @@ namespace Android.App
 
     public enum StartCommandResult
     {
-        NotSticky = 2,
         Sticky = 1
     }
 
@@ -296,24 +281,13 @@ namespace Android.App
 
     public class AlertDialog
     {
-        private readonly string _title;
-        private readonly string _message;
+        private string _line;
 
-        private AlertDialog(string title, string message)
-        {
-            _title = title;
-            _message = message;
-        }
-
-        public void Show()
-        {
-            DeviceScreen.Print($"[Alert] {_title}: {_message}");
-        }
+        public void Show() => DeviceScreen.Print(_line);
 
         public class Builder
         {
-            private string _title;
-            private string _message;
+            private string _title, _message;
 
             public Builder(Context context)
             {
@@ -331,20 +305,9 @@ namespace Android.App
                 return this;
             }
 
-            public Builder SetCancelable(bool cancelable)
-            {
-                return this;
-            }
-
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler)
-            {
-                return this;
-            }
-
-            public AlertDialog Create()
-            {
-                return new AlertDialog(_title, _message);
-            }
+            public Builder SetCancelable(bool cancelable) => this;
+            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => this;
+            public AlertDialog Create() => new AlertDialog { _line = $"[Alert] {_title}: {_message}" };
         }
     }
 }

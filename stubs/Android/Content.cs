@@ -1,10 +1,10 @@
 // Stand-in for Android.Content, Android.Net.Uri and Android.Util.Log: contexts that start activities,
-// services and views of a file or link, intents, broadcast receivers and the package manager.
+// services and views of a file or link, hand out system services and send broadcasts; intents; and the
+// package manager, which reads the app's AndroidManifest.xml.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Xml.Linq;
 using Android.App;
 using Android.Content.PM;
@@ -18,17 +18,12 @@ namespace Android.Content
         public const string DownloadService = "download";
 
         private static readonly Dictionary<string, object> SystemServices = new Dictionary<string, object>();
-        private static readonly List<(BroadcastReceiver receiver, IntentFilter filter)> Receivers = new List<(BroadcastReceiver, IntentFilter)>();
+        private static readonly List<(BroadcastReceiver receiver, string action)> Receivers = new List<(BroadcastReceiver, string)>();
         private static readonly Dictionary<Type, Service> RunningServices = new Dictionary<Type, Service>();
 
-        /// <summary>Creates each system service the first time it is asked for.</summary>
-        public static Func<string, object> SystemServiceFactory { get; set; } = name => null;
-
-        public PackageManager PackageManager => PackageManager.Instance;
-        public string PackageName => PackageManager.Instance.Info.PackageName;
-        public ApplicationInfo ApplicationInfo => new ApplicationInfo();
-
-        public static IReadOnlyCollection<Service> Services => RunningServices.Values;
+        public PackageManager PackageManager { get; } = new PackageManager();
+        public string PackageName => PackageManager.GetPackageInfo(null, 0).PackageName;
+        public ApplicationInfo ApplicationInfo { get; } = new ApplicationInfo();
 
         /// <summary>A fresh install: the system services hold nothing of the app's (no notification channels).</summary>
         public static void ClearSystemServices()
@@ -42,20 +37,14 @@ namespace Android.Content
             lock (SystemServices)
             {
                 if (!SystemServices.TryGetValue(name, out var service))
-                    SystemServices[name] = service = SystemServiceFactory(name);
+                    SystemServices[name] = service = name == NotificationService ? new NotificationManager() : new DownloadManager();
                 return service;
             }
         }
 
-        public void StartActivity(Type activityType)
-        {
-            StartActivity(new Intent(this, activityType));
-        }
+        public void StartActivity(Type activityType) => StartActivity(new Intent(this, activityType));
 
-        /// <summary>
-        /// An activity intent creates and runs the activity, or hands the intent to the running
-        /// single-task one; any other intent (a view of a file or link) is printed.
-        /// </summary>
+        /// <summary>An activity intent runs the activity; any other intent (a view of a file or link) is printed.</summary>
         public void StartActivity(Intent intent)
         {
             if (intent.Component != null)
@@ -64,51 +53,36 @@ namespace Android.Content
                 DeviceScreen.Print($"[View] {intent.Action} {intent.Data} {intent.Type}");
         }
 
-        public ComponentName StartService(Intent intent)
+        public void StartService(Intent intent)
         {
             if (!RunningServices.ContainsKey(intent.Component))
             {
-                var service = (Service)Activator.CreateInstance(intent.Component);
-                RunningServices[intent.Component] = service;
-                service.OnCreate();
+                RunningServices[intent.Component] = (Service)Activator.CreateInstance(intent.Component);
+                RunningServices[intent.Component].OnCreate();
                 DeviceScreen.Print("[Service] started " + intent.Component.Name);
             }
             RunningServices[intent.Component].OnStartCommand(intent, StartCommandFlags.None, 1);
-            return new ComponentName();
         }
 
-        public bool StopService(Intent intent)
+        public void StopService(Intent intent)
         {
-            if (!RunningServices.TryGetValue(intent.Component, out var service))
-                return false;
-            RunningServices.Remove(intent.Component);
-            service.OnDestroy();
-            DeviceScreen.Print("[Service] stopped " + intent.Component.Name);
-            return true;
+            if (RunningServices.Remove(intent.Component, out var service))
+            {
+                service.OnDestroy();
+                DeviceScreen.Print("[Service] stopped " + intent.Component.Name);
+            }
         }
 
-        public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
-        {
-            lock (Receivers)
-                Receivers.Add((receiver, filter));
-            return null;
-        }
+        public void RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) => Receivers.Add((receiver, filter.Action));
 
         public void SendBroadcast(Intent intent)
         {
-            List<BroadcastReceiver> receivers;
-            lock (Receivers)
-                receivers = Receivers.Where(r => r.filter.Actions.Contains(intent.Action)).Select(r => r.receiver).ToList();
-            foreach (var receiver in receivers)
+            foreach (var (receiver, _) in Receivers.Where(r => r.action == intent.Action).ToList())
                 Looper.MainLooper.Post(() => receiver.OnReceive(this, intent));
         }
     }
 
     public class ContextWrapper : Context
-    {
-    }
-
-    public class ComponentName
     {
     }
 
@@ -138,7 +112,6 @@ namespace Android.Content
         public Type Component { get; }
         public Android.Net.Uri Data { get; private set; }
         public string Type { get; private set; }
-        public ActivityFlags Flags { get; private set; }
         public Bundle Extras { get; private set; }
 
         public void SetDataAndType(Android.Net.Uri data, string type)
@@ -147,33 +120,22 @@ namespace Android.Content
             Type = type;
         }
 
-        public Intent SetFlags(ActivityFlags flags)
+        /// <summary>Activities are launched by their LaunchMode alone here.</summary>
+        public void SetFlags(ActivityFlags flags)
         {
-            Flags = flags;
-            return this;
         }
 
-        public Intent PutExtra(string name, int value)
-        {
-            (Extras ?? (Extras = new Bundle())).Put(name, value);
-            return this;
-        }
-
-        public Intent PutExtra(string name, string value)
-        {
-            (Extras ?? (Extras = new Bundle())).Put(name, value);
-            return this;
-        }
+        public void PutExtra(string name, int value) => (Extras ??= new Bundle()).Put(name, value);
     }
 
     public class IntentFilter
     {
         public IntentFilter(string action)
         {
-            Actions.Add(action);
+            Action = action;
         }
 
-        public IList<string> Actions { get; } = new List<string>();
+        public string Action { get; }
     }
 
     public abstract class BroadcastReceiver : Java.Lang.Object
@@ -203,10 +165,7 @@ namespace Android.Content.PM
 
     public enum LaunchMode
     {
-        Multiple,
-        SingleTop,
-        SingleTask,
-        SingleInstance
+        SingleTask = 2
     }
 
     public class PackageInfo
@@ -218,36 +177,26 @@ namespace Android.Content.PM
 
     public class ApplicationInfo
     {
-        public string LoadLabel(PackageManager packageManager) => packageManager.Label;
+        public string LoadLabel(PackageManager packageManager) => (string)packageManager.Manifest.Element("application").Attribute(PackageManager.Ns + "label");
     }
 
-    /// <summary>
-    /// Knows the app from its AndroidManifest.xml, found beside the app's assembly.
-    /// </summary>
+    /// <summary>Knows the app from its AndroidManifest.xml, found beside the app's assembly.</summary>
     public class PackageManager
     {
-        public static PackageManager Instance { get; } = new PackageManager();
+        internal static readonly XNamespace Ns = "http://schemas.android.com/apk/res/android";
 
-        private PackageInfo _info;
-        private string _label;
+        internal XElement Manifest => XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root;
 
-        internal PackageInfo Info => _info ?? (_info = Read());
-        internal string Label => Info != null ? _label : null;
-
-        private PackageInfo Read()
+        public PackageInfo GetPackageInfo(string packageName, int flags)
         {
-            XNamespace android = "http://schemas.android.com/apk/res/android";
-            var root = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root;
-            _label = (string)root.Element("application")?.Attribute(android + "label");
+            var manifest = Manifest;
             return new PackageInfo
             {
-                PackageName = (string)root.Attribute("package"),
-                VersionName = (string)root.Attribute(android + "versionName"),
-                VersionCode = (int)root.Attribute(android + "versionCode")
+                PackageName = (string)manifest.Attribute("package"),
+                VersionName = (string)manifest.Attribute(Ns + "versionName"),
+                VersionCode = (int)manifest.Attribute(Ns + "versionCode")
             };
         }
-
-        public PackageInfo GetPackageInfo(string packageName, int flags) => Info;
     }
 }
 
@@ -255,16 +204,11 @@ namespace Android.Net
 {
     public class Uri
     {
-        private readonly string _text;
+        private string _text;
 
-        private Uri(string text)
-        {
-            _text = text;
-        }
+        public static Uri Parse(string uriString) => new Uri { _text = uriString };
 
-        public static Uri Parse(string uriString) => new Uri(uriString);
-
-        public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);
+        public static Uri FromFile(Java.IO.File file) => Parse("file://" + file.AbsolutePath);
 
         public override string ToString() => _text;
     }
@@ -274,17 +218,13 @@ namespace Android.Util
 {
     public static class Log
     {
-        public static int Debug(string tag, string format, params object[] args)
-        {
-            Console.WriteLine($"[{tag}] " + string.Format(format, args));
-            return 0;
-        }
+        public static void Debug(string tag, string format, params object[] args) => Console.WriteLine($"[{tag}] " + string.Format(format, args));
     }
 }
 
 namespace Android.Runtime
 {
-    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
+    [AttributeUsage(AttributeTargets.Parameter)]
     public class GeneratedEnumAttribute : Attribute
     {
     }

@@ -38,7 +38,6 @@ namespace Xamarin.Forms
             if (IsInitialized)
                 return;
             IsInitialized = true;
-            Context.SystemServiceFactory = Android.App.SystemServices.Create;
             Device.PlatformServices = new AndroidPlatformServices();
             Device.Info = new AndroidDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
