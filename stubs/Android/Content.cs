@@ -126,6 +126,7 @@ namespace Android.Content
         }
 
         public void PutExtra(string name, int value) => (Extras ??= new Bundle()).Put(name, value);
+        public void PutExtra(string name, string value) => (Extras ??= new Bundle()).Put(name, value);
     }
 
     public class IntentFilter

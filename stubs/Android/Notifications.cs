@@ -53,6 +53,7 @@ namespace Android.App
     public class Notification
     {
         internal string ChannelId, Text;
+        internal PendingIntent ContentIntent;
 
         public class Builder
         {
@@ -77,7 +78,12 @@ namespace Android.App
 
             public Builder SetContentTitle(string title) => this;
             public Builder SetAutoCancel(bool autoCancel) => this;
-            public Builder SetContentIntent(PendingIntent intent) => this;
+            public Builder SetContentIntent(PendingIntent intent)
+            {
+                _notification.ContentIntent = intent;
+                return this;
+            }
+
             public Builder SetSmallIcon(int icon) => this;
             public Builder SetDefaults(NotificationDefaults defaults) => this;
             public Notification Build() => _notification;
@@ -87,6 +93,7 @@ namespace Android.App
     public class NotificationManager
     {
         private readonly HashSet<string> _channels = new HashSet<string>();
+        private Notification _shown;
 
         public void CreateNotificationChannel(NotificationChannel channel)
         {
@@ -99,18 +106,31 @@ namespace Android.App
         {
             lock (_channels)
                 if (_channels.Contains(notification.ChannelId))
+                {
+                    _shown = notification;
                     DeviceScreen.Print("[Notification] " + notification.Text);
+                }
+        }
+
+        /// <summary>The person taps the notification shown last: its intent starts.</summary>
+        public void TapShown()
+        {
+            var intent = _shown?.ContentIntent?.Intent;
+            if (intent != null)
+                Application.Context.StartActivity(intent);
         }
 
         public void CancelAll()
         {
+            _shown = null;
         }
     }
 
-    /// <summary>Nothing here taps a notification, so it starts nothing.</summary>
     public class PendingIntent
     {
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent();
+        internal Intent Intent;
+
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent { Intent = intent };
     }
 
     public enum DownloadVisibility

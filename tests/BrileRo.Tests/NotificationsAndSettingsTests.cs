@@ -53,6 +53,21 @@ namespace BrileRo.Tests
         }
 
         [Fact]
+        public void TappingTheDeviceNotificationOpensTheList()
+        {
+            Phone.StartOn();
+            Phone.SignIn("alice", "tulip-42", remember: true);
+            OptIn();
+            Phone.PassLicenceCheck(Phone.Launch(newUser: false));
+            DeviceScreen.WaitFor("[Notification] You have 2 new notification(s)");
+            Phone.Find<AnnouncementPage>();
+
+            Phone.Run(() => ((Android.App.NotificationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.NotificationService)).TapShown());
+
+            DeviceScreen.WaitFor("| NotificationListPage \"New Notifications\"");
+        }
+
+        [Fact]
         public void TheNotificationListMarksSeenAndFavouritesAndSendsThemOnLeaving()
         {
             Phone.StartOn();

@@ -169,6 +169,7 @@ namespace BrileRo.Droid.Classes
             Intent resultIntent = new Intent(Application.Context, typeof(Activities.MainActivity));
             resultIntent.SetFlags(ActivityFlags.SingleTop | ActivityFlags.ClearTop);
             resultIntent.PutExtra("count", notificationCount);
+            resultIntent.PutExtra("type", "notification");
 
             // The count is also the request code, so each count gets its own PendingIntent;
             // UpdateCurrent refreshes the extras of one already issued for that count.
