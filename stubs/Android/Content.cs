@@ -24,6 +24,7 @@ namespace Android.Content
         public PackageManager PackageManager { get; } = new PackageManager();
         public string PackageName => PackageManager.GetPackageInfo(null, 0).PackageName;
         public ApplicationInfo ApplicationInfo { get; } = new ApplicationInfo();
+        public Android.Content.Res.AssetManager Assets { get; } = new Android.Content.Res.AssetManager();
 
         /// <summary>A fresh install: the system services hold nothing of the app's (no notification channels).</summary>
         public static void ClearSystemServices()
@@ -85,6 +86,19 @@ namespace Android.Content
     public class ContextWrapper : Context
     {
     }
+}
+
+namespace Android.Content.Res
+{
+    /// <summary>The app's assets: the files of its Assets folder, installed beside its assembly.</summary>
+    public class AssetManager
+    {
+        public Stream Open(string fileName) => File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Assets", fileName));
+    }
+}
+
+namespace Android.Content
+{
 
     [Flags]
     public enum ActivityFlags

@@ -70,6 +70,7 @@ namespace BrileRo.Droid.Activities
             ToastNotificatorImplementation.Init(this);
             DependencyService.Register<BrileRo.Interfaces.IPlatform, Classes.Platform>();
             DependencyService.Register<BrileRo.Interfaces.INotifierService, Classes.NotifierService>();
+            DependencyService.Register<BrileRo.Interfaces.IFileHelpers, Classes.FileHelpers>();
 
             //Push Notification Data
             if (Intent.Extras != null)
