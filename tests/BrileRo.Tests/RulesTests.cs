@@ -51,7 +51,8 @@ namespace BrileRo.Tests
         [InlineData("#FF0000", 1, 0, 0, 1)]
         [InlineData("rgb(0,255,0)", 0, 1, 0, 1)]
         [InlineData("rgba(0,0,255,0.5)", 0, 0, 1, 128 / 255.0)]
-        public void GetColorReadsHexAndRgbForms(string text, double r, double g, double b, double a)
+        [InlineData("Red", 1, 0, 0, 1)]
+        public void GetColorReadsHexRgbAndNamedForms(string text, double r, double g, double b, double a)
         {
             var color = HelperUtilities.GetColor(text, Color.White);
             Assert.Equal(r, color.R, 3);

@@ -232,12 +232,12 @@ namespace BrileRo.Utilities
                     }
                 }
 
-                var props = typeof(Color).GetProperties();
+                var props = typeof(Color).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
                 foreach (var prop in props)
                 {
-                    if (Equals(colorString, prop.ToString()))
+                    if (Equals(colorString, prop.Name))
                     {
-                        return (Color) prop.GetValue(new Color(), null);
+                        return (Color) prop.GetValue(null);
                     }
                 }
             }
