@@ -192,13 +192,16 @@ namespace Android.Webkit
         private static string HostOf(string url) => url.Contains("://") ? new System.Uri(url).Host : url.TrimStart('.');
     }
 
-    /// <summary>GET requests that carry the cookie manager's cookies.</summary>
+    /// <summary>GET requests that carry the cookie manager's cookies. This device's network reaches only
+    /// this machine, so any other host is not found.</summary>
     internal static class WebRequests
     {
         private static readonly HttpClient Client = new HttpClient(new HttpClientHandler { UseCookies = false });
 
         public static Task<HttpResponseMessage> Get(string url)
         {
+            if (!new System.Uri(url).IsLoopback)
+                return Task.FromException<HttpResponseMessage>(new HttpRequestException("Host not found: " + url));
             var request = new HttpRequestMessage(HttpMethod.Get, url);
             var cookies = CookieManager.Instance.GetCookie(url);
             if (cookies != null)
