@@ -92,7 +92,7 @@ namespace BrileRo.ContentViews {
             string from = (!announcement.IsAnonymous) ? "From " + announcement.Author.FirstName + " " + announcement.Author.LastName : "";
             FromLabel.TextColor = AppInfo.SubText;
             FromLabel.Text = from;
-            DateLabel.Text = announcement.StartDate.ToString("d") + " " + announcement.StartDate.ToLocalTime().ToString("t");
+            DateLabel.Text = announcement.StartDate.ToLocalTime().ToString("d") + " " + announcement.StartDate.ToLocalTime().ToString("t");
             DateLabel.TextColor = AppInfo.SubText;
             HtmlDescription.Text = announcement.Details;
             TitleLabel.Text = announcement.Title;

@@ -141,9 +141,8 @@ namespace BrileRo.ContentViews
 
             FromLabel.TextColor = AppInfo.SubText;
             FromLabel.Text = author;
-            // The date part is formatted from the stored value and only the time part is converted
-            // to local time, so near midnight the two parts can disagree.
-            DateLabel.Text = blogItem.LastModified.ToString("d") + " " + blogItem.LastModified.ToLocalTime().ToString("t");
+            // Both the date and the time are shown in local time.
+            DateLabel.Text = blogItem.LastModified.ToLocalTime().ToString("d") + " " + blogItem.LastModified.ToLocalTime().ToString("t");
             DateLabel.TextColor = AppInfo.SubText;
             HtmlDescription.Text = blogItem.Content;
             TitleLabel.Text = blogItem.Headline;

@@ -22,6 +22,7 @@ namespace BrileRo.ContentViews {
 				if (Connectivity.NetworkAccess != NetworkAccess.Internet) {
 					Content = new ErrorView(null, "Network Error", "No Network Connection.  Please connect and try again");
 				} else {
+					Content = WebViewControl;
 					WebViewControl.Source = _url;
 				}
 			}
@@ -51,6 +52,7 @@ namespace BrileRo.ContentViews {
 
 				PageUtilities.PushPageNoBackAsync(navPage, new WebViewPage(targetUrl));
 			};
+			GestureRecognizers.Add(tapper);
 
 			if (Connectivity.NetworkAccess != NetworkAccess.Internet) {
 				Content = new ErrorView(null, "Network Error", "No Network Connection.  Please connect and try again");

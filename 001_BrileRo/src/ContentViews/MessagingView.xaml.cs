@@ -125,9 +125,8 @@ namespace BrileRo.ContentViews
             FromLabel.TextColor = AppInfo.SubText;
             FromLabel.Text = messageFrom;
 
-            // The date part is formatted from the stored value and only the time is converted to
-            // local time, so near midnight the two can disagree.
-            DateLabel.Text = $"{message.MessageDate.ToString("d")} {message.MessageDate.ToLocalTime().ToString("t")}";
+            // Both the date and the time are shown in local time.
+            DateLabel.Text = $"{message.MessageDate.ToLocalTime().ToString("d")} {message.MessageDate.ToLocalTime().ToString("t")}";
             DateLabel.TextColor = AppInfo.SubText;
             HtmlDescription.Text = message.Details;
 

@@ -131,7 +131,7 @@ namespace BrileRo.ContentViews
             if (!string.IsNullOrEmpty(messageDetail.Height) && double.TryParse(messageDetail.Height, out _))
                 ImageContent.HeightRequest = Convert.ToDouble(messageDetail.Height);
             if (!string.IsNullOrEmpty(messageDetail.Width) && double.TryParse(messageDetail.Width, out _))
-                ImageContent.MinimumWidthRequest = Convert.ToDouble(messageDetail.Width);
+                ImageContent.WidthRequest = Convert.ToDouble(messageDetail.Width);
             // The image becomes tappable only when it has a link. Tapping opens FileHref in a
             // WebViewPage.
             if (string.IsNullOrEmpty(messageDetail.FileHref)) return;

@@ -19,11 +19,7 @@ namespace BrileRo.Helpers
         public static string TXT_OLD_PASSWORD = "Old Password";
         public static string TXT_PASSWORD = "Password";
         public static string TXT_RETYPE_PASSWORD = "Retype Password";
-        /// <summary>
-        /// Holds the same text as TXT_FEEDBACK. Changing TXT_FEEDBACK does not change this one, so
-        /// each must be overridden separately.
-        /// </summary>
-        public static string TXT_SAVE_PASSWORD_CHANGE = "Feedback";
+        public static string TXT_SAVE_PASSWORD_CHANGE = "Save Password";
         public static string TXT_ANSWER = "Answer";
         public static string TXT_SEND_NEW_PASSWORD = "Send New Password";
         public static string TXT_SAVE = "Save";

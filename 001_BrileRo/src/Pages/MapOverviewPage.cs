@@ -67,6 +67,7 @@ namespace BrileRo.Pages
             if (mapResponse.StatusCode == ApiStatusCode.NetworkFailure)
             {
                 HeaderPageContent = new ErrorView(null, "Network Error", mapResponse.StatusText);
+                IsBusy = false;
                 return;
             }
 

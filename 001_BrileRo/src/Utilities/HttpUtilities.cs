@@ -23,7 +23,8 @@ namespace BrileRo.Utilities
         {
                 /// <summary>
                 /// Shared by every request method. While it is clear, a timed-out request gets one
-                /// retry. It is set before that retry so a second timeout does not loop.
+                /// retry. It is set before that retry so a second timeout does not loop, and
+                /// cleared once the retry is done.
                 /// </summary>
                 private static bool _hasTaskCanceled;
 
@@ -80,7 +81,8 @@ namespace BrileRo.Utilities
                                 // log-in session.
                                 UserInfo.HttpClient = httpClient;
 
-                                return JsonConvert.DeserializeObject<ApiResponse<LoginModel>>(jsonContent);
+                                return JsonConvert.DeserializeObject<ApiResponse<LoginModel>>(jsonContent) ??
+                                       new ApiResponse<LoginModel> {StatusCode = mobile.Models.ApiStatusCode.NetworkFailure};
                         }
                         catch (System.Net.WebException we)
                         {
@@ -103,7 +105,9 @@ namespace BrileRo.Utilities
                                         // The retry sends the same credentials again, and the form
                                         // content is rebuilt because the recursive call builds its
                                         // own.
-                                        return await LogInUser(userName, password, encrypted);
+                                        var retried = await LogInUser(userName, password, encrypted);
+                                        _hasTaskCanceled = false;
+                                        return retried;
                                 }
 
                                 // Any failure other than a first timeout clears the flag, so the
@@ -143,7 +147,8 @@ namespace BrileRo.Utilities
 
                                 UserInfo.HttpClient = httpClient;
 
-                                return JsonConvert.DeserializeObject<ApiResponse<string>>(jsonContent);
+                                return JsonConvert.DeserializeObject<ApiResponse<string>>(jsonContent) ??
+                                       new ApiResponse<string> {StatusCode = mobile.Models.ApiStatusCode.NetworkFailure};
                         }
                         catch (Exception e)
                         {
@@ -153,7 +158,9 @@ namespace BrileRo.Utilities
                                 if (e.GetType() == typeof(TaskCanceledException) && !_hasTaskCanceled)
                                 {
                                         _hasTaskCanceled = true;
-                                        return await LogOutUser();
+                                        var retried = await LogOutUser();
+                                        _hasTaskCanceled = false;
+                                        return retried;
                                 }
 
                                 _hasTaskCanceled = false;
@@ -202,8 +209,10 @@ namespace BrileRo.Utilities
                                 var content = await response.Content.ReadAsStringAsync();
 
                                 // The body is expected to be ApiResponse JSON whatever the HTTP
-                                // status, because the status code is never checked.
-                                return JsonConvert.DeserializeObject<ApiResponse<T>>(content);
+                                // status, because the status code is never checked; an empty
+                                // body counts as a failed connection.
+                                return JsonConvert.DeserializeObject<ApiResponse<T>>(content) ??
+                                       new ApiResponse<T> {StatusCode = mobile.Models.ApiStatusCode.NetworkFailure};
                         }
                         catch (System.Net.WebException we)
                         {
@@ -221,7 +230,9 @@ namespace BrileRo.Utilities
                                 if (e.GetType() == typeof(TaskCanceledException) && !_hasTaskCanceled)
                                 {
                                         _hasTaskCanceled = true;
-                                        return await GetResponseAsync<T>(url, method);
+                                        var retried = await GetResponseAsync<T>(url, method);
+                                        _hasTaskCanceled = false;
+                                        return retried;
                                 }
 
                                 _hasTaskCanceled = false;
@@ -259,7 +270,9 @@ namespace BrileRo.Utilities
                                 if (e.GetType() == typeof(TaskCanceledException) && !_hasTaskCanceled)
                                 {
                                         _hasTaskCanceled = true;
-                                        return await DownloadFileAsync(url);
+                                        var retried = await DownloadFileAsync(url);
+                                        _hasTaskCanceled = false;
+                                        return retried;
                                 }
 
                                 return null;
@@ -323,7 +336,8 @@ namespace BrileRo.Utilities
                                 var response = await UserInfo.HttpClient.SendAsync(request);
                                 var jsonContent = await response.Content.ReadAsStringAsync();
 
-                                return JsonConvert.DeserializeObject<ApiResponse<T>>(jsonContent);
+                                return JsonConvert.DeserializeObject<ApiResponse<T>>(jsonContent) ??
+                                       new ApiResponse<T> {StatusCode = mobile.Models.ApiStatusCode.NetworkFailure};
                         }
                         catch (Exception e)
                         {
@@ -335,7 +349,9 @@ namespace BrileRo.Utilities
                                 if (e.GetType() == typeof(TaskCanceledException) && !_hasTaskCanceled)
                                 {
                                         _hasTaskCanceled = true;
-                                        return await PostContentAsync<T>(url, data);
+                                        var retried = await PostContentAsync<T>(url, data);
+                                        _hasTaskCanceled = false;
+                                        return retried;
                                 }
 
                                 // Unlike the GET path, a failure here returns Failure with no

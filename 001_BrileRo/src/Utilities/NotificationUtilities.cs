@@ -14,10 +14,9 @@ namespace BrileRo.Utilities
             // follow the account once the user signs in.
             var userName = (DeviceData.UserName == "Guest" && UserInfo.IsAuthenticated) ? UserInfo.CurrentUserName : DeviceData.UserName;
 
-            // The user name is placed in the query string without escaping, so characters such as
-            // & or # in it would change the query.
+            // The user name is escaped, so characters such as & or # in it stay part of the name.
             var url = $"{AppInfo.APP_BASE}ApiNotification/" +
-                     $"GetNotificationSummary?uName={userName}" +
+                     $"GetNotificationSummary?uName={System.Uri.EscapeDataString(userName)}" +
                      $"&deviceId={DeviceData.DeviceId}" +
                      $"&filterFlag={(int)notificationFlag}";
             return await HttpUtilities.GetResponseAsync<NotificationSummary>(url);

@@ -48,9 +48,25 @@ namespace BrileRo.ViewModels
     /// <summary>
     /// Cleared while a save is in flight so the comment cannot be posted twice.
     /// </summary>
-    public bool SaveButtonEnabled { get; set; } = true;						//local copy of button state gibing access to caller
+    private bool _saveButtonEnabled = true;
+    public bool SaveButtonEnabled						//local copy of button state gibing access to caller
+    {
+      get { return _saveButtonEnabled; }
+      set {
+        _saveButtonEnabled = value;
+        OnPropertyChanged("SaveButtonEnabled");
+      }
+    }
 
-    public bool PageIsBusy { get; set; }									//hides user-facing controls while in-process with server
+    private bool _pageIsBusy;
+    public bool PageIsBusy									//hides user-facing controls while in-process with server
+    {
+      get { return _pageIsBusy; }
+      set {
+        _pageIsBusy = value;
+        OnPropertyChanged("PageIsBusy");
+      }
+    }
 
     public Command<double> SliderChanged
     {
@@ -106,10 +122,12 @@ namespace BrileRo.ViewModels
       // POST data as Content to controller, and  get back OK or error text if there's a problem
       var response = await HttpUtilities.PostContentAsync<string>(AppInfo.APP_BASE + "ApiFeedback/PostData", kvpairs);
 
-      // On network failure the method returns while PageIsBusy stays true and SaveButtonEnabled
-      // stays false.
+      // On network failure the page leaves its busy state and the save button is enabled again,
+      // so the user can try again.
       if (response.StatusCode == ApiStatusCode.NetworkFailure)
       {
+        PageIsBusy = false;
+        SaveButtonEnabled = true;
         await HelperUtilities.DisplayToast(ToastNotificationType.Error,
           "Network Error",
           response.StatusText,
