@@ -74,14 +74,12 @@ namespace BrileRo
 
           if (Device.RuntimePlatform == Device.iOS)
           {
-            // On iOS the handle may arrive through AppInfo.PushHandle rather than the return
-            // value; it is taken unless the check returned "True" or the handle is the error
-            // marker.
-            if (pushHandleResult != true.ToString() && AppInfo.PushHandle != "REGISTER_ERROR") pushHandleResult = AppInfo.PushHandle;
+            // On iOS the check returns "True" and the handle arrives through AppInfo.PushHandle;
+            // the error marker counts as no handle.
+            if (pushHandleResult == true.ToString()) pushHandleResult = AppInfo.PushHandle != "REGISTER_ERROR" ? AppInfo.PushHandle : string.Empty;
           }
 
-          // Only an empty result counts as failure, so "True" or "REGISTER_ERROR" still goes on to
-          // post a registration.
+          // Only an empty result counts as failure.
           pushRegFailed = (pushHandleResult == string.Empty);
 
           if (!pushRegFailed)

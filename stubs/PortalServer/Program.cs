@@ -135,7 +135,8 @@ m.MapGet("ApiDashboard/GetItems", (HttpContext c, string menuId) =>
 
 m.MapGet("ApiPassword/GetForgotPasswordModel", (HttpContext c, string username) =>
 {
-    var u = portal.User(username);
+    // The login page asks for the user name or the e-mail address.
+    var u = portal.User(username) ?? portal.Users.FirstOrDefault(x => string.Equals(x.Email, username, StringComparison.OrdinalIgnoreCase));
     var ask = !string.IsNullOrEmpty(u?.HintQuestion);
     return Found(c, u == null ? null : new ForgotPasswordModel
     {

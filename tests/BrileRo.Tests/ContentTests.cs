@@ -89,6 +89,20 @@ namespace BrileRo.Tests
             Assert.Subset(today.ToHashSet(), new HashSet<string> { "Winter Light Exhibit ongoing-", $"Food Pantry Open {Time(0, 0)}-",
                 $"Night Shuttle {Time(20, 0)}-continuing", $"Daily Practice Quiz due {Time(23, 59)}-" });
 
+            // The list recycles its cells: one cell is bound in turn to an event that is over, one without a place and one with.
+            var list = Phone.Find<ListView>(l => l.ItemsSource is IEnumerable<CalendarEvent> && l.GetPage<Pages.CalendarPage>() != null);
+            Phone.Run(() =>
+            {
+                var cell = (ViewCell)list.ItemTemplate.CreateContent();
+                var lines = (StackLayout)((Grid)cell.View).Children[1];
+                var events = ((IEnumerable<CalendarEvent>)list.ItemsSource).ToList();
+                cell.BindingContext = events.First(e => e.Title == "Food Pantry Open");
+                cell.BindingContext = events.First(e => e.Title == "Daily Practice Quiz due");
+                Assert.Equal(Color.Default, ((Label)lines.Children[0]).TextColor);
+                cell.BindingContext = events.First(e => e.Title == "Night Shuttle");
+                Assert.True(lines.Children[1].IsVisible);
+            });
+
             Phone.TapRow<CalendarEvent>(e => e.Title == "Night Shuttle");
             var shuttle = Phone.Find<CalendarView>(v => Drawn(v, "TitleWebview") == "Night Shuttle");
             Assert.Equal(Time(20, 0), Text(shuttle, "StartTimeString"));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Android;
@@ -7,6 +8,7 @@ using BrileRo.ContentViews;
 using BrileRo.Droid.Classes;
 using BrileRo.Models;
 using BrileRo.Pages;
+using BrileRo.Utilities;
 using Firebase.Iid;
 using Xamarin.Forms;
 using Xunit;
@@ -173,6 +175,7 @@ namespace BrileRo.Tests
             var page = Phone.Find<NotificationListPage>();
             Phone.Until(() => Phone.Run(() => page.FindByName<StackLayout>("ErrorLayout").IsVisible));
             Assert.Equal("Error", Phone.Run(() => page.FindByName<Label>("ErrorTitle").Text));
+            Phone.Tap(Phone.Find<Image>(i => i.Source is FileImageSource f && f.File == "kabob.png"));
             Phone.Menu("Settings");
             DeviceScreen.WaitFor("[Toast] Error Failure");
             Phone.Find<Label>(l => l.Text == "Network Error");
@@ -266,6 +269,12 @@ namespace BrileRo.Tests
             DeviceScreen.WaitFor("[Service] stopped NotificationService");
             var saves = Phone.Until(() => Phone.Portal("/state/settings"), s => s.Split("DeviceId").Length == 3).Split("\"DeviceId\":\"");
             Assert.Equal(saves[1].Substring(0, 36), saves[2].Substring(0, 36));
+
+            // A start page saved elsewhere that is no longer one of the choices shows as the default.
+            Phone.Run(() => SettingsUtilities.PostUserSettingsAsync(new[] { new KeyValuePair<string, string>("menuIdStr", "00000000-0000-0000-0001-000000000010") })).Wait();
+            Phone.Menu("Settings");
+            settings = LoadedSettings();
+            Assert.Equal("My Dashboard", Phone.Until(() => Phone.Run(() => settings.FindByName<Picker>("MenuItemPicker").SelectedItem), item => item != null));
         }
 
         /// <summary>Notifications off: the toolbar icon opens Settings, whose opt-ins the back arrow saves.</summary>

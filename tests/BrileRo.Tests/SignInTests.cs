@@ -221,7 +221,7 @@ namespace BrileRo.Tests
             TapButton("Forgot Password");
             Sees("[Toast] Error Forgot Password Error: Could not retrieve information for this user.");
 
-            Type<UnmodifiedEntry>("alice");
+            Type<UnmodifiedEntry>("alice+portal@sample-university.example");
             TapButton("Forgot Password");
             Sees(MenuAnd + "ForgotPasswordPage \"Forgot Password\"");
             Assert.True(Shows("What was the name of your first pet?"));

@@ -105,6 +105,7 @@ namespace BrileRo.Tests
             Phone.Find<Label>(l => l.Text == "Contact Us");
             AssertPages(2);
             Phone.TapItem("Help");
+            Phone.Find<Frame>(f => Phone.OnScreen(f).OfType<Label>().Any(l => l.Text == "Ask a Librarian"));
             Phone.Find<TextTile>(t => t.Item.Title == "Student Handbook");
             Phone.Find<IconTile>(t => t.Item.Title == "Home Screen");
             Phone.Find<Frame>(f => f.Content is Image i && ((UriImageSource)i.Source).Uri.AbsolutePath.EndsWith("/img/banner.png"));

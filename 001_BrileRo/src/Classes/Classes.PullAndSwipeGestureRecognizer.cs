@@ -13,6 +13,8 @@ namespace BrileRo.Classes {
 	public class PullAndSwipeGestureRecognizer : PanGestureRecognizer {
 		/// <summary>Uses Tuples instead of new Class to create a Dictionary in place to hold datetime and object</summary>
 		private Dictionary<int, Tuple<DateTime, object>> _currentGestures;
+		/// <summary>Whether the timer that cancels silent gestures is running</summary>
+		private bool _timerRunning;
 		/// <summary>Event that is fired by the interior workings of the overriden Recognizer</summary>
 		public event EventHandler<PullAndSwipeEventArgs> PanUpdated;
 
@@ -34,8 +36,15 @@ namespace BrileRo.Classes {
 			// subscribers.
 			base.PanUpdated += ResetPanGestureRecognizer_PanUpdated;
 
-			// Polls every 250 ms and cancels any gesture silent for over 100 ms. A cancellation is
-			// therefore reported roughly 100 to 350 ms after the last update.
+			StartTimer();
+		}
+
+		/// <summary>
+		/// Polls every 250 ms and cancels any gesture silent for over 100 ms. A cancellation is
+		/// therefore reported roughly 100 to 350 ms after the last update.
+		/// </summary>
+		void StartTimer() {
+			_timerRunning = true;
 			Device.StartTimer(new TimeSpan(0, 0, 0, 0, 250), () => {
 				// Keys are collected first because removing from a dictionary during its foreach
 				// throws.
@@ -58,8 +67,9 @@ namespace BrileRo.Classes {
 						_currentGestures.Remove(key);
 				}
 
-				// Returning true repeats the timer, and nothing here stops it.
-				return true;
+				// The timer stops once no gesture is in progress; the next gesture starts it again.
+				_timerRunning = _currentGestures.Count > 0;
+				return _timerRunning;
 			});
 		}
 
@@ -77,6 +87,8 @@ namespace BrileRo.Classes {
 					// Each update refreshes the timestamp, so a pan whose updates arrive within
 					// 100 ms is never timed out.
 					_currentGestures[e.GestureId] = new Tuple<DateTime, object>(DateTime.UtcNow, sender);
+					if (!_timerRunning)
+						StartTimer();
 					break;
 
 				// A real end removes the entry, so the timer won't report a second cancellation.

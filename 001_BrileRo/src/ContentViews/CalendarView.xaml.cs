@@ -230,10 +230,11 @@ namespace BrileRo.ContentViews
                 return;
             }
             ContentPage nextPage;
-            if (selectedEvent.EventType == CalendarEventType.Assignment)
+            if (selectedEvent.EventType == CalendarEventType.Assignment && _menuItem != null)
             {
                 // Assignments open their coursework page in a web view instead of the calendar
-                // page; this needs the MobileMenu, which only the menu-item constructors set.
+                // page; this needs the MobileMenu, which only the menu-item constructors set, so
+                // without one an assignment opens its calendar page.
                 nextPage = new WebViewPage(AppInfo.APP_BASE + "m/" + _menuItem.MenuID + "/Coursework/Show?portletId=" + selectedEvent.CwkPortletId + "&aId=" + selectedEvent.Id);
             }
             else

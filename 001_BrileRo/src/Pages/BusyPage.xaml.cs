@@ -194,9 +194,9 @@ namespace BrileRo.Pages
             }
             else
             {
-                // Placing the error page before the current root makes it the new bottom of the
-                // stack, under the pages already there.
-                Navigation.InsertPageBefore(page, Navigation.NavigationStack[0]);
+                // The error page takes this page's place on the stack, as it takes the detail's
+                // place above.
+                PageUtilities.ChangePageAsync(this, page);
             }
         }
 

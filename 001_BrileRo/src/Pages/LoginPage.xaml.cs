@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Plugin.Toasts;
 using Xamarin.Forms;
 using mobile.Models;
@@ -37,7 +38,7 @@ namespace BrileRo.Pages
             LoadLoginPage();
         }
 
-        public void LoadLoginPage()
+        public async void LoadLoginPage()
         {
             InitializeComponent();
 
@@ -57,9 +58,9 @@ namespace BrileRo.Pages
             //Setup show forgot password button
             ForgotPasswordButton.IsVisible = AppInfo.SiteProperties.ShowForgotPassword;
 
-            // This must run before the switch below, because the RememberMe case decides between
+            // This must finish before the switch below, because the RememberMe case decides between
             // the masked-username view and the saved-login view from _encryptedPassword.
-            GetPassword();
+            await GetPassword();
 
             //Populate username and password fields if info is stored on device for convenience
             if (_loginSettings.RememberMe)
@@ -299,7 +300,7 @@ namespace BrileRo.Pages
             return name.Substring(0, 1) + "****";
         }
 
-        private async void GetPassword()
+        private async Task GetPassword()
         {
             _encryptedPassword = await Xamarin.Essentials.SecureStorage.GetAsync(EnctyptedPasswordKey);
 

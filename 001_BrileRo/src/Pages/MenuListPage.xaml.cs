@@ -244,8 +244,13 @@ namespace BrileRo.Pages
 
             var item = (MobileMenu)BindingContext;
             // Shown by default and hidden below for MainMenu rows. It has to be reset on every
-            // bind so a reused cell does not keep a stale visibility.
+            // bind so a reused cell does not keep a stale visibility, as do the bound texts, the
+            // description's visibility and the padding set below.
             _carot.IsVisible = true;
+            _nameLabel.SetBinding(Label.TextProperty, "Title");
+            _descriptionLabel.SetBinding(Label.TextProperty, "Description");
+            _descriptionLabel.IsVisible = false;
+            _nameLayout.Padding = new Thickness(0);
 
             if (item.ItemType == MenuItemType.Login)
             {
@@ -266,7 +271,7 @@ namespace BrileRo.Pages
                 else
                 {
                     // When the user is signed in, the title is overwritten with AlternateTitle and
-                    // the description is cleared. This replaces the bound value for this bind.
+                    // the description is cleared. This replaces the bindings until the next bind.
                     _nameLabel.Text = item.AlternateTitle;
                     item.Action = "logout";
                     _descriptionLabel.Text = null;
@@ -352,6 +357,11 @@ namespace BrileRo.Pages
             base.OnBindingContextChanged();
 
             var item = (MobileMenu)BindingContext;
+            // The source, the italic text and the color are set again on every bind, since the
+            // assignments below replace the binding and a reused cell would keep them.
+            _image.SetBinding(Image.SourceProperty, new Binding("ImageURL"));
+            _nameLabel.FontAttributes = FontAttributes.None;
+            _nameLabel.TextColor = Color.Default;
 
             if (item.ItemType == MenuItemType.Login && UserInfo.IsAuthenticated)
             {
@@ -487,9 +497,7 @@ namespace BrileRo.Pages
 
             // The icon is kept only on MainMenu back rows, so that their home or back image still
             // shows when images are turned off.
-            if (item.Controller != "MainMenu") {
-                _image.IsVisible = false;
-            }
+            _image.IsVisible = item.Controller == "MainMenu";
         }
     }
 }

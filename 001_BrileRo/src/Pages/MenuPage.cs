@@ -170,11 +170,15 @@ namespace BrileRo.Pages
             {
                 // Buttons are collected and drawn as one block. The block ends when an item
                 // arrives that is neither a button nor a row divider. Dividers do not end the
-                // block, because they only split it into rows.
-                if (rendered_button && item.ItemType != MenuItemType.RowDivider && item.Style != MenuStyleType.Button && menulist.Any())
+                // block, because they only split it into rows; rows they closed are drawn even
+                // when the current row is empty.
+                if (rendered_button && item.ItemType != MenuItemType.RowDivider && item.Style != MenuStyleType.Button)
                 {
-                    buttonlist.Add(menulist);
-                    menulist = new List<MobileMenu>();
+                    if (menulist.Any())
+                    {
+                        buttonlist.Add(menulist);
+                        menulist = new List<MobileMenu>();
+                    }
                     RenderButtons(buttonlist, grid);
                     buttonlist.Clear();
                     rendered_button = false;
@@ -374,10 +378,13 @@ namespace BrileRo.Pages
 
             }
             // Groups still open when the list ends are drawn here, after every item has been read.
-            if (rendered_button && menulist.Any())
+            if (rendered_button)
             {
-                buttonlist.Add(menulist);
-                menulist = new List<MobileMenu>();
+                if (menulist.Any())
+                {
+                    buttonlist.Add(menulist);
+                    menulist = new List<MobileMenu>();
+                }
                 RenderButtons(buttonlist, grid);
                 buttonlist.Clear();
             }
@@ -551,6 +558,7 @@ namespace BrileRo.Pages
                             await App.Navigation.PopAsync();
                         }
                     }
+                    IsBusy = false;
                     return null;
                 case MenuItemType.StudentCenter:
                 case MenuItemType.CenterMainCategory:

@@ -191,7 +191,7 @@ namespace BrileRo.Pages {
             catch(System.Exception ex) {
                 DisplayError("Error", ex.Message);
                 APIUtilities.PostError(ex);
-                throw;
+                IsBusy = false;
             }
         }
 
@@ -210,10 +210,10 @@ namespace BrileRo.Pages {
         /// </summary>
         /// <param name="obj"></param>
         protected override void KabobTappedCallback(object obj) {
-            if(MenuLayout.IsVisible == false) {
+            if(MenuLayout.IsVisible == false && _menuContent != null) {
                 // The pickers are reset to the filter that was last applied, so edits made without
                 // pressing Filter are thrown away when the menu opens again. An empty author or an
-                // id that matches no type shows as "All".
+                // id that matches no type shows as "All". Before a first good load there are none.
                 _menuContent.AuthorPicker.SelectedItem = _filter.Author == string.Empty ? "All" : _filter.Author;
                 _menuContent.TypePicker.SelectedItem =
                     System.Linq.Enumerable.First(
@@ -388,7 +388,7 @@ namespace BrileRo.Pages {
                         // Only the new-items view drops a seen item, and favourites stay in the
                         // list. The item is recorded in _seenItems before it is removed, or its
                         // change would be lost from GetUpdates.
-                        if(_filter.NotificationFlag != NotificationStatusFlag.All && item.IsSeen && !item.IsFavorite) {
+                        if(_filter.NotificationFlag != NotificationStatusFlag.All && item.IsSeen && !item.IsFavorite && !_seenItems.Contains(item)) {
                             _seenItems.Add(item); // we add it to the has been seen list until the remove makes it all the way through
                             await itemLayout.TranslateTo(Xamarin.Forms.Application.Current.MainPage.Width, 0, 250);
                             this._notificationDetails.Items.Remove(item);

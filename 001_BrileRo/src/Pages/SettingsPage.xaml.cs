@@ -61,6 +61,7 @@ namespace BrileRo.Pages
             if (menuResponse.StatusCode == ApiStatusCode.NetworkFailure)
             {
                 HeaderPageContent = new ErrorView(null, "Network Error", menuResponse.StatusText);
+                IsBusy = false;
                 return;
             }
             // Must run before the settings call. It sets _hasLogin, used below, and the default
@@ -72,6 +73,7 @@ namespace BrileRo.Pages
             if (settingsResponse.StatusCode == ApiStatusCode.NetworkFailure)
             {
                 HeaderPageContent = new ErrorView(null, "Network Error", settingsResponse.StatusText);
+                IsBusy = false;
                 return;
             }
 
@@ -120,10 +122,10 @@ namespace BrileRo.Pages
                     }
 
                     // A saved start page is restored only when a settings record exists and its
-                    // menu id is set.
+                    // menu id is set and still one of the menu's choices.
                     if (_userSettings.SettingsId != Guid.Empty)
                     {
-                        if (_userSettings.LoggedInMenuId != null && _userSettings.LoggedInMenuId != Guid.Empty)
+                        if (_userSettings.LoggedInMenuId != null && _userSettings.LoggedInMenuId != Guid.Empty && _menuIdDictionary.ContainsKey(_userSettings.LoggedInMenuId.ToString()))
                         {
                             _menuItemKey = _userSettings.LoggedInMenuId.ToString();
                             _menuItemName = _menuIdDictionary[_menuItemKey];

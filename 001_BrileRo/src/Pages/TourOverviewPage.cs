@@ -102,6 +102,7 @@ namespace BrileRo.Pages
             if (apiResponse.StatusCode == ApiStatusCode.NetworkFailure)
             {
                 HeaderPageContent = new ErrorView(null, "Network Error", apiResponse.StatusText);
+                IsBusy = false;
                 return;
             }
 
@@ -124,9 +125,8 @@ namespace BrileRo.Pages
 
             _cTourInfo = new CampusTourInfo {LaunchTourStopNum = 1};
 
-            // If TourStops itself is null while _cTour is not, Any() throws. Only a null tour or
-            // an empty list reaches the else branch.
-            if (_cTour != null && _cTour.TourStops.Any())
+            // A null tour, a null stop list or an empty one reaches the else branch.
+            if (_cTour?.TourStops != null && _cTour.TourStops.Any())
             {
                 _oTourStopList = _cTour.TourStops;
 

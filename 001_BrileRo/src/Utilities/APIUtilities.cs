@@ -20,9 +20,8 @@ namespace BrileRo.Utilities
 
         public static async Task<ApiResponse<ForgotPasswordModel>> GetForgotPasswordModelAsync(string username)
         {
-            // username goes into the query string as given, so spaces or '&' would change the
-            // request.
-            return await HttpUtilities.GetResultAsync<ForgotPasswordModel>($"{AppInfo.APP_BASE}ApiPassword/GetForgotPasswordModel?username={username}");
+            // username is escaped for the query string, so spaces, '+' or '&' reach the server as typed.
+            return await HttpUtilities.GetResultAsync<ForgotPasswordModel>($"{AppInfo.APP_BASE}ApiPassword/GetForgotPasswordModel?username={Uri.EscapeDataString(username)}");
         }
 
         public static async Task<ApiResponse<ChangePasswordResult>> PostForgotPasswordAsync(IEnumerable<KeyValuePair<string, string>> data)
