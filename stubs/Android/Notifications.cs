@@ -59,9 +59,8 @@ namespace Android.App
         {
             private readonly Notification _notification = new Notification();
 
-            public Builder(Context context, string channelId)
+            public Builder(Context context)
             {
-                _notification.ChannelId = channelId;
             }
 
             public Builder SetChannelId(string channelId)

@@ -132,7 +132,7 @@ namespace BrileRo.Droid.Classes
         /// </summary>
         public void Show(int notificationCount)
         {
-            var builder = new Notification.Builder(Application.Context, AppInfo.AppId);
+            var builder = new Notification.Builder(Application.Context);
             builder.SetAutoCancel(true);
             builder.SetContentText(string.Format(Globalization.TXT_YOU_HAVE_NEW_NOTIFICATIONS, notificationCount));
             builder.SetContentIntent(getIntent(notificationCount));
