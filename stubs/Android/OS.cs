@@ -1,5 +1,5 @@
-// Stand-in for Android.OS: the main looper that runs posted work in order on one thread, bundles,
-// the build version and the storage folders of this device.
+// Stand-in for Android.OS: the main looper that runs posted work in order on one thread (printing a
+// crash for an uncaught exception), bundles, the build version and the storage folders of this device.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -40,7 +40,9 @@ namespace Android.OS
                 }
                 catch (Exception e)
                 {
-                    Console.WriteLine("[Looper] uncaught " + e);
+                    // On a device an uncaught exception on the main thread stops the app.
+                    DeviceScreen.Print("[Crash] " + e.GetType().Name + ": " + e.Message);
+                    Console.WriteLine(e);
                 }
             }
             looper.Thread = null;

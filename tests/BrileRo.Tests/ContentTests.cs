@@ -35,6 +35,19 @@ namespace BrileRo.Tests
         }
 
         [Fact]
+        public void AnHtmlLabelWhoseTextIsClearedShowsNoTextAndTheAppRunsOn()
+        {
+            Phone.StartOn();
+            Phone.TapRow<Announcement>(a => a.TitleText == "Winter break schedule");
+            var view = Phone.Find<AnnouncementView>(v => Drawn(v, "TitleLabel") == "Winter break schedule");
+
+            Phone.Run(() => view.FindByName<HtmlLabel>("HtmlDescription").Text = null);
+
+            Assert.Equal("", Phone.Run(() => Drawn(view, "HtmlDescription")));
+            Assert.DoesNotContain(DeviceScreen.Lines, l => l.StartsWith("[Crash]"));
+        }
+
+        [Fact]
         public void TargetedMessagesShowAlertsInRedAndAnImageOpensItsFile()
         {
             Phone.StartOn();

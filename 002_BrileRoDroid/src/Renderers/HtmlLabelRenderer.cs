@@ -57,7 +57,7 @@ namespace BrileRo.Droid.Renderers
 			if (string.Equals(e.PropertyName, "Text",
 					StringComparison.CurrentCultureIgnoreCase))
 			{
-				await SetHtmlText(((HtmlLabel)sender).Text);
+				await SetHtmlText(((HtmlLabel)sender).Text ?? string.Empty);
 			}
 		}
 
