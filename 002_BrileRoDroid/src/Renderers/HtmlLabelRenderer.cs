@@ -87,6 +87,12 @@ namespace BrileRo.Droid.Renderers
 					hasImages = imageGetter.ImagesDownloading;
 				}
 
+				// A page closed during the wait has taken the control with it.
+				if (Control == null)
+				{
+					return;
+				}
+
 				if ((int)Android.OS.Build.VERSION.SdkInt >= 24)
 				{
 					htmlText = Android.Text.Html.FromHtml(text, Android.Text.FromHtmlOptions.OptionUseCssColors, imageGetter, null);
