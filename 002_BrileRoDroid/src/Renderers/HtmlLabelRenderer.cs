@@ -133,13 +133,15 @@ namespace BrileRo.Droid.Renderers
 				{
 					if (!imagesDownloading.Contains(source))
 					{
+						// Marked before the task starts, so the renderer's check right after this
+						// parse sees the download.
+						imagesDownloading.Add(source);
 						Task.Factory.StartNew(() =>
 						{
 							try
 							{
 								// The list and table are changed from background tasks without
 								// locking.
-								imagesDownloading.Add(source);
 								var url = new URL(source);
 								var drawable = Drawable.CreateFromStream(url.OpenStream(), null);
 								var bitmap = ((BitmapDrawable)drawable).Bitmap;
