@@ -114,8 +114,9 @@ namespace BrileRo.Droid.Renderers
 		/// </summary>
 		private class ImageGetter : Java.Lang.Object, Android.Text.Html.IImageGetter
 		{
-			Hashtable imageCache = new Hashtable();
-			List<string> imagesDownloading = new List<string>();
+			// Synchronized, since downloads running at the same time change both.
+			Hashtable imageCache = Hashtable.Synchronized(new Hashtable());
+			ArrayList imagesDownloading = ArrayList.Synchronized(new ArrayList());
 
 			public bool ImagesDownloading 
 			{
@@ -140,8 +141,6 @@ namespace BrileRo.Droid.Renderers
 						{
 							try
 							{
-								// The list and table are changed from background tasks without
-								// locking.
 								var url = new URL(source);
 								var drawable = Drawable.CreateFromStream(url.OpenStream(), null);
 								var bitmap = ((BitmapDrawable)drawable).Bitmap;
