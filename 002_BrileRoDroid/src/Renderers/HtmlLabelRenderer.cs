@@ -142,7 +142,11 @@ namespace BrileRo.Droid.Renderers
 							try
 							{
 								var url = new URL(source);
-								var drawable = Drawable.CreateFromStream(url.OpenStream(), null);
+								Drawable drawable;
+								using (var stream = url.OpenStream())
+								{
+									drawable = Drawable.CreateFromStream(stream, null);
+								}
 								var bitmap = ((BitmapDrawable)drawable).Bitmap;
 								drawable.SetBounds(0, 0, bitmap.Width, bitmap.Height);
 								imageCache.Add(source, drawable);
