@@ -69,7 +69,7 @@ namespace BrileRo.Droid.Classes
                             // A name also found in the host-only cookies is marked not Secure; the
                             // others are marked Secure. This is a substring test, so a short name
                             // can match inside a longer one.
-                            var isDomain = !(cookieDNSString.Contains(cookiePartsSplit[0]));
+                            var isDomain = !(cookieDNSString?.Contains(cookiePartsSplit[0]) ?? false);
                             cookieCollection.Add(new Cookie { Name = cookiePartsSplit[0].TrimStart(), Value = cookiePartsSplit[1], Path = "/", HttpOnly = true, Secure = isDomain });
                         }
                     }
