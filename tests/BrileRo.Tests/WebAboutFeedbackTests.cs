@@ -184,6 +184,18 @@ namespace BrileRo.Tests
         }
 
         [Fact]
+        public void APageLoadedIntoTheOpenWebViewIsShown()
+        {
+            var web = OpenLibrary();
+            var handbook = web.Url.Replace("Shortcut", "Handbook");
+
+            var page = Phone.Find<Pages.WebViewPage>();
+            Phone.Run(() => page.LoadPage(handbook));
+
+            Phone.Until(() => Loaded(web).Url, url => url == handbook);
+        }
+
+        [Fact]
         public void ContactRowsWithoutAValueAreHidden()
         {
             var (mail, web) = (AppInfo.CONTACT_E_MAIL, AppInfo.CONTACT_WEB_SITE);

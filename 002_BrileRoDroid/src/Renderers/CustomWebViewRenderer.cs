@@ -155,6 +155,8 @@ namespace BrileRo.Droid.Renderers
 		/// </summary>
 		protected override void OnElementPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
+			base.OnElementPropertyChanged(sender, e);
+
 			if (Control != null)
 			{
 				Control.Settings.BuiltInZoomControls = true;
