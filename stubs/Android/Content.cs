@@ -141,6 +141,8 @@ namespace Android.Content
 
         public void PutExtra(string name, int value) => (Extras ??= new Bundle()).Put(name, value);
         public void PutExtra(string name, string value) => (Extras ??= new Bundle()).Put(name, value);
+        public void PutExtra(string name, long value) => (Extras ??= new Bundle()).Put(name, value);
+        public long GetLongExtra(string name, long defaultValue) => long.TryParse(Extras?.GetString(name), out var value) ? value : defaultValue;
     }
 
     public class IntentFilter

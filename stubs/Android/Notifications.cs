@@ -1,6 +1,6 @@
 // Stand-in for Android.App's notifications (printed on the device screen) and DownloadManager (downloads
 // over HTTP with the cookie manager's cookies into the named external storage folder, then broadcasts
-// the completion).
+// the completion with the download's id).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -140,6 +140,7 @@ namespace Android.App
     public class DownloadManager
     {
         public const string ActionDownloadComplete = "android.intent.action.DOWNLOAD_COMPLETE";
+        public const string ExtraDownloadId = "extra_download_id";
 
         private readonly ConcurrentDictionary<long, string> _files = new ConcurrentDictionary<long, string>();
         private long _lastId;
@@ -184,7 +185,9 @@ namespace Android.App
                 {
                 }
                 DeviceScreen.Print("[Download] " + request.Title + (_files.ContainsKey(id) ? ": complete" : ": unsuccessful"));
-                Looper.MainLooper.Post(() => Application.Context.SendBroadcast(new Intent(ActionDownloadComplete)));
+                var completed = new Intent(ActionDownloadComplete);
+                completed.PutExtra(ExtraDownloadId, id);
+                Looper.MainLooper.Post(() => Application.Context.SendBroadcast(completed));
             });
             return id;
         }

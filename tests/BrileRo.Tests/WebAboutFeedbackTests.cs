@@ -231,15 +231,20 @@ namespace BrileRo.Tests
         }
 
         [Fact]
-        public void ADownloadCompletionWithoutADownloadReportsItsErrorToThePortal()
+        public void EachDownloadOpensItsFileOnceAndACompletionWithoutADownloadOpensNothing()
         {
-            Phone.StartOn();
+            var web = OpenLibrary();
+            int Views() => DeviceScreen.Lines.Count(l => l.StartsWith("[View]"));
+            for (var i = 1; i <= 2; i++)
+            {
+                Phone.Run(() => web.TapLink("handbook.txt"));
+                Phone.Until(() => Views() >= i);
+            }
 
             Phone.Run(() => new BrileRo.Droid.Activities.DownloadCompleteBroadcastReciever()
                 .OnReceive(Android.App.Application.Context, new Android.Content.Intent(Android.App.DownloadManager.ActionDownloadComplete)));
 
-            DeviceScreen.WaitFor("[Toast] Error Open File Error: There was an error opening this file.");
-            Assert.Contains("\"Type\":\"System.NullReferenceException\"", Phone.Until(() => Phone.Portal("/state/errors"), e => e != "[]"));
+            Assert.Equal(2, Phone.Run(Views));
         }
 
         [Theory]

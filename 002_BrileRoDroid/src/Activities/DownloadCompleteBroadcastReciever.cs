@@ -15,9 +15,8 @@ namespace BrileRo.Droid.Activities
         {
             if (intent.Action == DownloadManager.ActionDownloadComplete)
             {
-                // Any completed download opens MainActivity's last tracked file, whatever id the
-                // broadcast carries.
-                MainActivity.DefaultService.OpenDownloadedFile();
+                // MainActivity opens the completed download only when it is the one it tracks.
+                MainActivity.DefaultService?.OpenDownloadedFile(intent.GetLongExtra(DownloadManager.ExtraDownloadId, -1));
             }
         }
     }

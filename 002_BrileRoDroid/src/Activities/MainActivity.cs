@@ -257,15 +257,23 @@ namespace BrileRo.Droid.Activities
         }
 
         /// <summary>
-        /// Called from the download receiver; it depends on _downloadManager, _id and _fileType set
-        /// by PerformDownloadFile.
+        /// Called from the download receiver with the completed download's id; it depends on
+        /// _downloadManager, _id and _fileType set by PerformDownloadFile.
         /// </summary>
-        public async void OpenDownloadedFile()
+        public async void OpenDownloadedFile(long id)
         {
+            // The receiver is declared in the manifest and registered for each download, so a
+            // completion arrives more than once: only the tracked download opens, and only once.
+            if (id != _id)
+            {
+                return;
+            }
+            _id = 0;
+
             try
             {
                 // Returns null when the download failed; the intent then carries no data.
-                Android.Net.Uri fileUri = _downloadManager.GetUriForDownloadedFile(_id);
+                Android.Net.Uri fileUri = _downloadManager.GetUriForDownloadedFile(id);
                 string contentType = string.Empty;
 
                 switch (_fileType.ToLower())
