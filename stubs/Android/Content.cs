@@ -76,6 +76,13 @@ namespace Android.Content
 
         public void RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) => Receivers.Add((receiver, filter.Action));
 
+        /// <summary>Removes every registration of the receiver; throws when it has none, as on Android.</summary>
+        public void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            if (Receivers.RemoveAll(r => r.receiver == receiver) == 0)
+                throw new ArgumentException("Receiver not registered: " + receiver);
+        }
+
         public void SendBroadcast(Intent intent)
         {
             foreach (var (receiver, _) in Receivers.Where(r => r.action == intent.Action).ToList())

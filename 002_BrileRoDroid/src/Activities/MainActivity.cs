@@ -138,6 +138,11 @@ namespace BrileRo.Droid.Activities
         {
             // Stops the service started by the shared notifier when the activity is destroyed.
             BrileRo.Classes.Notifier.Current.StopNotifications();
+            // Downloads register the receiver on this activity, so it goes with the activity.
+            if (_downloadManager != null)
+            {
+                UnregisterReceiver(_downloadCompleteBroadcastReciever);
+            }
             base.OnDestroy();
         }
 
