@@ -186,8 +186,10 @@ namespace BrileRo.Droid.Classes
                             break;
                         case "jpg":
                         case "jpeg":
-                        case "png":
                             contentType = "image/jpeg";
+                            break;
+                        case "png":
+                            contentType = "image/png";
                             break;
                         default:
                             contentType = "*/*";
