@@ -300,8 +300,10 @@ namespace BrileRo.Droid.Activities
                         break;
                     case "jpg":
                     case "jpeg":
-                    case "png":
                         contentType = "image/jpeg";
+                        break;
+                    case "png":
+                        contentType = "image/png";
                         break;
                     default:
                         contentType = "*/*";
