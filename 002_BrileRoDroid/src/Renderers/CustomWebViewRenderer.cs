@@ -47,13 +47,14 @@ namespace BrileRo.Droid.Renderers
 			webView.Settings.JavaScriptEnabled = true;
 
 			// Below API 19 the app marker is added to the user agent; later versions rely on other
-			// means.
-			if ((int)Build.VERSION.SdkInt < 19)
+			// means. The markers go on with the first element only, so a control reused for another
+			// element does not get them twice.
+			if ((int)Build.VERSION.SdkInt < 19 && e.OldElement == null)
 			{
 				webView.Settings.UserAgentString += AppInfo.UserAgent;
 			}
 
-			if (App.Navigation != null)
+			if (App.Navigation != null && e.OldElement == null)
 			{
 				// The back-hint marker is appended only when there is a page to go back to: more
 				// than one page with the drawer menu, more than two with the bottom menu, whose
