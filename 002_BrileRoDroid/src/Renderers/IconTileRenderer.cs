@@ -77,7 +77,7 @@ namespace BrileRo.Droid.Renderers
                     }
                     textPaint.SetStyle(Paint.Style.FillAndStroke);
                     textPaint.Color = Android.Graphics.Color.Black;
-                    var title = new StaticLayout(item.Title, textPaint, Width - 10, Android.Text.Layout.Alignment.AlignCenter, 1, 0, false);
+                    var title = new StaticLayout(item.Title ?? string.Empty, textPaint, Width - 10, Android.Text.Layout.Alignment.AlignCenter, 1, 0, false);
 
                     // A size of 0 keeps an absent description from adding height.
                     var descFontSize = string.IsNullOrEmpty(item.Description) ? 0 : titleFontSize - 10;

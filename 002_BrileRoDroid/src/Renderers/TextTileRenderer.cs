@@ -67,7 +67,7 @@ namespace BrileRo.Droid.Renderers
                 }
                 textPaint.SetStyle(Paint.Style.FillAndStroke);
                 textPaint.Color = Android.Graphics.Color.Black;
-                var title = new StaticLayout(item.Title, textPaint, Width - 10, Android.Text.Layout.Alignment.AlignCenter, 1, 0, false);
+                var title = new StaticLayout(item.Title ?? string.Empty, textPaint, Width - 10, Android.Text.Layout.Alignment.AlignCenter, 1, 0, false);
 
                 // The description is always 10 smaller than the title, even when it is empty.
                 var descPaint = new TextPaint { StrokeWidth = 1, TextSize = titleFontSize - 10 };
