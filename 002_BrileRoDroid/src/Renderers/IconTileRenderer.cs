@@ -142,10 +142,11 @@ namespace BrileRo.Droid.Renderers
                     }
                     canvas.Translate(0, 5);
                     countLayout.Draw(canvas);
-                    // Restores the outer Save, removing the badge translate and clip and the
-                    // rounded-tile clip.
-                    canvas.Restore();
                 }
+
+                // Restores the outer Save, removing the badge translate and clip, if any, and the
+                // rounded-tile clip.
+                canvas.Restore();
 
                 paint.Dispose();
                 pth.Dispose();
