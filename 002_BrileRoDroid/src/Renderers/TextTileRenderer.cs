@@ -117,8 +117,8 @@ namespace BrileRo.Droid.Renderers
 				desc.Draw(canvas);
 				canvas.Restore();
 
-                // The badge is drawn inside the rounded-tile clip, whose Save is never restored
-                // here.
+                // The badge is drawn inside the rounded-tile clip, whose Save is restored after
+                // it.
                 if (item.ShowCount)
                 {
                     // Each digit is taken as half the font size wide, plus 20 of padding, and the
@@ -144,6 +144,7 @@ namespace BrileRo.Droid.Renderers
                     countLayout.Draw(canvas);
                     countPaint.Dispose();
                 }
+                canvas.Restore();
 
                 paint.Dispose();
                 textPaint.Dispose();
