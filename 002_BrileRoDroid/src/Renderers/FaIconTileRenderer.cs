@@ -62,6 +62,7 @@ namespace BrileRo.Droid.Renderers
                 var titleFontSize = (int)(textAreaHeight / 2.5);
                 if (!imageOnly)
                 {
+                    canvas.Save();
                     var textPaint = new TextPaint { StrokeWidth = 1, TextSize = titleFontSize };
                     if ((int)Android.OS.Build.VERSION.SdkInt >= 11)
                     {
@@ -97,8 +98,8 @@ namespace BrileRo.Droid.Renderers
                     canvas.DrawARGB(200, 255, 255, 255);
                     canvas.Translate(5, labelTop);
                     title.Draw(canvas);
-                    // This Restore matches the Save made before the rounded clip, so the
-                    // description and badge are drawn with that clip removed.
+                    // This balances the Save made just before the text paint, so the rounded-tile
+                    // clip from the first Save is still applied.
                     canvas.Restore();
 
                     canvas.Save();
@@ -120,8 +121,7 @@ namespace BrileRo.Droid.Renderers
                     var circlePath = new Path();
                     var circleRect = new RectF(0, 0, countTextWidth, countTextHeight);
                     circlePath.AddRoundRect(circleRect, 10, 10, Path.Direction.Cw);
-                    // The badge is drawn without a fresh Save, so its translate and clip stay on
-                    // the canvas after this method returns.
+                    // The badge's translate and clip go with the outer Save, restored below.
                     canvas.Translate(Width - countTextWidth - 20, 20);
                     canvas.ClipPath(circlePath);
                     canvas.DrawARGB(200, 255, 255, 255);
@@ -137,6 +137,7 @@ namespace BrileRo.Droid.Renderers
                     countLayout.Draw(canvas);
                     countPaint.Dispose();
                 }
+                canvas.Restore();
 
                 paint.Dispose();
                 pth.Dispose();
