@@ -76,6 +76,13 @@ namespace Android.Content
 
         public void RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) => Receivers.Add((receiver, filter.Action));
 
+        /// <summary>Removes every registration of the receiver; throws when it has none, as on Android.</summary>
+        public void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            if (Receivers.RemoveAll(r => r.receiver == receiver) == 0)
+                throw new ArgumentException("Receiver not registered: " + receiver);
+        }
+
         public void SendBroadcast(Intent intent)
         {
             foreach (var (receiver, _) in Receivers.Where(r => r.action == intent.Action).ToList())
@@ -141,6 +148,8 @@ namespace Android.Content
 
         public void PutExtra(string name, int value) => (Extras ??= new Bundle()).Put(name, value);
         public void PutExtra(string name, string value) => (Extras ??= new Bundle()).Put(name, value);
+        public void PutExtra(string name, long value) => (Extras ??= new Bundle()).Put(name, value);
+        public long GetLongExtra(string name, long defaultValue) => long.TryParse(Extras?.GetString(name), out var value) ? value : defaultValue;
     }
 
     public class IntentFilter

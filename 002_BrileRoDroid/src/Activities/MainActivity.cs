@@ -138,6 +138,11 @@ namespace BrileRo.Droid.Activities
         {
             // Stops the service started by the shared notifier when the activity is destroyed.
             BrileRo.Classes.Notifier.Current.StopNotifications();
+            // Downloads register the receiver on this activity, so it goes with the activity.
+            if (_downloadManager != null)
+            {
+                UnregisterReceiver(_downloadCompleteBroadcastReciever);
+            }
             base.OnDestroy();
         }
 
@@ -257,15 +262,23 @@ namespace BrileRo.Droid.Activities
         }
 
         /// <summary>
-        /// Called from the download receiver; it depends on _downloadManager, _id and _fileType set
-        /// by PerformDownloadFile.
+        /// Called from the download receiver with the completed download's id; it depends on
+        /// _downloadManager, _id and _fileType set by PerformDownloadFile.
         /// </summary>
-        public async void OpenDownloadedFile()
+        public async void OpenDownloadedFile(long id)
         {
+            // The receiver is declared in the manifest and registered for each download, so a
+            // completion arrives more than once: only the tracked download opens, and only once.
+            if (id != _id)
+            {
+                return;
+            }
+            _id = 0;
+
             try
             {
                 // Returns null when the download failed; the intent then carries no data.
-                Android.Net.Uri fileUri = _downloadManager.GetUriForDownloadedFile(_id);
+                Android.Net.Uri fileUri = _downloadManager.GetUriForDownloadedFile(id);
                 string contentType = string.Empty;
 
                 switch (_fileType.ToLower())
@@ -287,8 +300,10 @@ namespace BrileRo.Droid.Activities
                         break;
                     case "jpg":
                     case "jpeg":
-                    case "png":
                         contentType = "image/jpeg";
+                        break;
+                    case "png":
+                        contentType = "image/png";
                         break;
                     default:
                         contentType = "*/*";

@@ -57,7 +57,7 @@ namespace BrileRo.Droid.Renderers
 			if (string.Equals(e.PropertyName, "Text",
 					StringComparison.CurrentCultureIgnoreCase))
 			{
-				await SetHtmlText(((HtmlLabel)sender).Text);
+				await SetHtmlText(((HtmlLabel)sender).Text ?? string.Empty);
 			}
 		}
 
@@ -87,6 +87,12 @@ namespace BrileRo.Droid.Renderers
 					hasImages = imageGetter.ImagesDownloading;
 				}
 
+				// A page closed during the wait has taken the control with it.
+				if (Control == null)
+				{
+					return;
+				}
+
 				if ((int)Android.OS.Build.VERSION.SdkInt >= 24)
 				{
 					htmlText = Android.Text.Html.FromHtml(text, Android.Text.FromHtmlOptions.OptionUseCssColors, imageGetter, null);
@@ -108,8 +114,9 @@ namespace BrileRo.Droid.Renderers
 		/// </summary>
 		private class ImageGetter : Java.Lang.Object, Android.Text.Html.IImageGetter
 		{
-			Hashtable imageCache = new Hashtable();
-			List<string> imagesDownloading = new List<string>();
+			// Synchronized, since downloads running at the same time change both.
+			Hashtable imageCache = Hashtable.Synchronized(new Hashtable());
+			ArrayList imagesDownloading = ArrayList.Synchronized(new ArrayList());
 
 			public bool ImagesDownloading 
 			{
@@ -127,15 +134,19 @@ namespace BrileRo.Droid.Renderers
 				{
 					if (!imagesDownloading.Contains(source))
 					{
+						// Marked before the task starts, so the renderer's check right after this
+						// parse sees the download.
+						imagesDownloading.Add(source);
 						Task.Factory.StartNew(() =>
 						{
 							try
 							{
-								// The list and table are changed from background tasks without
-								// locking.
-								imagesDownloading.Add(source);
 								var url = new URL(source);
-								var drawable = Drawable.CreateFromStream(url.OpenStream(), null);
+								Drawable drawable;
+								using (var stream = url.OpenStream())
+								{
+									drawable = Drawable.CreateFromStream(stream, null);
+								}
 								var bitmap = ((BitmapDrawable)drawable).Bitmap;
 								drawable.SetBounds(0, 0, bitmap.Width, bitmap.Height);
 								imageCache.Add(source, drawable);

@@ -67,7 +67,7 @@ namespace BrileRo.Droid.Renderers
                 }
                 textPaint.SetStyle(Paint.Style.FillAndStroke);
                 textPaint.Color = Android.Graphics.Color.Black;
-                var title = new StaticLayout(item.Title, textPaint, Width - 10, Android.Text.Layout.Alignment.AlignCenter, 1, 0, false);
+                var title = new StaticLayout(item.Title ?? string.Empty, textPaint, Width - 10, Android.Text.Layout.Alignment.AlignCenter, 1, 0, false);
 
                 // The description is always 10 smaller than the title, even when it is empty.
                 var descPaint = new TextPaint { StrokeWidth = 1, TextSize = titleFontSize - 10 };
@@ -117,8 +117,8 @@ namespace BrileRo.Droid.Renderers
 				desc.Draw(canvas);
 				canvas.Restore();
 
-                // The badge is drawn inside the rounded-tile clip, whose Save is never restored
-                // here.
+                // The badge is drawn inside the rounded-tile clip, whose Save is restored after
+                // it.
                 if (item.ShowCount)
                 {
                     // Each digit is taken as half the font size wide, plus 20 of padding, and the
@@ -144,6 +144,7 @@ namespace BrileRo.Droid.Renderers
                     countLayout.Draw(canvas);
                     countPaint.Dispose();
                 }
+                canvas.Restore();
 
                 paint.Dispose();
                 textPaint.Dispose();
