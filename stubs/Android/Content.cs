@@ -45,11 +45,14 @@ namespace Android.Content
 
         public void StartActivity(Type activityType) => StartActivity(new Intent(this, activityType));
 
-        /// <summary>An activity intent runs the activity; any other intent (a view of a file or link) is printed.</summary>
+        /// <summary>An activity intent runs the activity; any other intent (a view of a file or link) is printed,
+        /// and one with nothing to view finds no activity.</summary>
         public void StartActivity(Intent intent)
         {
             if (intent.Component != null)
                 Activity.Launch(intent);
+            else if (intent.Data == null)
+                throw new ActivityNotFoundException("No Activity found to handle " + intent.Action);
             else
                 DeviceScreen.Print($"[View] {intent.Action} {intent.Data} {intent.Type}");
         }
@@ -113,6 +116,13 @@ namespace Android.Content
         NewTask = 0x10000000,
         ClearTop = 0x04000000,
         SingleTop = 0x20000000
+    }
+
+    public class ActivityNotFoundException : Exception
+    {
+        public ActivityNotFoundException(string message) : base(message)
+        {
+        }
     }
 
     public class Intent

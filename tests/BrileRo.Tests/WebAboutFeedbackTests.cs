@@ -157,6 +157,16 @@ namespace BrileRo.Tests
             Assert.Equal("notificationNew.png", Phone.Until(Bell, b => b != "notification.png"));
         }
 
+        [Fact]
+        public void AFileThatFailsToDownloadCannotOpenAndTheErrorIsReportedToThePortal()
+        {
+            var web = OpenLibrary();
+            Phone.Run(() => web.LoadUrl(Phone.PortalUrl + "/icsfs/withdrawn.pdf?target=download"));
+            DeviceScreen.WaitFor("[Download] withdrawn.pdf: unsuccessful");
+            DeviceScreen.WaitFor("[Toast] Error Open File Error");
+            Assert.Contains("\"Type\":\"Android.Content.ActivityNotFoundException\"", Phone.Until(() => Phone.Portal("/state/errors"), e => e != "[]"));
+        }
+
         [Theory]
         [InlineData("/icsfs//etc/handbook.txt?target=download")]
         [InlineData("/icsfs/../handbook.txt?target=download")]
