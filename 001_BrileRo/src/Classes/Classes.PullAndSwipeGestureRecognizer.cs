@@ -35,13 +35,12 @@ namespace BrileRo.Classes {
 			// Listens to the base event. The new PanUpdated declared here hides the base one for
 			// subscribers.
 			base.PanUpdated += ResetPanGestureRecognizer_PanUpdated;
-
-			StartTimer();
 		}
 
 		/// <summary>
-		/// Polls every 250 ms and cancels any gesture silent for over 100 ms. A cancellation is
-		/// therefore reported roughly 100 to 350 ms after the last update.
+		/// Started by the first update of a gesture; polls every 250 ms and cancels any gesture
+		/// silent for over 100 ms. A cancellation is therefore reported roughly 100 to 350 ms after
+		/// the last update.
 		/// </summary>
 		void StartTimer() {
 			_timerRunning = true;
