@@ -16,7 +16,7 @@ namespace BrileRo.Droid.Activities
             if (intent.Action == DownloadManager.ActionDownloadComplete)
             {
                 // MainActivity opens the completed download only when it is the one it tracks.
-                MainActivity.DefaultService?.OpenDownloadedFile(intent.GetLongExtra(DownloadManager.ExtraDownloadId, -1));
+                MainActivity.Instance?.OpenDownloadedFile(intent.GetLongExtra(DownloadManager.ExtraDownloadId, -1));
             }
         }
     }

@@ -64,7 +64,7 @@ namespace BrileRo.Droid.Activities
             AppInfo.AppVersion = PackageManager.GetPackageInfo(PackageName, 0).VersionName;
             // VersionCode is grouped by the format pattern, e.g. 1234567890 gives "123-456789-0".
             AppInfo.AppBuild = PackageManager.GetPackageInfo(PackageName, 0).VersionCode.ToString("###-######-#");
-            AppInfo.UserAgent = $" {"BrileRo"} {AppInfo.AppVersion}";
+            AppInfo.UserAgent = $" BrileRo {AppInfo.AppVersion}";
 
             DependencyService.Register<ToastNotificatorImplementation>();
             ToastNotificatorImplementation.Init(this);
@@ -146,7 +146,7 @@ namespace BrileRo.Droid.Activities
             base.OnDestroy();
         }
 
-        public static MainActivity DefaultService => _instance;
+        public static MainActivity Instance => _instance;
 
         public bool IsPlayServicesAvailable()
         {

@@ -100,11 +100,11 @@ namespace BrileRo.Droid.Classes
                 // Copied to an array because CookieCollection is enumerated as plain objects.
                 Cookie[] cookieColl = new Cookie[cookieDomain.CookieCollection.Count];
                 cookieDomain.CookieCollection.CopyTo(cookieColl, 0);
-                foreach (var cookies in cookieColl)
+                foreach (var cookie in cookieColl)
                 {
-                    var cookieValue = cookies.Value;
-                    var cookieDomainValue = cookies.Domain;
-                    var cookieName = cookies.Name;
+                    var cookieValue = cookie.Value;
+                    var cookieDomainValue = cookie.Domain;
+                    var cookieName = cookie.Name;
 
                     // Each cookie goes in as a bare "name=value" under its own domain; path,
                     // expiry and flags are not passed on.
@@ -117,15 +117,12 @@ namespace BrileRo.Droid.Classes
 
         public HttpClient GetHttpClient()
         {
-            var platformNetService = GetHttpClientAndHandler();
-            var httpClient = platformNetService.client;
-
-            return httpClient;
+            return GetHttpClientAndHandler().client;
         }
 
         public (HttpClient client, HttpClientHandler handler) GetHttpClientAndHandler()
         {
-            var handler = new HttpClientHandler(); ;
+            var handler = new HttpClientHandler();
             foreach (var cookieDomain in UserInfo.CookieList)
             {
                 // Requires UserInfo.CookieList to be set; each domain's collection is added to the
@@ -231,12 +228,12 @@ namespace BrileRo.Droid.Classes
             // directly.
             if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
-                Activities.MainActivity.DefaultService.PerformDownloadFile(url);
+                Activities.MainActivity.Instance.PerformDownloadFile(url);
                 return;
             }
 
-            // Depends on MainActivity having been created; DefaultService is null before that.
-            Activities.MainActivity.DefaultService.GetStoragePermissionsAsync(url);
+            // Depends on MainActivity having been created; Instance is null before that.
+            Activities.MainActivity.Instance.GetStoragePermissionsAsync(url);
         }
         #endregion
 

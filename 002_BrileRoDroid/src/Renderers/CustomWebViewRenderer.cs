@@ -66,12 +66,12 @@ namespace BrileRo.Droid.Renderers
 				}
 			}
 
-			var cookieManger = CookieManager.Instance;
-			cookieManger.SetAcceptCookie(true);
+			var cookieManager = CookieManager.Instance;
+			cookieManager.SetAcceptCookie(true);
 			// Third-party cookie acceptance exists only from API 21 on.
 			if ((int)Build.VERSION.SdkInt >= 21)
 			{
-				cookieManger.SetAcceptThirdPartyCookies(webView, true);
+				cookieManager.SetAcceptThirdPartyCookies(webView, true);
 			}
 
 			// The control is resumed at once, since an earlier pause message may have left its

@@ -162,8 +162,7 @@ namespace BrileRo.Droid.Renderers
 				}
 				else
 				{
-					var drawable = (Drawable)imageCache[source];
-					return drawable;
+					return (Drawable)imageCache[source];
 				}
 				return null;
 			}
