@@ -146,7 +146,7 @@ namespace BrileRo
       }
       if (response.StatusCode != ApiStatusCode.Success)
       {
-        MainPage = new ErrorPage("appsites", Globalization.TXT_APPLICATION_PROPERTIES, Globalization.TXT_ERROR_RETRIEING_APP_PROPERTIES);
+        MainPage = new ErrorPage("appsites", Globalization.TXT_APPLICATION_PROPERTIES, Globalization.TXT_ERROR_RETRIEVING_APP_PROPERTIES);
         return;
       }
 
@@ -178,7 +178,7 @@ namespace BrileRo
       // AppProperties is checked as well because InitializeAppProperties reads from it directly.
       if (response.StatusCode != ApiStatusCode.Success || response.Data.AppProperties == null)
       {
-        MainPage = new ErrorPage("appsites", Globalization.TXT_APPLICATION_PROPERTIES, Globalization.TXT_ERROR_RETRIEING_APP_PROPERTIES);
+        MainPage = new ErrorPage("appsites", Globalization.TXT_APPLICATION_PROPERTIES, Globalization.TXT_ERROR_RETRIEVING_APP_PROPERTIES);
         return;
       }
 
@@ -191,7 +191,7 @@ namespace BrileRo
       {
         case 0:
           // Display error
-          MainPage = new ErrorPage("nosites", Globalization.TXT_NO_SITES_AVALIABLE, string.Format(Globalization.FMT_NO_SITES_AVAILABLE_FOR_APP, AppInfo.DisplayName, AppInfo.APP_BASE));
+          MainPage = new ErrorPage("nosites", Globalization.TXT_NO_SITES_AVAILABLE, string.Format(Globalization.FMT_NO_SITES_AVAILABLE_FOR_APP, AppInfo.DisplayName, AppInfo.APP_BASE));
           break;
 
         case 1:
@@ -388,8 +388,8 @@ namespace BrileRo
     public static string MenuBackToCarat = "carat_l_backcolor.png";
     public static string MenuBackToHome = "homemenu_backcolor.png";
 
-    public static Color NavagationBarBackground = Color.Default;
-    public static Color NavagationBarText = Color.Default;
+    public static Color NavigationBarBackground = Color.Default;
+    public static Color NavigationBarText = Color.Default;
     public static bool UseLightStatusBar = false;
     public static bool OverrideStatusBarTextColorMode = false;
     public static Color HeaderBackground = Color.White;

@@ -9,8 +9,8 @@ namespace BrileRo.ClientConfig {
 		public static void SetCustomAppInfo() {
 
 			// The navigation bar, splash, main menu heading and menu icons share one colour.
-			AppInfo.NavagationBarBackground = Color.FromHex("FFD47D");
-			AppInfo.NavagationBarText = Color.Black;
+			AppInfo.NavigationBarBackground = Color.FromHex("FFD47D");
+			AppInfo.NavigationBarText = Color.Black;
 			AppInfo.SplashBackground = Color.FromHex("FFD47D");
 			AppInfo.SplashBusy = Color.Black;
 			AppInfo.MenuPageBackgroundColor = Color.FromHex("FFFFFF");

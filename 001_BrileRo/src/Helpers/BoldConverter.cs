@@ -15,8 +15,7 @@ namespace BrileRo.Helpers
             object parameter,
             CultureInfo culture)
         {
-            // The value set here is always replaced by one of the branches below.
-            FontAttributes returnFontAttributes = new FontAttributes();
+            FontAttributes returnFontAttributes;
 
             // The unboxing cast throws on null or on any value that is not a bool.
             if (!(bool) value)

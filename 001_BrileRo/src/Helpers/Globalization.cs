@@ -27,7 +27,7 @@ namespace BrileRo.Helpers
         public static string TXT_REMEMBER_ME = "Remember Me";
         public static string TXT_DETAILS = "Details";
         public static string TXT_NAVIGATE = "Navigate";
-        public static string TXT_NO_NOTIFICATONS = "You have no incoming notifications.";
+        public static string TXT_NO_NOTIFICATIONS = "You have no incoming notifications.";
         public static string TXT_LOGIN_FOR_MORE = "Login for more ...";
         public static string TXT_PHOTO = "Photo";
         public static string TXT_MAP = "Map";
@@ -126,8 +126,8 @@ namespace BrileRo.Helpers
         public static string TXT_ERROR_REGISTERING_PUSH = "Error registering push notifications";
         public static string TXT_VIEW_NOTIFICATIONS = "View Notifications";
         public static string TXT_APPLICATION_PROPERTIES = "Application Properties";
-        public static string TXT_ERROR_RETRIEING_APP_PROPERTIES = "There was an error retrieving the application properties.  Please try again later.";
-        public static string TXT_NO_SITES_AVALIABLE = "No Sites Available";
+        public static string TXT_ERROR_RETRIEVING_APP_PROPERTIES = "There was an error retrieving the application properties.  Please try again later.";
+        public static string TXT_NO_SITES_AVAILABLE = "No Sites Available";
         /// <summary>
         /// Ends with a space because the count or TXT_TOUR_STOP_COUNT_NONE is appended directly
         /// after it.
@@ -174,7 +174,7 @@ namespace BrileRo.Helpers
         /// Extension method that appends a colon, turning "Username" into "Username:". A null input
         /// gives ":", because concatenation treats null as empty.
         /// </summary>
-        public static string ToLable(this string text)
+        public static string ToLabel(this string text)
         {
             return text + ":";
         }

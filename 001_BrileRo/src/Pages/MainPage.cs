@@ -37,13 +37,13 @@ namespace BrileRo.Pages
             Detail = new NavigationPage(page);
             // Bar colours are only overridden when set, so Color.Default leaves the platform's own
             // bar colours in place.
-            if (AppInfo.NavagationBarBackground != Color.Default)
+            if (AppInfo.NavigationBarBackground != Color.Default)
             {
-                ((NavigationPage)Detail).BarBackgroundColor = AppInfo.NavagationBarBackground;
+                ((NavigationPage)Detail).BarBackgroundColor = AppInfo.NavigationBarBackground;
             }
-            if (AppInfo.NavagationBarText != Color.Default)
+            if (AppInfo.NavigationBarText != Color.Default)
             {
-                ((NavigationPage)Detail).BarTextColor = AppInfo.NavagationBarText;
+                ((NavigationPage)Detail).BarTextColor = AppInfo.NavigationBarText;
             }
 
             NavigationPage.SetHasBackButton(Detail, false);

@@ -17,9 +17,9 @@ namespace BrileRo.Utilities
     /// </summary>
     public static class HelperUtilities
     {
-        public static App GetApp(Element p)
+        public static App GetApp(Element element)
         {
-            var parent = p.Parent;
+            var parent = element.Parent;
             // Compares exact types, so a subclass of App is not matched and the walk goes on past
             // it.
             while (parent != null && parent.GetType() != typeof(App))
@@ -79,10 +79,10 @@ namespace BrileRo.Utilities
                 {
                     // Only ASCII letters are in the table; any other letter, such as an accented
                     // one, makes First throw.
-                    var convert = combos.First(d => d.Key.Contains(c)).Value;
+                    var digit = combos.First(d => d.Key.Contains(c)).Value;
                     // Replace changes every copy of the letter at once, so a repeated letter is
                     // already converted when the loop reaches it again.
-                    number = number.Replace(c, convert);
+                    number = number.Replace(c, digit);
                 }
 
             return number;
@@ -114,7 +114,7 @@ namespace BrileRo.Utilities
         /// instead, and the result is still true.
         /// </summary>
         public static async Task<bool> DisplayToast(ToastNotificationType type, string title, string text, int seconds,
-            Page p)
+            Page page)
         {
             try
             {
@@ -123,7 +123,7 @@ namespace BrileRo.Utilities
             }
             catch (Exception e)
             {
-                await p.DisplayAlert(title, text, "Ok");
+                await page.DisplayAlert(title, text, "Ok");
                 APIUtilities.PostError(e);
                 return true;
             }
@@ -134,9 +134,9 @@ namespace BrileRo.Utilities
             return await DoWait(5000);
         }
 
-        public static async Task<int> DoWait(int t)
+        public static async Task<int> DoWait(int milliseconds)
         {
-            await Task.Delay(t);
+            await Task.Delay(milliseconds);
             return 1;
         }
 
@@ -232,12 +232,12 @@ namespace BrileRo.Utilities
                     }
                 }
 
-                var props = typeof(Color).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
-                foreach (var prop in props)
+                var fields = typeof(Color).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
+                foreach (var field in fields)
                 {
-                    if (Equals(colorString, prop.Name))
+                    if (Equals(colorString, field.Name))
                     {
-                        return (Color) prop.GetValue(null);
+                        return (Color) field.GetValue(null);
                     }
                 }
             }

@@ -51,8 +51,8 @@ namespace BrileRo.Utilities
                     bool encrypted)
                 {
                         var result = DependencyService.Get<IPlatform>().GetHttpClientAndHandler();
-                        var httpClient = result.Item1;
-                        var handler = result.Item2;
+                        var httpClient = result.client;
+                        var handler = result.handler;
                         var content = new FormUrlEncodedContent(new[]
                         {
                             new KeyValuePair<string, string>("username", userName),
@@ -127,8 +127,8 @@ namespace BrileRo.Utilities
                         try
                         {
                                 var result = DependencyService.Get<IPlatform>().GetHttpClientAndHandler();
-                                var httpClient = result.Item1;
-                                var handler = result.Item2;
+                                var httpClient = result.client;
+                                var handler = result.handler;
 
                                 if (Connectivity.NetworkAccess != NetworkAccess.Internet)
                                         return new ApiResponse<string>

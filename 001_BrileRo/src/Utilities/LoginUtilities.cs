@@ -82,14 +82,14 @@ namespace BrileRo.Utilities
                     var menuToShow = UserInfo.CurrentUserProfile.LoggedInMenuPage == null || string.IsNullOrEmpty(UserInfo.CurrentUserProfile.LoggedInMenuPage.MenuID) ? AppInfo.LOGGED_IN_PAGE : UserInfo.CurrentUserProfile.LoggedInMenuPage;
                     if (AppInfo.AppMenuType == AppMenuType.FlyOut)
                     {
-                        // In ListInMain mode the navigation reference is cleared before the detail
+                        // In FlyOut mode the navigation reference is cleared before the detail
                         // page is built, since GetNextPage reads App.Navigation to decide whether
                         // to show a back button.
                         App.Navigation = null;
-                        var page1 = MenuUtilities.GetNextPage(menuToShow);
-                        var origPage = HelperUtilities.GetMainPage(page);
-                        PageUtilities.SetNewDetailPage(page1, origPage);
-                        origPage.Master = new MenuListPage();
+                        var nextPage = MenuUtilities.GetNextPage(menuToShow);
+                        var mainPage = HelperUtilities.GetMainPage(page);
+                        PageUtilities.SetNewDetailPage(nextPage, mainPage);
+                        mainPage.Master = new MenuListPage();
                     }
                     else
                     {
@@ -114,10 +114,10 @@ namespace BrileRo.Utilities
                 {
                     App.Navigation = null;
 
-                    var page1 = MenuUtilities.GetNextPage(menuToShow);
-                    var origPage = HelperUtilities.GetMainPage(page);
-                    PageUtilities.SetNewDetailPage(page1, origPage);
-                    origPage.Master = new MenuListPage();
+                    var nextPage = MenuUtilities.GetNextPage(menuToShow);
+                    var mainPage = HelperUtilities.GetMainPage(page);
+                    PageUtilities.SetNewDetailPage(nextPage, mainPage);
+                    mainPage.Master = new MenuListPage();
                 }
                 else
                 {

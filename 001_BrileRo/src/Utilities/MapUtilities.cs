@@ -27,13 +27,13 @@ namespace BrileRo.Utilities
         /// </summary>
         public static async Task<IEnumerable<Position>> GetMapPositionAsync(string streetAddress)
         {
-            var locator = new Geocoder();
+            var geocoder = new Geocoder();
             try
             {
-                var position = await locator.GetPositionsForAddressAsync(streetAddress);
+                var positions = await geocoder.GetPositionsForAddressAsync(streetAddress);
 
                 // Materialises the result so the caller gets a list that is not enumerated lazily.
-                return position.ToList();
+                return positions.ToList();
             }
             catch (System.Exception ex)
             {

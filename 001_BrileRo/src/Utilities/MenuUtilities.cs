@@ -221,12 +221,12 @@ namespace BrileRo.Utilities
         public static Page GetDetailPage(string url, string title)
         {
             int startIndex = url.IndexOf("m/", 0, StringComparison.Ordinal) + 2;
-            int endIndex = url.IndexOf("/", startIndex + 1, StringComparison.Ordinal);
+            int menuIdEndIndex = url.IndexOf("/", startIndex + 1, StringComparison.Ordinal);
 
-            int endEndIndex = url.IndexOf("/", endIndex + 1, StringComparison.Ordinal);
+            int controllerEndIndex = url.IndexOf("/", menuIdEndIndex + 1, StringComparison.Ordinal);
 
-            string menuId = url.Substring(startIndex, endIndex - startIndex);
-            string controller = url.Substring(endIndex + 1, endEndIndex - 1 - endIndex);
+            string menuId = url.Substring(startIndex, menuIdEndIndex - startIndex);
+            string controller = url.Substring(menuIdEndIndex + 1, controllerEndIndex - 1 - menuIdEndIndex);
 
             return GetDetailPage(menuId, controller, string.Empty, AppInfo.APP_BASE + url, title);
         }
@@ -306,11 +306,11 @@ namespace BrileRo.Utilities
         /// </summary>
         public static View Tile(MobileMenu item, int height, int width, bool imageonly)
         {
-            View menuItem = null;
+            View tile = null;
             switch (item.ImageType)
             {
                 case MenuImageType.None:
-                    menuItem = new TextTile
+                    tile = new TextTile
                     {
                         WidthRequest = width,
                         HeightRequest = height,
@@ -318,7 +318,7 @@ namespace BrileRo.Utilities
                     };
                     break;
                 case MenuImageType.UrlImage:
-                    menuItem = new ImageTile
+                    tile = new ImageTile
                     {
                         WidthRequest = width,
                         HeightRequest = height,
@@ -327,7 +327,7 @@ namespace BrileRo.Utilities
                     };
                     break;
                 case MenuImageType.FontAwsome:
-                    menuItem = new FaIconTile
+                    tile = new FaIconTile
                     {
                         WidthRequest = width,
                         HeightRequest = height,
@@ -336,7 +336,7 @@ namespace BrileRo.Utilities
                     };
                     break;
                 case MenuImageType.UrlIcon:
-                    menuItem = new IconTile
+                    tile = new IconTile
                     {
                         WidthRequest = width,
                         HeightRequest = height,
@@ -345,7 +345,7 @@ namespace BrileRo.Utilities
                     };
                     break;
                 default:
-                    menuItem = new TextTile
+                    tile = new TextTile
                     {
                         WidthRequest = width,
                         HeightRequest = height,
@@ -353,7 +353,7 @@ namespace BrileRo.Utilities
                     };
                     break;
             }
-            return menuItem;
+            return tile;
         }
     }
 }

@@ -59,13 +59,13 @@ namespace BrileRo.Utilities
         public static void NewFullMenuPage()
         {
             var navigationPage = new NavigationPage(new MenuPage());
-            if (AppInfo.NavagationBarBackground != Color.Default)
+            if (AppInfo.NavigationBarBackground != Color.Default)
             {
-                navigationPage.BarBackgroundColor = AppInfo.NavagationBarBackground;
+                navigationPage.BarBackgroundColor = AppInfo.NavigationBarBackground;
             }
-            if (AppInfo.NavagationBarText != Color.Default)
+            if (AppInfo.NavigationBarText != Color.Default)
             {
-                navigationPage.BarTextColor = AppInfo.NavagationBarText;
+                navigationPage.BarTextColor = AppInfo.NavigationBarText;
             }
             Application.Current.MainPage = navigationPage;
             App.Navigation = navigationPage.Navigation;
