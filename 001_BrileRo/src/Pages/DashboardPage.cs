@@ -74,7 +74,7 @@ namespace BrileRo.Pages
 
             foreach (MobileMenu item in dashboardMenu.List)
             {
-                Xamarin.Forms.StackLayout container = new StackLayout
+                Xamarin.Forms.StackLayout titleBar = new StackLayout
                 {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.Start,
@@ -96,9 +96,9 @@ namespace BrileRo.Pages
                 // The lambda captures the loop variable. A foreach variable is fresh on each
                 // iteration, so every tap handler gets its own item.
                 titleTap.Tapped += (sender, e) => OnTitleTapped(sender, e, item);
-                container.GestureRecognizers.Add(titleTap);
+                titleBar.GestureRecognizers.Add(titleTap);
 
-                StackLayout titleStack = new StackLayout
+                StackLayout tileStack = new StackLayout
                 {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.FillAndExpand,
@@ -107,7 +107,7 @@ namespace BrileRo.Pages
                     Padding = new Thickness(0),
                     Children =
                     {
-                        container,
+                        titleBar,
                     },
                 };
 
@@ -115,7 +115,7 @@ namespace BrileRo.Pages
                 switch (item.Controller)
                 {
                     case "Announcement":
-                        titleStack.Children
+                        tileStack.Children
                           .Add(new AnnouncementView(true, item.Title)
                           {
                               HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -124,7 +124,7 @@ namespace BrileRo.Pages
                         break;
 
                     case "TargetedMessage":
-                        titleStack.Children
+                        tileStack.Children
                           .Add(new TargetedMessageView(true, item.Title)
                           {
                               HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -132,7 +132,7 @@ namespace BrileRo.Pages
                           });
                         break;
                     case "Messaging":
-                        titleStack.Children
+                        tileStack.Children
                           .Add(new MessagingView(true, item.Title)
                           {
                               HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -140,7 +140,7 @@ namespace BrileRo.Pages
                           });
                         break;
                     case "Calendar":
-                        titleStack.Children
+                        tileStack.Children
                           .Add(new CalendarView(item, true)
                           {
                               HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -148,7 +148,7 @@ namespace BrileRo.Pages
                           });
                         break;
                     case "Blog":
-                        titleStack.Children
+                        tileStack.Children
                           .Add(new BlogView(true, item.Title, item.MenuID)
                           {
                               HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -160,7 +160,7 @@ namespace BrileRo.Pages
                     // These three controllers share an embedded web view whose URL is built from
                     // the menu id, controller and action.
                     case "Shortcut":
-                        titleStack.Children
+                        tileStack.Children
                             .Add(new WebViewView(HttpUtilities.FormatUrl(item.MenuID, item.Controller, item.Action))
                             {
                                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -175,7 +175,7 @@ namespace BrileRo.Pages
                 // position. RotateView relies on that order.
                 gridView.Children.Add(new Frame
                 {
-                    Content = titleStack,
+                    Content = tileStack,
                     BorderColor = Color.Black,
                     Padding = new Thickness(1),
                     HasShadow = false,
@@ -318,7 +318,7 @@ namespace BrileRo.Pages
             // the tap is ignored.
             var navPage = PageUtilities.GetPage<NavigationPage>(view);
             if (navPage == null) return;
-            PageUtilities.PushPageNoBackAsync((NavigationPage)navPage, childPage);
+            PageUtilities.PushPageNoBackAsync(navPage, childPage);
         }
 
     }

@@ -17,24 +17,24 @@ namespace BrileRo.Pages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ForgotPasswordPage : HeaderPage
     {
-        private ForgotPasswordModel _fpm;
+        private ForgotPasswordModel _forgotPasswordModel;
 
-        public ForgotPasswordPage(ForgotPasswordModel fpm)
+        public ForgotPasswordPage(ForgotPasswordModel forgotPasswordModel)
         {
             InitializeComponent();
-            LoadPage(fpm);
+            LoadPage(forgotPasswordModel);
         }
 
-        public void LoadPage(ForgotPasswordModel fpm)
+        public void LoadPage(ForgotPasswordModel forgotPasswordModel)
         {
             HeaderLabel = Globalization.TXT_FORGOT_PASSWORD;
-            _fpm = fpm;
-            ForgotPasswordInstructionLabel.Text = fpm.DisplayText;
+            _forgotPasswordModel = forgotPasswordModel;
+            ForgotPasswordInstructionLabel.Text = forgotPasswordModel.DisplayText;
             // The question and answer field show only when the server requires a hint question and
             // the account has one; otherwise both hide.
-            if (fpm.RequireHintQuestion && fpm.HaveHintQuestion)
+            if (forgotPasswordModel.RequireHintQuestion && forgotPasswordModel.HaveHintQuestion)
             {
-                HintQuestionLabel.Text = fpm.HintQuestion;
+                HintQuestionLabel.Text = forgotPasswordModel.HintQuestion;
             }
             else
             {
@@ -42,7 +42,7 @@ namespace BrileRo.Pages
                 AnswerLayout.IsVisible = false;
                 // If a question is required but the account has none, the send button is hidden,
                 // so no request can be sent.
-                SendButton.IsVisible = !fpm.RequireHintQuestion;
+                SendButton.IsVisible = !forgotPasswordModel.RequireHintQuestion;
             }
 
             // LoadPage subscribes again on every call, so calling it twice would send the request
@@ -56,15 +56,15 @@ namespace BrileRo.Pages
 
             // Disabled until the response arrives so a second tap cannot post a duplicate request.
             SendButton.IsEnabled = false;
-            if (_fpm.RequireHintQuestion)
+            if (_forgotPasswordModel.RequireHintQuestion)
             {
-                _fpm.HintAnswer = AnswerEntry.Text;
+                _forgotPasswordModel.HintAnswer = AnswerEntry.Text;
             }
 
             IsBusy = true;
             var response = await APIUtilities.PostForgotPasswordAsync(new[]
             {
-                new KeyValuePair<string, string>("fpmStr", JsonConvert.SerializeObject(_fpm))
+                new KeyValuePair<string, string>("fpmStr", JsonConvert.SerializeObject(_forgotPasswordModel))
             });
 
             IsBusy = false;

@@ -138,7 +138,7 @@ namespace BrileRo.Pages
         /// <summary>
         /// Slides the kabob menu in from the right over a dimmed page, or out again.
         /// </summary>
-        protected virtual async void KabobTappedCallback(object obj)
+        protected virtual async void KabobTappedCallback(object sender)
         {
             if (!MenuLayout.IsVisible)
             {

@@ -198,7 +198,7 @@ namespace BrileRo.Pages
         /// A fresh RelativeLayout is built on every size change, and the same child views are added
         /// to it again.
         /// </summary>
-        private void SetOrientation(Page p)
+        private void SetOrientation(Page page)
         {
             //Create new screen orientation layout
             RelativeLayout loadingLayout = new RelativeLayout { BackgroundColor = AppInfo.SplashBackground };
@@ -207,7 +207,7 @@ namespace BrileRo.Pages
             Content = null;
 
             // Add the components to the page's layout according to the screen orientation
-            if (PageUtilities.IsLandscape(p))
+            if (PageUtilities.IsLandscape(page))
             {
                 Content = CreateLandscapeLayout(loadingLayout);
             }

@@ -14,7 +14,7 @@ namespace BrileRo.Pages
         /// Secure storage and the older preferences both use this key, so renaming it orphans any
         /// password already saved on devices.
         /// </summary>
-        public const string EnctyptedPasswordKey = "enctyptedpassword_key";
+        public const string EncryptedPasswordKey = "enctyptedpassword_key";
 
         double _width;
 
@@ -254,7 +254,7 @@ namespace BrileRo.Pages
                 DeviceData.UserDisplayName = "Guest";
                 // When the user opts out, the stored identity is reset to Guest and the saved
                 // password is blanked, so the next launch shows no saved login.
-                await Xamarin.Essentials.SecureStorage.SetAsync(EnctyptedPasswordKey, string.Empty);
+                await Xamarin.Essentials.SecureStorage.SetAsync(EncryptedPasswordKey, string.Empty);
             }
             LoginUtilities.ProcessSuccessfulLogin(this);
         }
@@ -302,25 +302,25 @@ namespace BrileRo.Pages
 
         private async Task GetPassword()
         {
-            _encryptedPassword = await Xamarin.Essentials.SecureStorage.GetAsync(EnctyptedPasswordKey);
+            _encryptedPassword = await Xamarin.Essentials.SecureStorage.GetAsync(EncryptedPasswordKey);
 
             if (string.IsNullOrEmpty(_encryptedPassword))
             {
-                _encryptedPassword = Xamarin.Essentials.Preferences.Get(EnctyptedPasswordKey, string.Empty);
+                _encryptedPassword = Xamarin.Essentials.Preferences.Get(EncryptedPasswordKey, string.Empty);
                 // A password found only in preferences is copied to secure storage and then
                 // removed from preferences, so it is kept in one place only.
                 if (!string.IsNullOrEmpty(_encryptedPassword))
                 {
                     // move password to SecureStorage from preferences
-                    await Xamarin.Essentials.SecureStorage.SetAsync(EnctyptedPasswordKey, _encryptedPassword);
-                    Xamarin.Essentials.Preferences.Remove(EnctyptedPasswordKey);
+                    await Xamarin.Essentials.SecureStorage.SetAsync(EncryptedPasswordKey, _encryptedPassword);
+                    Xamarin.Essentials.Preferences.Remove(EncryptedPasswordKey);
                 }
             }
         }
         private async void SavePassword(string newPassword)
         {
             _encryptedPassword = newPassword;
-            await Xamarin.Essentials.SecureStorage.SetAsync(EnctyptedPasswordKey, _encryptedPassword);
+            await Xamarin.Essentials.SecureStorage.SetAsync(EncryptedPasswordKey, _encryptedPassword);
         }
     }
 }

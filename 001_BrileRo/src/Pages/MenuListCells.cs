@@ -164,22 +164,22 @@ namespace BrileRo.Pages
         internal Image _image;
         protected Label _nameLabel;
         protected Label _descriptionLabel;
-        Image _carot;
+        Image _carat;
 
         public ItemCell()
         {
             _nameLayout = CreateNameLayout();
 
-            Label _countLabel = new Label
+            Label countLabel = new Label
             {
                 HorizontalOptions = LayoutOptions.EndAndExpand,
                 VerticalOptions = LayoutOptions.Center
             };
 
-            _countLabel.SetBinding(Label.TextProperty, "sCount");
-            _countLabel.SetBinding(Label.IsVisibleProperty, "ShowCount");
+            countLabel.SetBinding(Label.TextProperty, "sCount");
+            countLabel.SetBinding(Label.IsVisibleProperty, "ShowCount");
 
-            _carot = new Image
+            _carat = new Image
             {
                 HorizontalOptions = LayoutOptions.End,
                 Source = ImageSource.FromFile("carat_r.png"),
@@ -193,7 +193,7 @@ namespace BrileRo.Pages
                 Orientation = StackOrientation.Horizontal,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 Padding = new Thickness(8, 4, 8, 4),
-                Children = { _nameLayout, _countLabel, _carot }
+                Children = { _nameLayout, countLabel, _carat }
             };
 
             if (Device.RuntimePlatform == Device.iOS) {
@@ -246,7 +246,7 @@ namespace BrileRo.Pages
             // Shown by default and hidden below for MainMenu rows. It has to be reset on every
             // bind so a reused cell does not keep a stale visibility, as do the bound texts, the
             // description's visibility and the padding set below.
-            _carot.IsVisible = true;
+            _carat.IsVisible = true;
             _nameLabel.SetBinding(Label.TextProperty, "Title");
             _descriptionLabel.SetBinding(Label.TextProperty, "Description");
             _descriptionLabel.IsVisible = false;
@@ -291,7 +291,7 @@ namespace BrileRo.Pages
             }
 
             if (item.Controller == "MainMenu") {
-                _carot.IsVisible = false;
+                _carat.IsVisible = false;
             }
         }
     }
@@ -377,7 +377,7 @@ namespace BrileRo.Pages
             // days.
             if (source != null && !source.File.StartsWith("fa-", StringComparison.OrdinalIgnoreCase))
             {
-                var path = ((FileImageSource)_image.Source).File;
+                var path = source.File;
                 if (!string.IsNullOrEmpty(path))
                 {
                     _image.Source = new UriImageSource
@@ -416,7 +416,7 @@ namespace BrileRo.Pages
     /// </summary>
     class TimeMenuItemCell : MenuItemCell
     {
-        StackLayout _nLayout;
+        StackLayout _titleLayout;
         Label _nameLabel2;
         Label _dashLabel;
         Label _descriptionLabel2;
@@ -446,7 +446,7 @@ namespace BrileRo.Pages
                 Text = "-"
             };
 
-            _nLayout = new StackLayout
+            _titleLayout = new StackLayout
             {
                 HorizontalOptions = LayoutOptions.Start,                
                 Orientation = StackOrientation.Vertical,
@@ -469,7 +469,7 @@ namespace BrileRo.Pages
                 IsVisible = false
             };
 
-            var tLayout = new StackLayout
+            var descriptionLayout = new StackLayout
             {
                 Orientation = StackOrientation.Vertical,
                 HorizontalOptions = LayoutOptions.Start,
@@ -481,7 +481,7 @@ namespace BrileRo.Pages
                 HorizontalOptions = LayoutOptions.FillAndExpand,                
                 Orientation = StackOrientation.Horizontal,                
                 Spacing = 4,
-                Children = { _nLayout, _dashLabel, tLayout }
+                Children = { _titleLayout, _dashLabel, descriptionLayout }
             };
 
             return nameLayout;

@@ -39,7 +39,7 @@ namespace BrileRo.Pages
             AppInfo.LastMenuId = menuId;
 
             Title = Globalization.TXT_MENU;
-            Icon = (FileImageSource)AppInfo.MenuIcon;
+            Icon = AppInfo.MenuIcon;
 
             IsBusy = true;
 
@@ -118,14 +118,14 @@ namespace BrileRo.Pages
                 FontSize = 14
             };
 
-            var closeButton = new Button { Text = "Try again" };
-            closeButton.Clicked += (sender, e) => GetMenuList(menuId);
+            var retryButton = new Button { Text = "Try again" };
+            retryButton.Clicked += (sender, e) => GetMenuList(menuId);
 
             var stackLayout = new StackLayout
             {
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
-                Children = { detailText, detailText2, closeButton }
+                Children = { detailText, detailText2, retryButton }
             };
 
             BusyPageContent = stackLayout;
@@ -214,9 +214,9 @@ namespace BrileRo.Pages
                 DeviceData.UserId != UserInfo.CurrentUserId &&
                 UserInfo.CurrentUserId != Constants.UserIdDefault)
             {
-                var r = await DisplayActionSheet(Globalization.TXT_SETTINGS_CHANGES_USERS, null, null, Globalization.TXT_CHANGE_ACCOUNT_TO_MINE, Globalization.TXT_DONT_CHANGE_ACCOUNT);
+                var choice = await DisplayActionSheet(Globalization.TXT_SETTINGS_CHANGES_USERS, null, null, Globalization.TXT_CHANGE_ACCOUNT_TO_MINE, Globalization.TXT_DONT_CHANGE_ACCOUNT);
 
-                if (r == Globalization.TXT_DONT_CHANGE_ACCOUNT)
+                if (choice == Globalization.TXT_DONT_CHANGE_ACCOUNT)
                 {
                     _menuView.SelectedItem = null;
                     return;

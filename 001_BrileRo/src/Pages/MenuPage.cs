@@ -85,7 +85,7 @@ namespace BrileRo.Pages
             IsBusy = true;
             if (AppInfo.DisplayTitleImage)
             {
-                NavigationPage.SetTitleIcon(this, (FileImageSource)AppInfo.TitleImage);
+                NavigationPage.SetTitleIcon(this, AppInfo.TitleImage);
             }
             else
             {
@@ -509,10 +509,9 @@ namespace BrileRo.Pages
         /// <summary>
         /// The returned handler is always null. Callers only await the navigation.
         /// </summary>
-        private async Task<EventHandler> OnMenuTapped(MobileMenu sender)
+        private async Task<EventHandler> OnMenuTapped(MobileMenu menu_item)
         {
             Page page = null;
-            MobileMenu menu_item = sender;
 
             IsBusy = true;
             switch (menu_item.ItemType)
@@ -672,7 +671,7 @@ namespace BrileRo.Pages
             // units, which picks the three-per-row band.
             var width = mainInfo.Width / mainInfo.Density;  // Convert physical pixels to device independent pixels.
 
-            var maxpertile = 0;
+            var max_per_row = 0;
             int buttonsize = 0;
             if (width < 480)
             {
@@ -680,34 +679,34 @@ namespace BrileRo.Pages
                 // of spacing between neighbours. With 3 tiles that is 20 + 2*5 = 30, so 360 units
                 // gives (360 - 30) / 3 = 110 per tile.
                 buttonsize = (int)((width - 30) / 3);  // show 3 buttons in a row -  referring to a menu that would be include on screens with width < 480
-                maxpertile = 3;
+                max_per_row = 3;
             }
             else if (width < 552) // mid-size phones
             {
                 // Same rule for 4 tiles: 20 + 3*5 = 35. From here on, width is truncated to int
                 // before the division, so the result is also floored.
                 buttonsize = (int)(width - 35) / 4;  // show 4 buttons in a row  
-                maxpertile = 4;
+                max_per_row = 4;
             }
             else if (width < 945) // large-size phones, small tablets and foldable phones
             {
                 buttonsize = (int)(width - 40) / 5;  // show 5 buttons in a row  
-                maxpertile = 5;
+                max_per_row = 5;
             }
             else if (width < 1366) // larger tablets and foldable phones
             {
                 buttonsize = (int)(width - 45) / 6;
-                maxpertile = 6;
+                max_per_row = 6;
             }
             else if (width < 1520) // large tablets and foldable tablets
             {
                 buttonsize = (int)(width - 50) / 7;
-                maxpertile = 7;
+                max_per_row = 7;
             }
             else // super-large tabletsv
             {
                 buttonsize = (int)(width - 55) / 8;
-                maxpertile = 8;
+                max_per_row = 8;
             }
 
             var tilerows = new List<StackLayout>();
@@ -738,7 +737,7 @@ namespace BrileRo.Pages
                 var item = itemlist[i];
 
                 //set the size of tiles for the row in which they appear to allow for 3, 4 and 5 buttons in a row
-                var width_times = buttonsize;
+                var tile_width = buttonsize;
                 var height = buttonsize;
                 var cntrTiles = 1.0;
 
@@ -747,29 +746,29 @@ namespace BrileRo.Pages
                     case MenuSizeType.Half:
                         // Two halves plus the 3-unit grid spacing fill one full tile. With
                         // buttonsize 110: (110 - 3) / 2 = 53, and 53*2 + 3 = 109.
-                        width_times = height = (buttonsize - 3) / 2;
+                        tile_width = height = (buttonsize - 3) / 2;
                         cntrTiles = 0.5;
                         break;
                     case MenuSizeType.Double:
                         // A double tile also covers the 5-unit row spacing it replaces, so 110
                         // gives 225 and lines up with two single tiles side by side.
-                        width_times = buttonsize * 2 + 5;
+                        tile_width = buttonsize * 2 + 5;
                         cntrTiles = 2;
                         break;
                     case MenuSizeType.Triple:
                         // A triple tile covers two row spacings: 110*3 + 10 = 340.
-                        width_times = buttonsize * 3 + 10;
+                        tile_width = buttonsize * 3 + 10;
                         cntrTiles = 3;
                         break;
                 }
 
                 //create tile and add to stack layout
-                var tile = MenuUtilities.Tile(item, height, width_times, item.Size == MenuSizeType.Half);
-                // widthcheck counts full-tile units already in the row, with maxpertile as the
+                var tile = MenuUtilities.Tile(item, height, tile_width, item.Size == MenuSizeType.Half);
+                // widthcheck counts full-tile units already in the row, with max_per_row as the
                 // cap. When every item is half size, each half counts 0.5, so a row holds twice
-                // maxpertile halves. In mixed lists a 2x2 group of halves counts as one unit (see
+                // max_per_row halves. In mixed lists a 2x2 group of halves counts as one unit (see
                 // below), so widthcheck stays whole.
-                if (widthcheck + cntrTiles > maxpertile)
+                if (widthcheck + cntrTiles > max_per_row)
                 {
                     // start a new row
                     tilerows.Add(new StackLayout
@@ -821,10 +820,10 @@ namespace BrileRo.Pages
                         if (i + 1 < itemlist.Count && itemlist[i + 1].Size == MenuSizeType.Half)
                         {
                             var next_item = itemlist[++i];
-                            // height and width_times still hold the half size computed for the
+                            // height and tile_width still hold the half size computed for the
                             // first tile of the group, and every tile in the group is half by this
                             // test.
-                            tile = MenuUtilities.Tile(next_item, height, width_times, true);
+                            tile = MenuUtilities.Tile(next_item, height, tile_width, true);
                             _tgr[_i] = new TapGestureRecognizer();
                             _tgr[_i].Tapped += async (sender, e) =>
                             {
@@ -959,7 +958,7 @@ namespace BrileRo.Pages
         /// centring and font size, description, trailing carat, and a gray bordered frame or plain
         /// padding.
         /// </summary>
-        private Layout CreateMenuItem(MobileMenu item, bool verticalLayout, bool centerLayout, bool showImage, int imageSize, bool centerTitle, int fontsize, bool showDescription, bool showCarot, bool hasBorder)
+        private Layout CreateMenuItem(MobileMenu item, bool verticalLayout, bool centerLayout, bool showImage, int imageSize, bool centerTitle, int fontsize, bool showDescription, bool showCarat, bool hasBorder)
         {
 
             var stack = new StackLayout()
@@ -1094,7 +1093,7 @@ namespace BrileRo.Pages
                 stack.Children.Add(label);
             }
 
-            if (showCarot)
+            if (showCarat)
             {
                 stack.Children.Add(new Image
                 {

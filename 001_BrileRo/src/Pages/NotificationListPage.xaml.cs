@@ -208,8 +208,8 @@ namespace BrileRo.Pages {
         /// <summary>
         /// When the menu is shown, we need to pull out the filter settings for actually being applied.
         /// </summary>
-        /// <param name="obj"></param>
-        protected override void KabobTappedCallback(object obj) {
+        /// <param name="sender"></param>
+        protected override void KabobTappedCallback(object sender) {
             if(MenuLayout.IsVisible == false && _menuContent != null) {
                 // The pickers are reset to the filter that was last applied, so edits made without
                 // pressing Filter are thrown away when the menu opens again. An empty author or an
@@ -225,7 +225,7 @@ namespace BrileRo.Pages {
                                 (NotificationType t) => t.Description), "All"));
             }
 
-            base.KabobTappedCallback(obj);
+            base.KabobTappedCallback(sender);
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace BrileRo.Pages
         private string _menuItemKey;
         private string _menuItemName;
         private UserSettings _userSettings;
-        private IList<NotificationSettingItem> _notificationDetailItems;
+        private IList<NotificationSettingItem> _notificationSettingItems;
         private bool _hasLogin;
         private bool _isAuthenticated;
         #endregion
@@ -146,12 +146,12 @@ namespace BrileRo.Pages
                     MenuItemPicker.SelectedIndex = MenuItemPicker.Items.IndexOf(_menuItemName);
                 }
 
-                _notificationDetailItems = _userSettings.NotificationSettings.Items?.ToList();
-                NotifyListView.ItemsSource = _notificationDetailItems;
+                _notificationSettingItems = _userSettings.NotificationSettings.Items?.ToList();
+                NotifyListView.ItemsSource = _notificationSettingItems;
 
                 // With no items or server type None, the list and its header and footer are
                 // hidden. Zero padding keeps them from taking space.
-                if (_notificationDetailItems == null || !_notificationDetailItems.Any() || _userSettings.ServerNotificationType == NotificationTypeCode.None)
+                if (_notificationSettingItems == null || !_notificationSettingItems.Any() || _userSettings.ServerNotificationType == NotificationTypeCode.None)
                 {
                     NotifyListView.IsVisible = NotificationLabelLayout.IsVisible = NotificationDescriptionLayout.IsVisible = false;
                     NotificationLabelLayout.Padding = NotificationDescriptionLayout.Padding = new Thickness(0, 0);
@@ -215,7 +215,7 @@ namespace BrileRo.Pages
                 _menuItemKey = "";
             }
 
-            var notifySettings = _notificationDetailItems?.Select(n => new NotificationSettingInput {NotifySiteId = n.NotifySiteId, IsOptedIn = n.IsOptedIn}).ToList() ?? new List<NotificationSettingInput>();
+            var notifySettings = _notificationSettingItems?.Select(n => new NotificationSettingInput {NotifySiteId = n.NotifySiteId, IsOptedIn = n.IsOptedIn}).ToList() ?? new List<NotificationSettingInput>();
             // True if any site is opted in; an empty or missing list gives false.
             var displayNotifications = notifySettings.Where(n => n.IsOptedIn).Any();
 

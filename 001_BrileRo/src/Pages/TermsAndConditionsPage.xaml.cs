@@ -18,7 +18,7 @@ namespace BrileRo.Pages
 
             HeaderLabel = Globalization.TXT_TERMS_CONDITIONS;
 
-            string txt = "";
+            string termsText = "";
 
             try
             {
@@ -31,7 +31,7 @@ namespace BrileRo.Pages
 
                 using (var reader = new System.IO.StreamReader(stream))
                 {
-                    txt = reader.ReadToEnd();
+                    termsText = reader.ReadToEnd();
                 }
             }
             catch (Exception ex)
@@ -40,7 +40,7 @@ namespace BrileRo.Pages
                 Utilities.APIUtilities.PostError(ex);
             }
 
-            TermsAndConditionsLabel.Text = txt;
+            TermsAndConditionsLabel.Text = termsText;
         }
     }
 }

@@ -457,9 +457,8 @@ namespace BrileRo.Pages
                 // The argument is the type name of the page being left. A match on this page type
                 // cleans up this page, while leaving the carousel only tells its stop pages to
                 // clean up.
-                var backArg = arg;
-                if (backArg.IndexOf("TourOverviewPage", StringComparison.Ordinal) != -1) OnPageCleanup(sender, null);
-                if (backArg == "Xamarin.Forms.CarouselPage") OnCarouselPageCleanup(sender, null);
+                if (arg.IndexOf("TourOverviewPage", StringComparison.Ordinal) != -1) OnPageCleanup(sender, null);
+                if (arg == "Xamarin.Forms.CarouselPage") OnCarouselPageCleanup(sender, null);
             });
         }
 

@@ -32,9 +32,9 @@ namespace BrileRo.Pages
             _tourStop = ts;
 
             // create the tourStop page picker
-            var iList = cTourInfo.TourStopDictionary;
+            var tourStopDictionary = cTourInfo.TourStopDictionary;
             HeaderLabel = _tourStop.TourStopTitle;
-            foreach (var item in iList)
+            foreach (var item in tourStopDictionary)
             {
                 TourStopPicker.Items.Add(item.Key);
             }
@@ -76,10 +76,10 @@ namespace BrileRo.Pages
             // An empty code becomes "Street", which is not a key in _mapTypeCodes, so like any
             // unknown code it falls back to the default. This keeps the _mapTypes lookup below
             // from throwing.
-            var mapTC = _tourStop.MapTypeCode == "" ? MapTypeDefault : _tourStop.MapTypeCode;
-            var mt = _mapTypeCodes.ContainsKey(mapTC) ? _mapTypeCodes[mapTC] : MapTypeDefault;
-            var mType = _mapTypes[mt];
-            TourStopMap.MapType = mType;
+            var mapTypeCode = _tourStop.MapTypeCode == "" ? MapTypeDefault : _tourStop.MapTypeCode;
+            var mapTypeString = _mapTypeCodes.ContainsKey(mapTypeCode) ? _mapTypeCodes[mapTypeCode] : MapTypeDefault;
+            var mapType = _mapTypes[mapTypeString];
+            TourStopMap.MapType = mapType;
 
             var pin = new Pin
             {
@@ -95,10 +95,10 @@ namespace BrileRo.Pages
             var zoom = HelperUtilities.OnPlatform(maxZoom, 20.0);
             // Cap the stop's zoom at the per-platform maximum (17.5 or 20.0) so a larger stored
             // value never zooms past it.
-            var zValue = _tourStop.ZoomValue > zoom ? zoom : _tourStop.ZoomValue;
+            var zoomValue = _tourStop.ZoomValue > zoom ? zoom : _tourStop.ZoomValue;
             // Convert the zoom level to a span in degrees: each level halves the span, e.g. zoom
             // 15 gives 360 / 2^15 ≈ 0.011 degrees, used for both latitude and longitude.
-            _lldegrees = 360 / Math.Pow(2, zValue);
+            _lldegrees = 360 / Math.Pow(2, zoomValue);
             // Centre on the pin added above, so the map opens on the stop.
             TourStopMap.MoveToRegion(new MapSpan(TourStopMap.Pins[0].Position, _lldegrees, _lldegrees));
         }
@@ -161,8 +161,8 @@ namespace BrileRo.Pages
             if (ndx == -1) { return; }
             // The page must be hosted in a CarouselPage whose Children are in the same order as
             // TourStopDictionary, because the picker index is used as the child index.
-            var ts = (CarouselPage)Parent;
-            ts.CurrentPage = ts.Children[ndx];
+            var carouselPage = (CarouselPage)Parent;
+            carouselPage.CurrentPage = carouselPage.Children[ndx];
             // Clear the selection so that picking the same stop again still raises the event.
             TourStopPicker.SelectedIndex = -1;
         }
