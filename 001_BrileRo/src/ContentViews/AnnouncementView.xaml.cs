@@ -101,11 +101,11 @@ namespace BrileRo.ContentViews {
                 // tapping the header opens the detail page.
                 TapGestureRecognizer recognizer = new TapGestureRecognizer();
                 recognizer.Tapped += (object sender, EventArgs e) => {
-                    var parentPage = (NavigationPage)this.GetPage<NavigationPage>();
+                    var parentPage = this.GetPage<NavigationPage>();
                     if (parentPage == null)
                         return;
                     var annPage = new AnnouncementPage(announcement);
-                    annPage.HeaderLabel = _isDashboard ? _title : ((HeaderPage)this.GetPage<AnnouncementPage>())?.HeaderLabel;
+                    annPage.HeaderLabel = _isDashboard ? _title : this.GetPage<AnnouncementPage>()?.HeaderLabel;
                     parentPage.PushPageNoBackAsync(annPage);
                 };
                 TapLayout.GestureRecognizers.Add(recognizer);
@@ -118,11 +118,11 @@ namespace BrileRo.ContentViews {
                 return;
             }
             var announcement = (Announcement)e.SelectedItem;
-            var parentPage = (NavigationPage)this.GetPage<NavigationPage>();
+            var parentPage = this.GetPage<NavigationPage>();
             if (parentPage == null)
                 return;
             AnnouncementPage annPage = (announcement.AnnId == Guid.Empty) ? new AnnouncementPage() : new AnnouncementPage(announcement);
-            annPage.HeaderLabel = _isDashboard ? _title : ((HeaderPage)this.GetPage<AnnouncementPage>())?.HeaderLabel;
+            annPage.HeaderLabel = _isDashboard ? _title : this.GetPage<AnnouncementPage>()?.HeaderLabel;
             parentPage.PushPageNoBackAsync(annPage);
             AnnListView.SelectedItem = null;
         }

@@ -19,8 +19,7 @@ namespace BrileRo.ContentViews
         public BlogView()
         {
             InitializeComponent();
-            var guid = Guid.Empty;
-            DisplayView(guid.ToString());
+            DisplayView(Guid.Empty.ToString());
         }
 
         /// <summary>

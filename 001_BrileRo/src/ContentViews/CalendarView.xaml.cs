@@ -55,19 +55,19 @@ namespace BrileRo.ContentViews
         /// </summary>
         public async void DisplayView(string contentLocation)
         {
-            var calList = await APIUtilities.GetCalendarEventsListAsync(contentLocation);
-            switch (calList.StatusCode)
+            var calResponse = await APIUtilities.GetCalendarEventsListAsync(contentLocation);
+            switch (calResponse.StatusCode)
             {
                 case ApiStatusCode.Success:
                 case ApiStatusCode.NoDataReturned:
                     // NoDataReturned goes the same way as Success, so DisplayList gets to show the
                     // empty-list message.
-                    DisplayList((List<CalendarEvent>)calList.Data);
+                    DisplayList((List<CalendarEvent>)calResponse.Data);
                     break;
                 case ApiStatusCode.NetworkFailure:
                     // A network failure replaces the whole view content, so the date heading and
                     // layouts are no longer shown.
-                    Content = new ErrorView(null, "Network Error", calList.StatusText);
+                    Content = new ErrorView(null, "Network Error", calResponse.StatusText);
                     break;
                 default:
                     CalMsg.Text = "Error retrieving calendar events";
@@ -88,7 +88,7 @@ namespace BrileRo.ContentViews
                 // On the dashboard only events whose end is still ahead of now are kept; the
                 // server list is used unfiltered elsewhere. EndTime is converted to local time
                 // before comparing with DateTime.Now.
-                calEvents = calEventList.Where(c => c.EndTime.ToLocalTime() > DateTime.Now).Select(c => c).ToList();
+                calEvents = calEventList.Where(c => c.EndTime.ToLocalTime() > DateTime.Now).ToList();
             }
             if (!calEvents.Any())
             {
@@ -153,7 +153,7 @@ namespace BrileRo.ContentViews
                 }
                 if (calEvent.IsRecurring != null && (bool)calEvent.IsRecurring)
                 {
-                    Recurrs.Text = GetRecurranceMessage(calEvent);
+                    Recurrs.Text = GetRecurrenceMessage(calEvent);
                 }
                 else
                 {
@@ -254,10 +254,10 @@ namespace BrileRo.ContentViews
         /// Builds text such as "Recurrs Every Other Week on Monday and Wednesday" from the
         /// interval, frequency code (D, W, M, Y) and weekday codes.
         /// </summary>
-        private string GetRecurranceMessage(CalendarEvent calEvent)
+        private string GetRecurrenceMessage(CalendarEvent calEvent)
         {
             // The leading empty entry lets the month number 1 to 12 index the name directly.
-            var dateNameArray = new string[] { "", "January", "February", "March", "April", "May", "June", "July", "August", "September", "October", "November", "December" };
+            var monthNames = new string[] { "", "January", "February", "March", "April", "May", "June", "July", "August", "September", "October", "November", "December" };
             var returnString = "Recurrs ";
             if (calEvent.RecurrenceInterval == 1)
             {
@@ -305,11 +305,11 @@ namespace BrileRo.ContentViews
                 returnString += "Year";
                 if (string.IsNullOrEmpty(calEvent.RecurrenceWeekdays))
                 {
-                    returnString += " on " + dateNameArray[calEvent.StartDate.Month] + " " + addSuffixToNumber(calEvent.StartDate.Day.ToString());
+                    returnString += " on " + monthNames[calEvent.StartDate.Month] + " " + addSuffixToNumber(calEvent.StartDate.Day.ToString());
                 }
                 else
                 {
-                    returnString += " on the " + addSuffixToNumber(calEvent.RecurrenceOffsets) + convertWeekdayString(calEvent.RecurrenceWeekdays) + " in " + dateNameArray[calEvent.StartDate.Month];
+                    returnString += " on the " + addSuffixToNumber(calEvent.RecurrenceOffsets) + convertWeekdayString(calEvent.RecurrenceWeekdays) + " in " + monthNames[calEvent.StartDate.Month];
                 }
             }
             return returnString;

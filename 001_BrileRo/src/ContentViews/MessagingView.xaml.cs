@@ -150,8 +150,8 @@ namespace BrileRo.ContentViews
                 }
 
                 var title = _isDashboard ? _title : PageUtilities.GetPage<MessagingPage>(this)?.HeaderLabel;
-                var x = new MessagingPage(message) { HeaderLabel = title };
-                PageUtilities.PushPageNoBackAsync(navPage, x);
+                var messagePage = new MessagingPage(message) { HeaderLabel = title };
+                PageUtilities.PushPageNoBackAsync(navPage, messagePage);
             };
             TapLayout.GestureRecognizers.Add(tap);
         }
@@ -173,9 +173,9 @@ namespace BrileRo.ContentViews
             }
 
             var title = _isDashboard ? _title : PageUtilities.GetPage<MessagingPage>(this)?.HeaderLabel;
-            var x = msg.MessageId == System.Guid.Empty ? new MessagingPage() : new MessagingPage(msg);
-            x.HeaderLabel = title;
-            PageUtilities.PushPageNoBackAsync(navPage, x);
+            var messagePage = msg.MessageId == System.Guid.Empty ? new MessagingPage() : new MessagingPage(msg);
+            messagePage.HeaderLabel = title;
+            PageUtilities.PushPageNoBackAsync(navPage, messagePage);
 
             // Clearing the selection lets the same entry be tapped again; this call fires
             // ItemSelected with null, which the check at the top ignores.

@@ -83,9 +83,9 @@ namespace BrileRo.ViewModels
       //for this app we want to mark the slider in increments, specific to how many stars 
       //aka our Maximum parameter is set.  Thus 'snap' to nearest value and round up ahead of time
 
-      double thisNumValue = Math.Round(newValue);
-      RatingSliderText = thisNumValue + " Stars";
-      switch (thisNumValue)
+      double roundedValue = Math.Round(newValue);
+      RatingSliderText = roundedValue + " Stars";
+      switch (roundedValue)
       {
         case 1: { StarsImageSource = "starsOne"; break; }
         case 2: { StarsImageSource = "starsTwo"; break; }
